@@ -1,0 +1,11 @@
+using SelleVan.Common;
+
+namespace SelleVan.Assets.Interface
+{
+    /// <summary>
+    /// AssetChangedEvent
+    /// </summary>
+    public class AssetChangedEvent : CompositeWpfEvent<AssetChangedEventArgs>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace SelleVan.Assets.Interface
+{
+    public class MusicLoadedEventArgs : System.EventArgs
+    {
+    }
+}

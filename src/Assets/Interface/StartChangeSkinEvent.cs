@@ -1,0 +1,8 @@
+using SelleVan.Common;
+
+namespace SelleVan.Assets.Interface
+{
+    public class StartChangeSkinEvent : CompositeWpfEvent<StartChangeSkinEventArgs>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace SelleVan.Assets
+{
+    public class Thumbnail
+    {        
+    }
+}

@@ -1,0 +1,119 @@
+/*
+ * Enumerations that classify an asset: video standard and picture shape, frame rate, field
+ * structure, aspect ratio, audio channel layout and preview quality. Each plain enum puts its
+ * unknown or none member first, so a zero value means not yet classified. AssetFormatFactor is a
+ * bit set instead, whose factors are combined with OR and tested one at a time.
+ */
+using System;
+
+namespace SelleVan.AssetsManager
+{
+    /// <summary>
+    /// Enum AssetFormat.
+    /// </summary>
+    public enum AssetFormat
+    {
+        Unknown,
+        NTSC_4X3,
+        NTSC_16X9_SD,
+        NTSC_16X9_HD,
+        PAL_4X3,
+        PAL_16X9_SD,
+        PAL_16X9_HD
+    }
+    /// <summary>
+    /// Enum SampleFormat.
+    /// </summary>
+    public enum SampleFormat
+    {
+        /// <summary>
+        /// Spelled Unknow; as the first member it is zero, the default value.
+        /// </summary>
+        Unknow,
+        NTSC,
+        PAL,
+        SECAM,
+        CUSTOM
+    }
+    /// <summary>
+    /// Enum FrameRate.
+    /// </summary>
+    public enum FrameRate
+    {
+        Unknown,
+        Custom,
+        FR_23_976,
+        FR_24,
+        FR_25,
+        FR_29_97,
+        FR_50,
+        FR_59_94
+    }
+
+    /// <summary>
+    /// Enum FrameStruct.
+    /// </summary>
+    public enum FrameStruct
+    {
+        Unknown,
+        Progressive,
+        Interlaced
+    }
+
+    /// <summary>
+    /// Enum AspectRatio.
+    /// </summary>
+    public enum AspectRatio
+    {
+        Unknown,
+        AR_4_3,
+        AR_16_9,
+        AR_221x100,
+        Custom
+    }
+
+    /// <summary>
+    /// Enum AudioChannel.
+    /// </summary>
+    public enum AudioChannel
+    {
+        /// <summary>
+        /// Not the same type as the AudioChannel in SelleVan.Editing.Interface, so code that
+        /// imports both namespaces must qualify the name.
+        /// </summary>
+        Unknown,
+        Mono,
+        Stereo,
+        CH_3,
+        CH_4_0,
+        CH_5_0,
+        CH_5_1
+    }
+
+    /// <summary>
+    /// Enum PerformanceQuality.
+    /// </summary>
+    public enum PerformanceQuality
+    {
+        None,
+        Hd,
+        Sd
+    }
+
+    /// <summary>
+    /// Enum AssetFormatFactor.
+    /// </summary>
+    [Flags]
+    public enum AssetFormatFactor
+    {
+        /// <summary>
+        /// Bits combine: Init | IsSD | IsNTSC is 0x01 | 0x02 | 0x04 = 0x07, and one factor is
+        /// tested with (value &amp; AssetFormatFactor.IsNTSC) != 0.
+        /// </summary>
+        None = 0,
+        Init = 0x00000001,
+        IsSD = 0x00000002,
+        IsNTSC = 0x00000004,
+        Is4X3 = 0x00000008
+    }
+}

@@ -1,0 +1,11 @@
+using SelleVan.ExceptionHelper;
+
+namespace SelleVan.AssetsManager
+{
+    internal interface IFavorite
+    {
+        FavoriteData GetDataForSave();
+
+        void SetFavoriteInternal(bool isFavorite);
+    }
+}

@@ -1,0 +1,39 @@
+using System.Xml;
+using SelleVan.Common;
+using SelleVan.Plugin.Framework;
+using SelleVan.Plugin.Framework.Library;
+using SelleVan.ExceptionHelper;
+
+namespace SelleVan.AssetsManager
+{
+    /// <summary>
+    /// Summary description for XmlDeserializeble.
+    /// </summary>
+    internal interface IXmlDeserializeble
+    {
+        void ReadXml(XmlReader reader);
+    }
+
+    /// <summary>
+    /// Summary description for XmlNodeTree.
+    /// </summary>
+    public interface IXmlNodeTree
+    {
+        IXmlNodeTree Parent { get; set; }
+    }
+
+    /// <summary>
+    /// SupportMode
+    /// </summary>
+    public enum SupportMode
+    {
+        /// <summary>
+        /// AdvMode
+        /// </summary>
+        AdvancedMode = 0,
+        /// <summary>
+        /// EasyMode
+        /// </summary>
+        EasyMode
+    }
+}

@@ -1,0 +1,5 @@
+using SelleVan.Assets.Interface;
+
+namespace SelleVan.Editing
+{
+}

@@ -1,0 +1,135 @@
+using System;
+
+using SelleVan.AssetsManager;
+using SelleVan.Assets.Interface;
+using SelleVan.Common;
+using SelleVan.Editing.Interface;
+using SelleVan.Editing.Serialization;
+using SelleVan.Utilities.UndoRedo;
+
+namespace SelleVan.Editing
+{
+    public class AudioTrack : Track, IUndoableList<VisualItem>, IUndoableObject
+    {
+        private int _index;
+        private TrackAudioViewMode _viewMode;
+        private EffectItem _audioLevel; 
+
+        public EffectItem AudioLevel
+        {
+            get
+            {               
+                    if (_audioLevel == null)
+                    {
+                        AssetId effectAssetID = LibraryHelper.GetEffectAssetId(EffectGuids.AudioLevelEffect,-1);
+                        _audioLevel = new EffectItem(effectAssetID, EffectGuids.AudioLevelEffect, 0, Math.Max(1, this.Duration), FrameRate);
+                        _audioLevel.Parent = this;
+                        this.DurationChanged += new DurationChangedEventHandler(AudioTrack_DurationChanged);
+                    }
+
+                return _audioLevel;
+            }
+        }
+
+        void AudioTrack_DurationChanged(object sender, DurationChangedEventArgs e)
+        {
+            if (_audioLevel != null)
+            {
+                _audioLevel.NativeMediaDuration = Math.Max(1, this.Duration);
+            }
+        }
+
+
+        public override string Name
+        {
+            get
+            {
+                if (!string.IsNullOrEmpty(base.Name))
+                {
+                    return base.Name;
+                }
+                else
+                {
+                    return NVResources.Strings.EditingAudio + " " + Index;
+                }
+            }
+            set
+            {
+                if (this.Name != value)
+                {
+                    if (string.IsNullOrEmpty(value))
+                    {
+                        Timeline timeline = FindParent<Timeline>();
+                        if (timeline.MusicTrack == this)
+                        {
+                            value = NVResources.Strings.EditingMusic;
+                        }
+                        else if (timeline.NarrationTrack == this)
+                        {
+                            value = NVResources.Strings.EditingNarration;
+
+                        }
+                    }
+                    base.Name = value;
+                }
+            }
+        }
+
+
+        public override TrackType Type
+        {
+            get { return TrackType.Audio; }
+        }
+
+        public TrackAudioViewMode ViewMode
+        {
+            get
+            {
+                return _viewMode;
+            }
+            set
+            {
+                if (_viewMode != value)
+                {
+                    _viewMode = value;
+                    this.NotifyPropertyChanged("ViewMode");
+                }
+            }
+        }
+
+        public override AssetType SupportedItemAssetTypes
+        {
+            get
+            {
+                return AssetType.Audio | AssetType.Music;
+            }
+        }
+
+        internal int Index 
+        {
+            get { return _index; }
+            set
+            {
+                if (_index != value)
+                {
+                    _index = value;
+                    NotifyPropertyChanged("Name");
+                }
+
+            }
+        }
+
+        public AudioTrack(string name) : base(name)
+        {
+            
+        }
+
+
+
+        internal AudioTrack(string name, DataNode parent)
+            : base(name)
+        {
+            this.Parent = parent;
+        }
+    }
+}

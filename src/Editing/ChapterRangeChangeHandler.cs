@@ -1,0 +1,4 @@
+namespace SelleVan.Editing
+{
+    public delegate void ChapterRangeChangeHandler();
+}

@@ -1,0 +1,6 @@
+using System.Xml.Serialization;
+using SelleVan.Common;
+
+namespace SelleVan.Editing
+{
+}

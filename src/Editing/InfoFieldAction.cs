@@ -1,0 +1,8 @@
+namespace SelleVan.Editing
+{
+    public enum InfoFieldAction
+    {
+        Show = 0,
+        Hide = 1
+    }
+}

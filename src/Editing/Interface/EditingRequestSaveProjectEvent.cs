@@ -1,0 +1,9 @@
+using System;
+using SelleVan.Common;
+
+namespace SelleVan.Editing.Interface
+{
+    public class EditingRequestSaveProjectEvent : CompositeWpfEvent<EventArgs>
+    {
+    }
+}

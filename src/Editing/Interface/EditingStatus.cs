@@ -1,0 +1,11 @@
+namespace SelleVan.Editing.Interface
+{
+    public enum EditingStatus
+    {
+        IsInEditing,
+        IsInLoading,
+        IsInUndoRedo,
+        IsOutEditing,
+        IsInApplyingMovieTheme
+    }
+}

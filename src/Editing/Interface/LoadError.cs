@@ -1,0 +1,9 @@
+namespace SelleVan.Editing.Interface
+{
+    public enum LoadError
+    {
+        NoError,
+        Unknown,
+        FilesLoadFailed,
+    }
+}

@@ -1,0 +1,4 @@
+namespace SelleVan.Editing
+{
+    internal delegate void LinkageItemChangedEventHandler(object sender, LinkageItemChangedEventArgs e);
+}

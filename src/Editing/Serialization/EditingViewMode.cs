@@ -1,0 +1,8 @@
+namespace SelleVan.Editing.Serialization
+{
+    public enum EditingViewMode
+    {
+        Timeline,
+        Storyboard
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace SelleVan.Editing
+{
+    public class TimelineChangedEventArgs : EventArgs
+    {
+        public TimelineChangedEventArgs(TimelineChangeAction type)
+        {
+            this.Type = type;
+        }
+
+        public TimelineChangeAction Type { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelleVan.Editing.Title
+{
+    public enum MediaType
+    {
+        Video,
+        Audio,
+        Image
+    }
+}

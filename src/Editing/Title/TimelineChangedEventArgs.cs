@@ -1,0 +1,4 @@
+namespace SelleVan.Editing.Title
+{
+    public delegate void TimelineChangedEventHandler(object sender, TimelineChangedEventArgs e);
+}

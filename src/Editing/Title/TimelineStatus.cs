@@ -1,0 +1,10 @@
+namespace SelleVan.Editing.Title
+{
+    public enum TimelineStatus
+    {
+        InIdling,
+        InLoading,
+        InEditing,
+        InUndoing
+    }
+}

@@ -1,0 +1,10 @@
+namespace SelleVan.Editing
+{
+    public enum TransitionType
+    {
+        UnSet, 
+        FadeIn,
+        FadeOut,
+        Cross,
+    }
+}

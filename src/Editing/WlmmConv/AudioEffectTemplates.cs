@@ -1,0 +1,7 @@
+namespace SelleVan.Editing.WlmmConv
+{
+    public enum AudioEffectTemplates
+    {
+        AudioFadeEffectTemplate
+    }
+}

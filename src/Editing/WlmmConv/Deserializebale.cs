@@ -1,0 +1,14 @@
+using System.Xml;
+
+namespace SelleVan.Editing.WlmmConv
+{
+    internal interface IContentCalculator
+    {
+        object GetResult(string content);
+    }
+
+    internal interface IXmlDeserializeble
+    {
+        void ReadXml(IContentCalculator calculator, XmlReader reader);
+    }
+}

@@ -1,0 +1,38 @@
+namespace SelleVan.Editing.WlmmConv
+{
+    public enum PanAndZoomShapeEffectTemplates
+    {
+        PanAndZoomEffectPanBottomToTopAlongLeftTemplate,
+        PanAndZoomEffectPanBottomToTopAlongMiddleTemplate,
+        PanAndZoomEffectPanBottomToTopAlongRightTemplate,
+        PanAndZoomEffectPanLeftToRightAlongMiddleTemplate,
+        PanAndZoomEffectPanLeftToRightAlongTopTemplate,
+        PanAndZoomEffectPanRightToLeftAlongMiddleTemplate,
+        PanAndZoomEffectPanRightToLeftAlongTopTemplate,
+        PanAndZoomEffectPanTopToBottomAlongLeftTemplate,
+        PanAndZoomEffectPanTopToBottomAlongMiddleTemplate,
+        PanAndZoomEffectPanTopToBottomAlongRightTemplate,
+        PanAndZoomEffectZoomInFullToCenterTemplate,
+        PanAndZoomEffectZoomInFullToLeftMiddleTemplate,
+        PanAndZoomEffectZoomInFullToRightMiddleTemplate,
+        PanAndZoomEffectZoomInFullToTopLeftTemplate,
+        PanAndZoomEffectZoomInFullToTopMiddleTemplate,
+        PanAndZoomEffectZoomInFullToTopRightTemplate,
+        PanAndZoomEffectZoomOutCenterToFullTemplate,
+        PanAndZoomEffectZoomOutLeftMiddleToFullTemplate,
+        PanAndZoomEffectZoomOutRightMiddleToFullTemplate,
+        PanAndZoomEffectZoomOutTopLeftToFullTemplate,
+        PanAndZoomEffectZoomOutTopMiddleToFullTemplate,
+        PanAndZoomEffectZoomOutTopRightToFullTemplate,
+        PanAndZoomEffectPanLeftToRightAlongBottomTemplate,
+        PanAndZoomEffectPanRightToLeftAlongBottomTemplate,
+        PanAndZoomEffectZoomInFullToBottomMiddleTemplate,
+        PanAndZoomEffectZoomInFullToCenterWithCCWRotationTemplate,
+        PanAndZoomEffectZoomInFullToCenterWithCWRotationTemplate,
+        PanAndZoomEffectZoomInFullToLeftBottomTemplate,
+        PanAndZoomEffectZoomInFullToRightBottomTemplate,
+        PanAndZoomEffectZoomOutBottomLeftToFullTemplate,
+        PanAndZoomEffectZoomOutBottomMiddleToFullTemplate,
+        PanAndZoomEffectZoomOutBottomRightToFullTemplate
+    }
+}

@@ -1,0 +1,30 @@
+namespace SelleVan.Editing.WlmmConv
+{
+    public enum ShaderEffectTemplates
+    {
+        BlackAndWhiteEffectTemplate,
+        BlackAndWhiteOrangeEffectTemplate,
+        BlackAndWhiteRedEffectTemplate,
+        BlackAndWhiteYellowEffectTemplate,
+        BlurSmallEffectTemplate,
+        CinematicEffectTemplate,
+        CinematicOverlayRightHighEffectTemplate,
+        CinematicOverlayRightLowEffectTemplate,
+        CinematicOverlayLeftHighEffectTemplate,
+        CinematicOverlayLeftLowEffectTemplate,
+        CyanEffectTemplate,
+        SepiaEffectTemplate,
+        PosterizeEffectTemplate,
+        ThresholdEffectTemplate,
+        EdgeDetectionEffectTemplate,
+        HueEffectTemplate,
+        PixelateEffectTemplate,
+        FadeInFromBlackEffectTemplate,
+        FadeInFromWhiteEffectTemplate,
+        FadeOutToBlackEffectTemplate,
+        FadeOutToWhiteEffectTemplate,
+        BrightnessEffectTemplate,
+        RippleEffectTemplate,
+        WarpEffectTemplate
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelleVan.Editing.WlmmConv
+{
+    public enum ShapeEffectTemplates
+    {
+        MirrorHorizontalEffectTemplate,
+        MirrorVerticalEffectTemplate,
+        Spin360EffectTemplate
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelleVan.Editing.WlmmConv
+{
+    internal enum TargetType
+    {
+        None = 0,
+        Advance = 1,
+        Express
+    }
+}

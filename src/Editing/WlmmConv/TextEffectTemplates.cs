@@ -1,0 +1,31 @@
+namespace SelleVan.Editing.WlmmConv
+{
+    public enum TextEffectTemplates
+    {
+        TextEffectTemplate,
+        TextEffectBigZoomTemplate,
+        TextEffectCinematicTitleTemplate,
+        TextEffectContemporaryDropDown1Template,
+        TextEffectContemporaryDropDown2Template,
+        TextEffectCinematicCaption1Template,
+        TextEffectCinematicCaption2LeftTemplate,
+        TextEffectCinematicCaption2RightTemplate,
+        TextEffectCinematicCreditsLeftTemplate,
+        TextEffectCinematicCreditsRightTemplate,
+        TextEffectContemporaryFade1Template,
+        TextEffectContemporaryFade2Template,
+        TextEffectContemporaryFade3Template,
+        TextEffectContemporaryFlyInLeft1Template,
+        TextEffectContemporaryFlyInLeft2Template,
+        TextEffectContemporaryFlyInLeft3Template,
+        TextEffectFadeTemplate,
+        TextEffectFadeZoomTemplate,
+        TextEffectFlyInLeftTemplate,
+        TextEffectFlyInTemplate,
+        TextEffectScrollTemplate,
+        TextEffectSpinInTemplate,
+        TextEffectSpinOutTemplate,
+        TextEffectStretchTemplate,
+        TextEffectSwingDownTemplate,
+    }
+}

@@ -1,0 +1,4 @@
+namespace SelleVan.Editing.WlmmConv
+{
+    internal delegate object VariableFoundEventHandler(object sender, VariableFoundEventArgs e);
+}

@@ -1,0 +1,10 @@
+namespace SelleVan.Editing
+{
+    public enum ZoomRatioChangedType
+    {
+        Add,
+        RemoveNormally,
+        RemoveByReplace,
+        Modify,
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelleVan.Movie.Interface
+{
+    public interface IMovieItem
+    {
+        ItemId ItemID { get; }
+        ItemType ItemType { get; }
+        object GetVirtualItem { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SelleVan.Preview.Interface
+{
+    public enum PreTrimAction
+    {
+        SubClipGenerated,
+        ImageLenChanged,
+        ClipTrimed
+    }
+}

@@ -1,0 +1,8 @@
+namespace SelleVan.Utilities.UndoRedo
+{
+    public interface IUndoUnit
+    {
+        void Undo();
+        void Redo();
+    }
+}

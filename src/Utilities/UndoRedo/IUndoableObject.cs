@@ -1,0 +1,7 @@
+namespace SelleVan.Utilities.UndoRedo
+{
+    public interface IUndoableObject
+    {
+        History UndoHistory { get; }
+    }
+}

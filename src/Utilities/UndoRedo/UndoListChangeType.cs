@@ -1,0 +1,11 @@
+namespace SelleVan.Utilities.UndoRedo
+{
+    public enum UndoListChangeType
+    {
+        Insert,
+        Remove,
+        Replace,
+        Move,
+        Reset
+    }
+}
