@@ -11,7 +11,7 @@ using SelleVan.Assets.Interface;
 using SelleVan.Utilities.UndoRedo;
 using SelleVan.AssetsManager;
 
-namespace SelleVan.Assets
+namespace SelleVan.AssetsManager
 {
     /// <summary>
     /// Base class of asset providing basic asset information.

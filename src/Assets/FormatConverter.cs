@@ -3,6 +3,7 @@
  * FormatSettings resolves to an asset format.
  */
 using SelleVan.Common;
+using SelleVan.AssetsManager;
 using SelleVan.MovieOption.Interface;
 
 namespace SelleVan.Assets

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 
 using SelleVan.Common;
+using SelleVan.AssetsManager;
 
 
 namespace SelleVan.Assets

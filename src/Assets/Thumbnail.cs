@@ -1,18 +1,9 @@
 using System;
 using System.Diagnostics.Contracts;
 using System.Linq;
-using NeFX.Interop;
-using Neon;
-using Ellemex.AppConfig;
-using NEE.Interaces;
-using NeeInter=NEE.Interaces;
-using NVCommon;
-using Ellemex.Libraries.Logging;
 using System.Windows;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
-using SelleVan.Localization.Interfaces;
-using NEE.Tool;
 
 namespace SelleVan.Assets
 {

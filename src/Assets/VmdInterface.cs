@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Interop;
-using Ellemex.Foundation.Mvvm;
 using SelleVan.Utilities;
 using SelleVan;
 using SelleVan.Editing;

@@ -228,7 +228,7 @@ namespace SelleVan.AssetsManager
                     }
                     catch (Exception ex)
                     {
-                        Common.NVTrace.ErrorOutput("Load sub clip failed(file name:{1}, start time:{2}, stop time:{3}), Exception:{0}", ex.Message, this.Name, item.Start, item.Stop);
+                        NVTrace.ErrorOutput("Load sub clip failed(file name:{1}, start time:{2}, stop time:{3}), Exception:{0}", ex.Message, this.Name, item.Start, item.Stop);
                     }
                 }
             }

@@ -130,13 +130,13 @@ namespace SelleVan.AssetsManager
               }
               if (acmeMetaData != null)
               {
-                Marshal.ReleaseComObject(acmeMetaData);
+                if (Marshal.IsComObject(acmeMetaData)) Marshal.ReleaseComObject(acmeMetaData);
                 acmeMetaData = null;
               }
               metadataSink.SetEnabled(isEnabled);
               if (!metadataSink.Done())
               {
-                break;
+                return;
               }
             }
           }
@@ -157,12 +157,12 @@ namespace SelleVan.AssetsManager
         {
           if (acmeEnumerate != null)
           {
-            Marshal.ReleaseComObject(acmeEnumerate);
+            if (Marshal.IsComObject(acmeEnumerate)) Marshal.ReleaseComObject(acmeEnumerate);
             acmeEnumerate = null;
           }
           if (!useSharedMaster && acmeMaster != null)
           {
-            Marshal.ReleaseComObject(acmeMaster);
+            if (Marshal.IsComObject(acmeMaster)) Marshal.ReleaseComObject(acmeMaster);
             acmeMaster = null;
           }
         }

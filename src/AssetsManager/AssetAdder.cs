@@ -1,13 +1,4 @@
-using Ace;
-using Ellemex.CommonResources;
-using SelleVan.AssetsManager.Properties;
 using SelleVan.Assets.Interface;
-using SelleVan.Runtime.Assets.Nrv.Ne;
-using SelleVan.Runtime.Commands;
-using SelleVan.Runtime.Contracts;
-using SelleVan.Runtime.VE;
-using SelleVan.Templates;
-using SelleVan.Videos.Interface;
 
 namespace SelleVan.AssetsManager
 {

@@ -1,6 +1,7 @@
 using SelleVan.Utilities;
 using System;
 using System.Drawing;
+using NEE;
 
 namespace SelleVan.AssetsManager
 {
@@ -15,6 +16,8 @@ namespace SelleVan.AssetsManager
         public double RealFrameRate;
         public long Bitrate;
         public SampleFormat SampleFormat;
+        public long BitDepth;
+        public double Rotation;
         /// <summary>
         /// Summary for logs; a missing StreamFormat prints as "null" rather than throwing.
         /// </summary>
@@ -44,6 +47,8 @@ namespace SelleVan.AssetsManager
             this.RealFrameRate = videoFormat.RealFrameRate;
             this.Bitrate = videoFormat.Bitrate;
             this.SampleFormat = videoFormat.SampleFormat;
+            this.BitDepth = videoFormat.BitDepth;
+            this.Rotation = videoFormat.Rotation;
         }
 
         public VideoFormat()
@@ -163,6 +168,63 @@ namespace SelleVan.AssetsManager
             return bitrate;
         }
 
+        public static AspectRatio ConvertFromNeAspectRatio(NMDAspectRatio aspectRatio)
+        {
+            switch (aspectRatio)
+            {
+                case NMDAspectRatio.NMD_ASPECT_RATIO_4_3:
+                    return AspectRatio.AR_4_3;
+                case NMDAspectRatio.NMD_ASPECT_RATIO_16_9:
+                    return AspectRatio.AR_16_9;
+                default:
+                    return AspectRatio.Unknown;
+            }
+        }
+
+        public static FrameStruct ConvertFromNeFrameStruct(NMDFrameStruct frameStruct)
+        {
+            switch (frameStruct)
+            {
+                case NMDFrameStruct.NMD_FRM_PROGRESSIVE:
+                    return FrameStruct.Progressive;
+                case NMDFrameStruct.NMD_FRM_INTERLACED:
+                    return FrameStruct.Interlaced;
+                default:
+                    return FrameStruct.Unknown;
+            }
+        }
+
+        public static SampleFormat ConvertFromNeTvFormat(NMDTVFormat tvFormat)
+        {
+            switch (tvFormat)
+            {
+                case NMDTVFormat.NMD_TV_FORMAT_NTSC:
+                    return SampleFormat.NTSC;
+                case NMDTVFormat.NMD_TV_FORMAT_PAL:
+                    return SampleFormat.PAL;
+                default:
+                    return SampleFormat.Unknow;
+            }
+        }
+
+        /// <summary>
+        /// More than two channels are taken as the 5.1 layout.
+        /// </summary>
+        public static AudioChannel ConvertFromNeAudioChannel(NMDChannels channels)
+        {
+            switch (channels)
+            {
+                case NMDChannels.NMD_CHANNELS_MONO:
+                    return AudioChannel.Mono;
+                case NMDChannels.NMD_CHANNELS_STEREO:
+                    return AudioChannel.Stereo;
+                case NMDChannels.NMD_CHANNELS_MULTI:
+                    return AudioChannel.CH_5_1;
+                default:
+                    return AudioChannel.Unknown;
+            }
+        }
+
         /// <summary>
         /// Maps an exact combination of format traits to a standard TV format; the whole flag value
         /// must match one case.
@@ -174,20 +236,20 @@ namespace SelleVan.AssetsManager
                 // Init is part of every mapped combination, so a value without it always maps to
                 // Unknown.
                 case AssetFormatFactor.Init | AssetFormatFactor.IsSD | AssetFormatFactor.IsNTSC:
-                    return AssetFormat.NTSC_16X9_SD;
+                    return AssetFormat.NTSC_16_9_SD;
                 // NTSC without IsSD maps to the HD 16:9 variant; Is4X3 takes precedence only when
                 // IsSD is absent.
                 case AssetFormatFactor.Init | AssetFormatFactor.IsNTSC:
-                    return AssetFormat.NTSC_16X9_HD;
+                    return AssetFormat.NTSC_16_9_HD;
                 case AssetFormatFactor.Init | AssetFormatFactor.IsNTSC | AssetFormatFactor.Is4X3:
-                    return AssetFormat.NTSC_4X3;
+                    return AssetFormat.NTSC_4_3;
                 // Without IsNTSC the combination is treated as PAL.
                 case AssetFormatFactor.Init | AssetFormatFactor.IsSD:
-                    return AssetFormat.PAL_16X9_SD;
+                    return AssetFormat.PAL_16_9_SD;
                 case AssetFormatFactor.Init:
-                    return AssetFormat.PAL_16X9_HD;
+                    return AssetFormat.PAL_16_9_HD;
                 case AssetFormatFactor.Init | AssetFormatFactor.Is4X3:
-                    return AssetFormat.PAL_4X3;
+                    return AssetFormat.PAL_4_3;
                 // Combinations not listed, such as IsSD together with Is4X3, fall through to
                 // Unknown.
                 default:

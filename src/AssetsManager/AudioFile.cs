@@ -236,7 +236,7 @@ namespace SelleVan.AssetsManager
             }
             if (unwrap > 1)
             {
-                Common.NVTrace.TraceOutput("Album text was hex-wrapped {0} times ({1} chars), unwrapped to {2} chars.",
+                NVTrace.TraceOutput("Album text was hex-wrapped {0} times ({1} chars), unwrapped to {2} chars.",
                                                 unwrap, album.Length, decoded.Length);
             }
             return decoded;

@@ -120,7 +120,7 @@ namespace SelleVan.AssetsManager
             {
                 Directory.CreateDirectory(parentFolderName);
             }
-            return parentFolderName + "\\" + effectName + CustomEffectHelper.EffectPropertyExtention;
+            return Path.Combine(parentFolderName, effectName + CustomEffectHelper.EffectPropertyExtention);
         }
 
         /// <summary>
@@ -195,7 +195,7 @@ namespace SelleVan.AssetsManager
             {
                 case CategoryType.VideoEffect:
                     assetType = AssetType.VideoEffect;
-                    if (Common.LicenseHelper.GetLimitationValue(LicenseLimitationId.MyEffects, false, false) <= 0)
+                    if (LicenseHelper.GetLimitationValue(LicenseLimitationId.MyEffects, false, false) <= 0)
                     {
                         return null;
                     }
@@ -280,7 +280,7 @@ namespace SelleVan.AssetsManager
         {
             CustomProperty custmPropertySet = new CustomProperty();
 
-            custmPropertySet.EffectProperty = new EffectProperty();
+            custmPropertySet.EffectProperty = new Editing.Serialization.EffectProperty();
             propertySet.Serialize(custmPropertySet.EffectProperty);
             CustomEffectHelper.SaveProperties(path, custmPropertySet);
         }

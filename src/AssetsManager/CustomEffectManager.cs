@@ -4,9 +4,9 @@ using SelleVan.Editing;
 using System;
 using System.Collections.Generic;
 using SelleVan.Editing.Serialization;
+using FXProperty = SelleVan.Editing.Serialization.FXProperty;
+using FXPropertyFrame = SelleVan.Editing.Serialization.FXPropertyFrame;
 using System.IO;
-using nvNS.nvUTIL.nvUTIL;
-using SelleVan.Editing.Objects;
 
 namespace SelleVan.AssetsManager
 {

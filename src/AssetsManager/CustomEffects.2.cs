@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using NVResources;
 using SelleVan.Common;
 
 namespace SelleVan.AssetsManager

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Xml;
 using SelleVan.Common;
-using NVResources;
 
 namespace SelleVan.AssetsManager
 {

@@ -71,6 +71,14 @@ namespace SelleVan.AssetsManager
       return true;
     }
 
+    public override void SetEnabled(bool enabled)
+    {
+      if (_currentAsset != null)
+      {
+        _currentAsset.CanUse = enabled;
+      }
+    }
+
     #endregion
 
     #region member method

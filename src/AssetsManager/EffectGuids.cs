@@ -370,7 +370,7 @@ namespace SelleVan.AssetsManager
             {
                 if (enumerator != null)
                 {
-                    Marshal.ReleaseComObject(enumerator);
+                    if (Marshal.IsComObject(enumerator)) Marshal.ReleaseComObject(enumerator);
                 }
             }
 

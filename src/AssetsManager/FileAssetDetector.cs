@@ -10,13 +10,11 @@ using System.Windows.Threading;
 using NEE;
 using Ellemex.License;
 using SelleVan.Common;
-using SelleVan.Configurations;
+using SelleVan.Assets;
 using SelleVan.Editing;
 using SelleVan.Editing.Assets.AssetsManager;
-using SelleVan.Editing.Assets.Dialogs;
 using SelleVan.NVResources;
 
-using nvNS.nvUTIL.nvUTIL;
 
 
 namespace SelleVan.AssetsManager
@@ -65,7 +63,7 @@ namespace SelleVan.AssetsManager
             INeMediaInfo mediaInfo = null;
             IStream iStreamAnimatedFilm = null;
             INeStreamInfo streamInfo = null;
-            ExtMediaInfo extInfo = null;
+            ExternalMediaInfo extInfo = null;
             lock (LockObject)
             {
                 try
@@ -214,11 +212,11 @@ namespace SelleVan.AssetsManager
                     Dictionary<LicenseLimitationId, int> limitationDic = null;
 
                     // if the old detection can be done, get the limitation from new detection, otherwise, create the mdp through old detection
-                    if (AMCMethods.ExpressFunc != null)
+                    if (Router.ExternalFunctionManager != null)
                     {
                         if (vindex >= 0 || aindex >= 0)
                         {
-                            extInfo = AMCMethods.ExpressFunc.GetMediaInfo(fullName);
+                            extInfo = Router.ExternalFunctionManager.GetMediaDetector().GetMediaInfo(fullName);
                             if (extInfo != null)
                             {
                                 if (extInfo.ProtectedByDRM)
@@ -300,15 +298,15 @@ namespace SelleVan.AssetsManager
                         if (extInfo != null)
                         {
                             //If the video has alpha channel will use old video detector to detect.
-                            if (extInfo.SampleFormatType != ExtSampleFormat.EXT_SAMPLE_FORMAT_UNKNOWN)
+                            if (extInfo.SampleFormatType != SampleFormatTypes.None)
                             {
                                 switch (extInfo.SampleFormatType)
                                 {
-                                    case ExtSampleFormat.EXT_SAMPLE_FORMAT_CHANGEABLE: // 兼容Old Detector获取VideoFormat.FrameStruct
+                                    case SampleFormatTypes.Progressive: // 兼容Old Detector获取VideoFormat.FrameStruct
                                         vf.VideoFormat.FrameStruct = FrameStruct.Progressive;
                                         break;
-                                    case ExtSampleFormat.EXT_SAMPLE_FORMAT_INTERLACED_EVEN_FIRST:
-                                    case ExtSampleFormat.EXT_SAMPLE_FORMAT_INTERLACED_ODD_FIRST:
+                                    case SampleFormatTypes.InterlaceTopFirst:
+                                    case SampleFormatTypes.InterlaceBottomFirst:
                                         vf.VideoFormat.FrameStruct = FrameStruct.Interlaced;
                                         break;
                                     default:
@@ -318,7 +316,7 @@ namespace SelleVan.AssetsManager
                             }
 
                             //copy slide show array
-                            if (extInfo.IsSlideShow)
+                            if (extInfo.IsSlideshow)
                             {
                                 vf.IsSlideShow = true;
                                 vf.SlideArray = extInfo.SlideArray;
@@ -415,17 +413,17 @@ namespace SelleVan.AssetsManager
                 {
                     if (mediaInfo != null)
                     {
-                        Marshal.ReleaseComObject(mediaInfo);
+                        if (Marshal.IsComObject(mediaInfo)) Marshal.ReleaseComObject(mediaInfo);
                         mediaInfo = null;
                     }
                     if (iStreamAnimatedFilm != null)
                     {
-                        Marshal.ReleaseComObject(iStreamAnimatedFilm);
+                        if (Marshal.IsComObject(iStreamAnimatedFilm)) Marshal.ReleaseComObject(iStreamAnimatedFilm);
                         iStreamAnimatedFilm = null;
                     }
                     if (streamInfo != null)
                     {
-                        Marshal.ReleaseComObject(streamInfo);
+                        if (Marshal.IsComObject(streamInfo)) Marshal.ReleaseComObject(streamInfo);
                         streamInfo = null;
                     }
                 }
@@ -531,17 +529,17 @@ namespace SelleVan.AssetsManager
             {
                 if (mediaInfo != null)
                 {
-                    Marshal.ReleaseComObject(mediaInfo);
+                    if (Marshal.IsComObject(mediaInfo)) Marshal.ReleaseComObject(mediaInfo);
                     mediaInfo = null;
                 }
                 if (iStreamAnimatedFilm != null)
                 {
-                    Marshal.ReleaseComObject(iStreamAnimatedFilm);
+                    if (Marshal.IsComObject(iStreamAnimatedFilm)) Marshal.ReleaseComObject(iStreamAnimatedFilm);
                     iStreamAnimatedFilm = null;
                 }
                 if (streamInfo != null)
                 {
-                    Marshal.ReleaseComObject(streamInfo);
+                    if (Marshal.IsComObject(streamInfo)) Marshal.ReleaseComObject(streamInfo);
                     streamInfo = null;
                 }
             }

@@ -19,7 +19,33 @@ namespace SelleVan.AssetsManager
         NTSC_16X9_HD,
         PAL_4X3,
         PAL_16X9_SD,
-        PAL_16X9_HD
+        PAL_16X9_HD,
+        None,
+        NTSC_4_3,
+        NTSC_16_9_SD,
+        NTSC_16_9_HD,
+        NTSC_Widescreen,
+        PAL_4_3,
+        PAL_16_9_SD,
+        PAL_16_9_HD,
+        PAL_Widescreen,
+        Message,
+        Message_BD,
+        HDMessage,
+        HD_Message_BD,
+        SDMessage,
+        SD_Message_BD,
+        BDAVC,
+        BDAVC_BDPC,
+        Format4x3Big,
+        Format16x9Big,
+        Format16x9Double,
+        Format16x9Full,
+        Format16x9HD,
+        Format16x9SD,
+        Format16x9Small,
+        Format16x9Wide,
+        Unsupported
     }
     /// <summary>
     /// Enum SampleFormat.
@@ -33,7 +59,8 @@ namespace SelleVan.AssetsManager
         NTSC,
         PAL,
         SECAM,
-        CUSTOM
+        CUSTOM,
+        Undefined = Unknow
     }
     /// <summary>
     /// Enum FrameRate.
@@ -69,7 +96,20 @@ namespace SelleVan.AssetsManager
         AR_4_3,
         AR_16_9,
         AR_221x100,
-        Custom
+        Custom,
+        FormatTo9x16,
+        Fullscreen,
+        Unsupported,
+        Undefined = Unknown,
+        Fit_4x3 = AR_4_3,
+        FormatTo4x3 = AR_4_3,
+        Ratio4_3 = AR_4_3,
+        _4x3 = AR_4_3,
+        Fit_16x9 = AR_16_9,
+        FormatTo16x9 = AR_16_9,
+        Ratio16_9 = AR_16_9,
+        _16x9 = AR_16_9,
+        Wide = AR_16_9
     }
 
     /// <summary>
@@ -97,7 +137,11 @@ namespace SelleVan.AssetsManager
     {
         None,
         Hd,
-        Sd
+        Sd,
+        Undefined = None,
+        HD = Hd,
+        High = Hd,
+        SD = Sd
     }
 
     /// <summary>
@@ -114,6 +158,18 @@ namespace SelleVan.AssetsManager
         Init = 0x00000001,
         IsSD = 0x00000002,
         IsNTSC = 0x00000004,
-        Is4X3 = 0x00000008
+        Is4X3 = 0x00000008,
+        Is_Portrait = 0x00000010,
+        Widescreen = 0x00000020,
+        Format16x9 = 0x00000040,
+        Format4x3 = 0x00000080,
+        Auto = Init,
+        Ntsc_Pal_Undefined = Init,
+        SD = IsSD,
+        Is_720W = IsSD,
+        NTSC = IsNTSC,
+        Is_Ntsc = IsNTSC,
+        IS4X3 = Is4X3,
+        Is_4x3 = Is4X3
     }
 }

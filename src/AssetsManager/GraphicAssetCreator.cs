@@ -4,8 +4,6 @@ using System.Globalization;
 using System.Linq;
 using SelleVan.Assets.Interface;
 using SelleVan.Common;
-using SelleVan.DataInterfaces.MediaInfo;
-using SelleVan.DataInterfaces.MediaInfo.Devices.MediaFile;
 
 namespace SelleVan.AssetsManager
 {
@@ -38,6 +36,11 @@ namespace SelleVan.AssetsManager
 
     public override void SetMetadata(string identify, object value)
     {
+      // A picture that isn't a PNG gives no asset (CreateAssetByPNGPictureFile); its metadata is skipped.
+      if (_currentAsset == null)
+      {
+        return;
+      }
       if (AcmeMetadataSinkBase.IdentifyMatch(identify, VariantKeys.AspectRatio))
       {
         AspectRatio aspectRatio = (AspectRatio)value;
@@ -66,7 +69,10 @@ namespace SelleVan.AssetsManager
         if (pf != null)
         {
           _currentAsset = (GraphicsAsset)CreateAssetByPNGPictureFile(pf);
-          _currentAsset.AspectRatio = _currentAspect;
+          if (_currentAsset != null)
+          {
+            _currentAsset.AspectRatio = _currentAspect;
+          }
         }
       }
       else if (AcmeMetadataSinkBase.IdentifyMatch(identify, "ThumbnailFile"))

@@ -1,9 +1,8 @@
 using SelleVan.Common;
+using SelleVan.Assets;
 using SelleVan.Assets.Interface;
 using SelleVan.AssetsManager.Serialization;
-using SelleVan.Editing.EditingSolution;
 using SelleVan.Utilities.UndoRedo;
-using SelleVan.Editing.VideoElement.BasicVE;
 using SelleVan.AssetsManager.Frame;
 using SelleVan.NVResources;
 using System.Xml.Serialization;

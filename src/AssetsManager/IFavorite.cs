@@ -1,4 +1,3 @@
-using SelleVan.ExceptionHelper;
 
 namespace SelleVan.AssetsManager
 {

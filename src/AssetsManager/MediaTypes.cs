@@ -44,6 +44,8 @@ namespace SelleVan.AssetsManager
         Placeholder = 32768,
         
         CompositeObject = 65536,
+
+        Unknown = -1,
         
         All = 255
     }

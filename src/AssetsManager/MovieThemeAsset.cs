@@ -17,7 +17,7 @@ namespace SelleVan.AssetsManager
         /// The name of the MovieTemplateAsset.
         /// </param>
         public MovieThemeAsset(string name)
-            : base(name, SelleVan.Common.MediaTypes.MovieWizardTemplate)
+            : base(name, MediaTypes.MovieWizardTemplate)
         {
         }
 

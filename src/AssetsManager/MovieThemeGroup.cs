@@ -24,7 +24,7 @@ namespace SelleVan.AssetsManager
             set { _isBonus = value; }
         }
 
-        public MovieThemeGroup(string name, int packageAffiliation, SelleVan.Common.MediaTypes type, bool isBasic, double sortPriority, bool isPortrait, bool isBonus)
+        public MovieThemeGroup(string name, int packageAffiliation, MediaTypes type, bool isBasic, double sortPriority, bool isPortrait, bool isBonus)
             : base(name, type)
         {
             this._isBasic = isBasic;

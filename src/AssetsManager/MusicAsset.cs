@@ -6,7 +6,6 @@ using SelleVan.Assets.Interface;
 using System.Windows;
 using SelleVan.Common;
 using System.Drawing;
-using SelleVan.Services;
 using SelleVan.Editing;
 
 namespace SelleVan.AssetsManager
@@ -207,7 +206,7 @@ namespace SelleVan.AssetsManager
         {
             base.CloneFromXMLFile(xmlFile);
 
-            AudioFile xmlAudio = xmlFile as AudioFile;
+            Serialization.AudioFile xmlAudio = xmlFile as Serialization.AudioFile;
             if (xmlAudio != null)
             {
                 this.Artist = xmlAudio.Artist;
@@ -217,7 +216,7 @@ namespace SelleVan.AssetsManager
 
         internal override MediaFile CloneToXMLFile()
         {
-            AudioFile xmlAudio = new AudioFile();
+            Serialization.AudioFile xmlAudio = new Serialization.AudioFile();
 
             base.CloneToXMLFile(xmlAudio);
 

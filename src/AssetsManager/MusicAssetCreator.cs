@@ -72,6 +72,14 @@ namespace SelleVan.AssetsManager
             return true;
         }
 
+        public override void SetEnabled(bool enabled)
+        {
+            if (this._currentAsset != null)
+            {
+                this._currentAsset.CanUse = enabled;
+            }
+        }
+
         #endregion
 
         private void SaveCurrentAsset()

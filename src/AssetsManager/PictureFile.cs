@@ -5,8 +5,8 @@ using System.Drawing;
 using SelleVan.AssetsManager.Serialization;
 using SelleVan.AssetsManager.Frame;
 using SelleVan.Common;
+using SelleVan.Assets;
 using NEE;
-using SelleVan.CommonModule;
 
 namespace SelleVan.AssetsManager
 {

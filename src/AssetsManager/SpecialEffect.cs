@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using EllemexProxy;
 
-using NEE.Exceptions;
-using NEE.Interop;
 
 using SelleVan.Assets.Interface;
 

@@ -9,7 +9,6 @@ using SelleVan.AssetsManager.Serialization;
 using SelleVan.Common;
 using SelleVan.AssetsManager.Frame;
 using SelleVan.Utilities;
-using SelleVan.Utilities.FileFilter;
 
 namespace SelleVan.AssetsManager
 {

@@ -5,11 +5,8 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Microsoft.Win32;
 
-using EllemexProxy;
 
 using NEE;
-using NEE.Exceptions;
-using NEE.Interop;
 using System.Globalization;
 
 using SelleVan.Common;
@@ -173,7 +170,7 @@ namespace SelleVan.AssetsManager
                 }
 
                 // Default name of subclip
-                int no = _asset.SubClips.IndexOf(this) + 1;
+                int no = (_asset != null ? _asset.SubClips.IndexOf(this) : 0) + 1;
 
                 string name;
 

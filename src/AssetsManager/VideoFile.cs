@@ -440,7 +440,7 @@ namespace SelleVan.AssetsManager
 
         /// <summary>
         /// Finds the stream whose audio reference id equals streamId and stores that stream's
-        /// position in the file's stream list as the audio stream index. The field is written
+        /// id, as the detection does, as the audio stream index. The field is written
         /// directly, so no undo step, duration lookup or change notification happens. If no stream
         /// matches, or the media query throws ArgumentException or COMException, the index stays as
         /// it was.
@@ -457,12 +457,12 @@ namespace SelleVan.AssetsManager
 
                     if (streamInfo.AudioInfo.refStrmID == streamId)
                     {
-                        _audioStreamIndex = (int)i;
+                        _audioStreamIndex = streamInfo.ID;
                         break;
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(streamInfo);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(streamInfo)) System.Runtime.InteropServices.Marshal.ReleaseComObject(streamInfo);
                 }
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(mediaInfo);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(mediaInfo)) System.Runtime.InteropServices.Marshal.ReleaseComObject(mediaInfo);
             }
             catch (System.ArgumentException)
             {

@@ -1,8 +1,5 @@
 using System.Xml;
 using SelleVan.Common;
-using SelleVan.Plugin.Framework;
-using SelleVan.Plugin.Framework.Library;
-using SelleVan.ExceptionHelper;
 
 namespace SelleVan.AssetsManager
 {

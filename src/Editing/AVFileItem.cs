@@ -1,7 +1,6 @@
 using System;
 
 using SelleVan.Assets.Interface;
-using SelleVan.Editing.Utility;
 using SelleVan.Utilities.UndoRedo;
 
 namespace SelleVan.Editing

@@ -3,13 +3,7 @@ using SelleVan.Common;
 using SelleVan.Editing;
 using System;
 using System.Collections.Generic;
-using SelleVan.Assets.Manipulation;
-using SelleVan.Assets.Timeline;
 using SelleVan.Assets.Interface;
-using SelleVan.Dispatcher;
-using SelleVan.AssetsManager.DBHelper;
-using SelleVan.AssetsManager.ExtractThumbHelper;
-using SelleVan.Windows.Dialog;
 
 namespace SelleVan.Editing
 {

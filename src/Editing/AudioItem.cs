@@ -5,9 +5,7 @@ using SelleVan.AssetsManager;
 using SelleVan.Assets.Interface;
 using SelleVan.Common;
 using SelleVan.Editing.Serialization;
-using SelleVan.Editing.Utility;
 using SelleVan.Movie.Interface;
-using SelleVan.PluginManager.Interface;
 using SelleVan.Utilities.UndoRedo;
 
 
@@ -39,7 +37,7 @@ namespace SelleVan.Editing
             get
             {
                 return (AssetType == AssetType.Music &&
-                    LicenseHelper.GetLimitationValue(License.LicenseLimitationId.SeamlessMusicMode, false, false) > 0);
+                    LicenseHelper.GetLimitationValue(Ellemex.License.LicenseLimitationId.SeamlessMusicMode, false, false) > 0);
             }
         }
 

@@ -205,7 +205,7 @@ namespace SelleVan.Editing
 
             if (_neAudioStreamParser != null)
             {
-                Marshal.FinalReleaseComObject(_neAudioStreamParser);
+                if (Marshal.IsComObject(_neAudioStreamParser)) Marshal.FinalReleaseComObject(_neAudioStreamParser);
                 _neAudioStreamParser = null;
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using SelleVan.AssetsManager;
 using SelleVan.Assets.Interface;
@@ -130,6 +131,52 @@ namespace SelleVan.Editing
             : base(name)
         {
             this.Parent = parent;
+        }
+
+        /// <summary>
+        /// Lays the movie theme music of the track's first item end to end until the track lasts the
+        /// given duration, or as long as the main video track when the duration is 0; the last piece
+        /// is cut there.
+        /// </summary>
+        internal void FitThemeMusicToProject(Timeline timeline, long duration)
+        {
+            if (timeline == null || this.Items.Count == 0)
+            {
+                return;
+            }
+
+            if (duration <= 0 && timeline.MainVideoTrack != null)
+            {
+                duration = timeline.MainVideoTrack.Duration;
+            }
+
+            VisualItem music = this.Items[0];
+            long endTime = duration;
+            if (endTime <= music.StartTime)
+            {
+                return;
+            }
+
+            if (this.Items.Count > 1)
+            {
+                List<VisualItem> pieces = new List<VisualItem>(this.Items);
+                pieces.RemoveAt(0);
+                this.Remove(pieces, TrackOperateMode.Overlap, true);
+            }
+
+            VisualItem last = music;
+            while (last.StartTime + last.Duration < endTime)
+            {
+                VisualItem next = music.Clone() as VisualItem;
+                next.StartTime = last.StartTime + last.Duration;
+                this.Insert(next, TrackOperateMode.Overwrite);
+                last = next;
+            }
+
+            if (last.StartTime + last.Duration > endTime)
+            {
+                last.Trim(false, endTime - (last.StartTime + last.Duration));
+            }
         }
     }
 }

@@ -8,7 +8,8 @@ namespace SelleVan.Editing
 {
     internal sealed class BackgroundImageFetcher : IAcmeMetadataSink
     {
-        public string ImagePath { get { return _imagePath; } }
+        // only the asset the walk stopped at (a background of the target aspect ratio), not the last one visited
+        public string ImagePath { get { return _isBackground && _aspectRatio == _targetAr ? _imagePath : string.Empty; } }
 
         #region IAcmeMetadataSink Members
 

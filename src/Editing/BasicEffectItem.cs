@@ -78,7 +78,7 @@ namespace SelleVan.Editing
 				{
 					if (_neEffectCOMInvisible != null)
 					{
-						Marshal.ReleaseComObject(_neEffectCOMInvisible);
+						if (Marshal.IsComObject(_neEffectCOMInvisible)) Marshal.ReleaseComObject(_neEffectCOMInvisible);
 					}
 					_neEffectCOMInvisible = value;
 				}
@@ -112,7 +112,7 @@ namespace SelleVan.Editing
 		/// <param name="frameRate">Frame rate of the Movie Project</param>
 		/// <param name="name">name of the item</param>
 		/// <param name="effectType">BasicEffect type</param>
-		internal BasicEffectItem(Assets.Interface.AssetId assetID, Guid neeGuid, long startTime, long duration, double frameRate, string name, EffectType effectType)
+		internal BasicEffectItem(SelleVan.Assets.Interface.AssetId assetID, Guid neeGuid, long startTime, long duration, double frameRate, string name, EffectType effectType)
 			: base(assetID, neeGuid, startTime, duration, frameRate)
 		{
 			base.Name = name;
@@ -133,7 +133,7 @@ namespace SelleVan.Editing
 
 			if (_neEffectCOMInvisible != null)
 			{
-				Marshal.ReleaseComObject(_neEffectCOMInvisible);
+				if (Marshal.IsComObject(_neEffectCOMInvisible)) Marshal.ReleaseComObject(_neEffectCOMInvisible);
 				_neEffectCOMInvisible = null;
 			}
 		}

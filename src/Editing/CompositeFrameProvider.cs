@@ -1,6 +1,6 @@
 using SelleVan.Assets.Interface;
+using SelleVan.AssetsManager;
 using SelleVan.AssetsManager.Frame;
-using SelleVan.Dispatcher;
 
 using System;
 using System.Collections.ObjectModel;
@@ -8,8 +8,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-
-using NEE = NEE.Interop;
 
 
 namespace SelleVan.Editing

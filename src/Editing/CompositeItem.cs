@@ -3,7 +3,6 @@ using SelleVan.AssetsManager;
 using SelleVan.Common;
 using SelleVan.Editing.Internal;
 using SelleVan.Movie.Interface;
-using SelleVan.Resources;
 using SelleVan.Utilities.UndoRedo;
 using System;
 using System.Collections.Generic;

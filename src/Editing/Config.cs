@@ -16,6 +16,7 @@ namespace SelleVan.Editing
         public SavedPictureFormat SavePictureFormat = SavedPictureFormat.Png;
         public string          OpenFileDialogInitialDirectory = string.Empty;
         public int             NEEOOPRemainMemory             = 1000;
+        public bool            IsDarkMode;
     }
 
     public class EffectSection
@@ -99,6 +100,7 @@ namespace SelleVan.Editing
         public bool OverwritePip;
         public bool UnlinkAndDeleteWarning;
         public bool LinkedAudioDeleteWarningInAdvancedMode;
+        public bool UseTransitionsWhenSnappingClips;
     }
 
     public class MovieWizardSection
@@ -109,6 +111,10 @@ namespace SelleVan.Editing
         public double MusicBalance      = 40;
         public string ThemeUnexpandedCategory = string.Empty;
         public System.Guid ThemeGuid    = Guid.Empty;
+        public Guid   OneClickThemeGuid         = Guid.Empty;
+        public Guid   VerticalOneClickThemeGuid = Guid.Empty;
+        public Guid   OneClickDiscMenuGuid      = Guid.Empty;
+        public string CustomThemePath           = string.Empty;
     }
 
     public class BGRenderingSection
@@ -135,12 +141,18 @@ namespace SelleVan.Editing
         public string     BackgroundImageThumbnail = string.Empty;
     }
 
+    public class ProjectsSection
+    {
+        public bool IsEncodeSlideshowAsMovieEnable;
+    }
+
     public class DebugSection
     {
         public bool IsMovieWizardLogged;
         public bool IsEditingDebugLogged;
         public bool AllowDefaultPropertyUI;
         public bool IsEditingDebugEnable;
+        public bool IsObjectsNumberLogged;
     }
 
     public class Configuration
@@ -155,6 +167,7 @@ namespace SelleVan.Editing
         public PipEffectSection   PipEffect    = new PipEffectSection();
         public EffectSection Effect            = new EffectSection();
         public DebugSection Debug              = new DebugSection();
+        public ProjectsSection Projects        = new ProjectsSection();
 
         /// <summary>
         /// Never throws: any failure is traced and a configuration with default values is returned,
@@ -214,6 +227,7 @@ namespace SelleVan.Editing
             Preview = config.Preview;
             Timeline = config.Timeline;
             Effect = config.Effect;
+            Projects = config.Projects;
         }
 
         public void Save()
@@ -250,8 +264,8 @@ namespace SelleVan.Editing
         {
             try
             {
-                //Fix render mode if it is none.
-                if (Preview.RenderMode == RenderMode.None)
+                //Fix render mode if it is not set (Auto).
+                if (Preview.RenderMode == RenderMode.Auto)
                 {
                     //D3DImage is the preferred mode in none vista.
                     if (Environment.OSVersion.Version.Major < 6)
@@ -275,6 +289,6 @@ namespace SelleVan.Editing
         /// <summary>
         /// Fixed path under the application data folder, built once when the type is first used.
         /// </summary>
-        private static string configFilePath = AppData.AppDataFolder + @"\SelleVan.config";
+        private static string configFilePath = Path.Combine(AppData.AppDataFolder, "SelleVan.config");
     }
 }

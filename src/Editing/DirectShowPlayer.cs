@@ -20,9 +20,9 @@ namespace SelleVan.Editing
     using System.Runtime.InteropServices;
     using SelleVan.Editing.Interop;
     using SelleVan.Utilities;
-    using SelleVan.Interface;
     using SelleVan.Editing.Interface;
     using SelleVan.Preview.Interface;
+    using RenderMode = SelleVan.Editing.Interface.RenderMode;
 
     /// <summary>
     /// Derives from DispatcherObject, so each instance is bound to the dispatcher of the thread
@@ -159,7 +159,7 @@ namespace SelleVan.Editing
 
         ~DirectShowPlayer()
         {
-            this.Dispose();
+            this.Dispose(false);
         }
         #endregion
 
@@ -498,7 +498,7 @@ namespace SelleVan.Editing
                 var aspect = vmrBaseFilter as IVMRAspectRatioControl9;
                 if (aspect != null)
                 {
-                    aspect.SetAspectRatioMode(VMRAspectRatioMode.LetterBox);
+                    aspect.SetAspectRatioMode(VMR9AspectRatioMode.LetterBox);
                 }
 
                 var rect = new DsRect();
@@ -555,7 +555,7 @@ namespace SelleVan.Editing
                 var aspect = vmrBaseFilter as IVMRAspectRatioControl9;
                 if (aspect != null)
                 {
-                    aspect.SetAspectRatioMode(VMRAspectRatioMode.LetterBox);
+                    aspect.SetAspectRatioMode(VMR9AspectRatioMode.LetterBox);
                 }
 
                 var rect = new DsRect();
@@ -917,7 +917,7 @@ namespace SelleVan.Editing
 
             if (_graph != null)
             {
-                Marshal.ReleaseComObject(_graph);
+                if (Marshal.IsComObject(_graph)) Marshal.ReleaseComObject(_graph);
                 _graph = null;
 
                 // Notify so the Source can unhook its local event handlers

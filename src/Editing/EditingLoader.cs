@@ -16,10 +16,10 @@ using System.Windows.Threading;
 using Ellemex.License;
 using SelleVan.MovieOption;
 using SelleVan.MovieOption.Interface;
-using SelleVan.Movie.DirectorSuite.Setting;
 using SelleVan.Movie.Interface;
 using SelleVan.Common;
 using SelleVan.Editing.Interface;
+using SelleVan.AssetsManager;
 
 
 namespace SelleVan.Editing
@@ -188,11 +188,11 @@ namespace SelleVan.Editing
                     {
                         editTitle.ActiveMode = MovieMode.ExpressMode;
                     }
-                    else if (loadInfo.ViewMode == TitleViewMode.Showcase)
+                    else if (loadInfo.ViewMode == TitleViewMode.Storyboard)
                     {
                         editTitle.ActiveMode = MovieMode.ExpressMode;
                     }
-                    else if (loadInfo.ViewMode == TitleViewMode.Director)
+                    else if (loadInfo.ViewMode == TitleViewMode.Timeline)
                     {
                         editTitle.ActiveMode = MovieMode.AdvancedMode;
                         // Advanced mode is downgraded to express for a PC title when the
@@ -202,7 +202,7 @@ namespace SelleVan.Editing
                             editTitle.ActiveMode = MovieMode.ExpressMode;
                         }
                     }
-                    else if (EditingSolution.Configuration.Timeline.LastProjectMode == ProjectMode.advanced)
+                    else if (EditingSolution.Configuration.Timeline.LastProjectMode == ProjectMode.AdvancedMode)
                     {
                         editTitle.ActiveMode = MovieMode.AdvancedMode;
                         if (loadInfo.Type == TitleType.TitlePC && LicenseHelper.GetLimitationValue(LicenseLimitationId.DirectorMode, false, false) <= 0)
@@ -430,7 +430,7 @@ namespace SelleVan.Editing
                 {
                     // Keeps the change flag from before, so that it can be raised after the
                     // replacement when it was not already set.
-                    bool oldChange = movie.UndoHistory.IsChanged();
+                    bool oldChange = movie.UndoHistory.IsChanged(false);
 
                     // Removal and re-adding are recorded as one undo step, so a single undo
                     // restores the previous chapters.

@@ -7,6 +7,7 @@ using SelleVan.Editing.Assets;
 using SelleVan.Editing.Serialization;
 using SelleVan.Editing.Interface;
 using SelleVan.Movie.Interface;
+using SelleVan.MovieOption.Interface;
 using NEE;
 using SelleVan.Utilities;
 using System.Windows.Media;
@@ -54,7 +55,7 @@ namespace SelleVan.Editing
                 info.NVStream = ToNVStream(title, includeSubtitlesInProjectStream);
                 info.Options = GetOptions(item);
                 info.Chapters = GetChapters(item);
-                info.ViewMode = title.ActiveMode == MovieMode.AdvancedMode ? TitleViewMode.Advanced : TitleViewMode.Easy;
+                info.ViewMode = title.ActiveMode == MovieMode.AdvancedMode ? TitleViewMode.Timeline : TitleViewMode.Storyboard;
                 info.IsSlideShow = ((Timeline)item.Movie).IsSlideshow;
                 info.AssMenuId = ((Timeline)item.Movie).AssociatedAuthoringMenu;
                 info.ObjectsNum = GetObjectsNumberInTimeline(item);
@@ -147,11 +148,11 @@ namespace SelleVan.Editing
         private EditingProject SerializeTitle(EditTitle title, bool includeSubtitles = true)
         {
             var editProj = new EditingProject();
-            editProj.ActiveMode = title.ActiveMode == MovieMode.AdvancedMode ? EditingViewMode.Advanced : EditingViewMode.Easy;
+            editProj.ActiveMode = title.ActiveMode == MovieMode.AdvancedMode ? EditingViewMode.Timeline : EditingViewMode.Storyboard;
             if (title.ActiveMode == MovieMode.ExpressMode)
-                EditingSolution.Configuration.Timeline.LastProjectMode = ProjectMode.EasyMode;
+                EditingSolution.Configuration.Timeline.LastProjectMode = ProjectMode.ExpressMode;
             else
-                EditingSolution.Configuration.Timeline.LastProjectMode = ProjectMode.AdvMode;
+                EditingSolution.Configuration.Timeline.LastProjectMode = ProjectMode.AdvancedMode;
             if (title.EasyMovie.Movie != null)
             {
                 title.EasyMovie.Movie.SerializeTo(out editProj.ExpressTimeline, includeSubtitles);

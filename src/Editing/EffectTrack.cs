@@ -6,7 +6,6 @@ using SelleVan.Common;
 using SelleVan.Editing.Internal;
 using SelleVan.Movie.Interface;
 using SelleVan.NVResources;
-using Utils = SelleVan.Editing.Interface.Utils;
 
 namespace SelleVan.Editing
 {

@@ -11,10 +11,6 @@ using System;
 using System.Text;
 using SelleVan.Common;
 using SelleVan.Utilities.UndoRedo;
-using NFXCommon;
-using SCommonGUIEN.SMM;
-using SelleVan.Editing.Project;
-using NVResources.Resources;
 using SelleVan.Editing.Serialization;
 using System.Runtime.CompilerServices;
 

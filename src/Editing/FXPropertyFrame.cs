@@ -6,7 +6,6 @@ namespace SelleVan.Editing
 
     using SelleVan.Common;
     using SelleVan.Editing.Serialization;
-    using SelleVan.UserEditingSolution;
     using SelleVan.Utilities.UndoRedo;
     using NFX;
 

@@ -2,7 +2,6 @@ namespace SelleVan.Editing {
     using System;
     using System.Windows;
 
-    using NFX = EllemexInterop.Effects;
     using Utils = SelleVan.Utilities;
     using UndoRedo = SelleVan.Utilities.UndoRedo;
     

@@ -1,5 +1,4 @@
 namespace SelleVan.Editing {
-    using NFX = EllemexInterop.Effects;
     using Utils = SelleVan.Utilities;
     using UndoRedo = SelleVan.Utilities.UndoRedo;
 

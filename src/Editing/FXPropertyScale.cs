@@ -1,7 +1,6 @@
 namespace SelleVan.Editing {
     using System;
 
-    using NFX = EllemexInterop.Effects;
     using Utils = SelleVan.Utilities;
     using UndoRedo = SelleVan.Utilities.UndoRedo;
 

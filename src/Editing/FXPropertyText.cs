@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Windows.Media;
 using System.Runtime.CompilerServices;
 
-using SelleVan.Core;
 using SelleVan.Utilities.UndoRedo;
 using SelleVan.Common;
 
@@ -1052,6 +1051,72 @@ namespace SelleVan.Editing
             _fontInfo = param.fontInfo;
         }
 
+        /// <summary>
+        /// Writes the text and its style back to the engine property, the way LoadFromNee reads them.
+        /// </summary>
+        internal override void SyncToNee()
+        {
+            if (_neeIndex < 0 || _fxPropertySet == null)
+                throw new ArgumentException();
+
+            var pt = (IFXPropertyText)_fxProperty;
+
+            pt.Text = _value;
+            pt.Alignment = ConvertAlignmentToNee(_alignment);
+            pt.BodyTexture = _texture;
+            pt.OutlineTexture = _outlineTexture;
+
+            FXTextParameter param = pt.Parameter;
+            param.fillMode = ConvertFillModeToNee(_fillMode);
+            param.color = _color;
+            param.gradientColor = _gradientColor;
+            param.gradientAngle = _gradientAngle;
+            param.opacity = _opacity;
+            param.tileTex = _tileTex;
+            param.shadowFillMode = ConvertFillModeToNee(_shadowFillMode);
+            param.shadowColor = _shadowColor;
+            param.shadowGradientColor = _shadowGradientColor;
+            param.shadowGradientAngle = _shadowGradientAngle;
+            param.shadowAngle = _shadowAngle;
+            param.shadowDistance = _shadowDistance;
+            param.shadowOpacity = _shadowOpacity;
+            param.shadowSmooth = _shadowSmooth;
+            param.outlineFillMode = ConvertFillModeToNee(_outlineFillMode);
+            param.outlineColor = _outlineColor;
+            param.outlineGradientColor = _outlineGradientColor;
+            param.outlineGradientAngle = _outlineGradientAngle;
+            param.outlineThickness = _outlineThickness;
+            param.outlineOpacity = _outlineOpacity;
+            param.outlineTileTex = _outlineTileTex;
+            param.fontInfo = _fontInfo;
+            pt.Parameter = param;
+
+            pt.InterpolateMethodType = base.ConvertToNee(_interplateMethod);
+            _fxPropertySet.SetProperty(_neeIndex, (IFXProperty)pt);
+        }
+
+        /// <summary>
+        /// Sets the text and the opacity of the background behind it, which is the first long
+        /// property of the same property set (as for subtitles).
+        /// </summary>
+        internal void SetValueAndBackgroundOpacity(string value, int opacity)
+        {
+            Value = value;
+
+            if (PropertySet != null)
+            {
+                foreach (FXProperty property in PropertySet.Properties)
+                {
+                    FXPropertyLong backgroundOpacity = property as FXPropertyLong;
+                    if (backgroundOpacity != null)
+                    {
+                        backgroundOpacity.Value = opacity;
+                        break;
+                    }
+                }
+            }
+        }
+
         internal override void SyncValueFrom(FXProperty property)
         {
             var copyFrom = (FXPropertyText)property;
@@ -1190,11 +1255,11 @@ namespace SelleVan.Editing
 
         #region Serialize Members
 
-        internal override void Serialize(Vision.Editing.Serialization.FXProperty property)
+        internal override void Serialize(Serialization.FXProperty property)
         {
             base.Serialize(property);
 
-            var fx = property as Vision.Editing.Serialization.FXPropertyText;
+            var fx = property as Serialization.FXPropertyText;
             if (fx != null)
             {
                 fx.Value = _value;
@@ -1232,11 +1297,11 @@ namespace SelleVan.Editing
             }
         }
 
-        internal override void Deserialize(Vision.Editing.Serialization.FXProperty property)
+        internal override void Deserialize(Serialization.FXProperty property)
         {
             base.Deserialize(property);
 
-            var fx = property as Vision.Editing.Serialization.FXPropertyText;
+            var fx = property as Serialization.FXPropertyText;
             if (fx != null)
             {
                 Value = fx.Value;

@@ -17,6 +17,7 @@ namespace SelleVan.Editing
         Frame,
         Position,   //for 9.5
         Scale,      //for 9.5
-        Speed       //for 9.6s
+        Speed,      //for 9.6s
+        Unknown
     }
 }

@@ -6,7 +6,6 @@ namespace SelleVan.Editing
 	using System.IO;
 
 	using SelleVan.Common;
-	using SelleVan.UserEditingSolution;
 
 	public static class FrameValueProvider
 	{
@@ -107,15 +106,23 @@ namespace SelleVan.Editing
 			private List<string> _thumbnailList = new List<string>();
 			private List<string> _bitmapPortraitList = new List<string>();
 			private List<string> _thumbnailPortraitList = new List<string>();
+			private bool _isLoaded;
 
 			internal PropertyValueLoader(string xmlSubFolder, string xmlFileName)
 			{
-				_xmlSubFolder = xmlSubFolder;
-				_xmlFileName = xmlFileName;
+				_xmlSubFolder = xmlSubFolder.Replace('\\', Path.DirectorySeparatorChar);
+				_xmlFileName = xmlFileName.Replace('\\', Path.DirectorySeparatorChar);
 			}
 
 			private void LoadXmlConfigFile()
 			{
+				// read once: a file with one resolution only would otherwise be read, and appended, again on every call
+				if (_isLoaded)
+				{
+					return;
+				}
+				_isLoaded = true;
+
 				try
 				{
 					XmlTextReader reader = new XmlTextReader(AppData.EffectsConfigFolder + _xmlSubFolder + _xmlFileName);

@@ -4,10 +4,7 @@ using SelleVan.Assets.Interface;
 using SelleVan.AssetsManager;
 using SelleVan.Common;
 using SelleVan.Movie.Interface;
-using SelleVan.NVFoundation.Utilities;
-using SelleVan.Platform.DeviceAsset;
 using SelleVan.Utilities.UndoRedo;
-using Log = Ellemex.Diagnostics.Log;
 using SelleVan.Editing.Interface;
 
 namespace SelleVan.Editing

@@ -140,7 +140,7 @@ namespace SelleVan.Editing
                 VideoTrack videoTrack;
                 int videoTrackIndex = timeline.GetFirstNonEmptyVideoTrackIndex();
 
-                if (videoTrackIndex != 0)
+                if (videoTrackIndex > 0)
                 {
                     videoTrack = (VideoTrack)timeline.Tracks[videoTrackIndex];
                 }

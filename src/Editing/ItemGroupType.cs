@@ -8,6 +8,11 @@ namespace SelleVan.Editing
         None,
 
         /// <summary>
+        /// An ordinary item, in no group: the same as None.
+        /// </summary>
+        Normal = None,
+
+        /// <summary>
         /// Choiceand template group.
         /// </summary>
         PiP,

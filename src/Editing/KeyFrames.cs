@@ -13,9 +13,6 @@ using System.ComponentModel;
 using SelleVan.Common;
 using SelleVan.Utilities.UndoRedo;
 using System.Collections.ObjectModel;
-using SelleVan.Editing.Project;
-using SCommonGUIEN.SMM;
-using NVResources.Resources;
 using SelleVan.Editing.Serialization;
 
 namespace SelleVan.Editing

@@ -33,7 +33,7 @@ namespace SelleVan.Editing
 
         public string GetNewPathFromNVProject(String oldPath)
         {
-            string dir = AMCMethods.ExpressFunc.GetNVProjectPath();
+            string dir = Router.ExternalFunctionManager.GetNVProjectPath();
             if (string.IsNullOrEmpty(dir))
             {
                 return "";
@@ -71,7 +71,7 @@ namespace SelleVan.Editing
             if (_editingEngine == null)
             {
                 _editingEngine = new EditingEngineClass();
-                _editingEngine.GetEffectManager().LoadPlugins(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"NEE\plugins"));
+                _editingEngine.GetEffectManager().LoadPlugins(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NEE", "plugins"));
             }
         }
 

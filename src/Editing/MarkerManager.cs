@@ -286,7 +286,10 @@ namespace SelleVan.Editing
             if (items == null)
                 throw new ArgumentNullException("items");
 
-            _collection.AddRange(items);
+            for (int i = 0; i < indexes.Count; i++)
+            {
+                _collection.Insert(indexes[i], items[i]);
+            }
         }
 
         void IUndoableList<Marker>.Replace(int index, Marker item)

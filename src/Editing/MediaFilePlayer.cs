@@ -213,12 +213,12 @@ namespace SelleVan.Editing
                 }
                 else if (!hasAudioStream)
                 {
-                    majorType.majorType = MediaType.Video;
+                    majorType.majorType = Interop.MediaType.Video;
                     hr = srcFile.Load(filePath, majorType);
                 }
                 else if (!hasVideoStream)
                 {
-                    majorType.majorType = MediaType.Audio;
+                    majorType.majorType = Interop.MediaType.Audio;
                     hr = srcFile.Load(filePath, majorType);
                 }
 
@@ -228,7 +228,7 @@ namespace SelleVan.Editing
                 if (hasVideoStream)
                 {
                     //src video output
-                    srcVideoOutputPin = DsFindPin.ByMediaType(srcFilter, PinDirection.Output, MediaType.Video);
+                    srcVideoOutputPin = DsFindPin.ByMediaType(srcFilter, PinDirection.Output, Interop.MediaType.Video);
 
                     if (srcVideoOutputPin == null)
                     {
@@ -240,7 +240,7 @@ namespace SelleVan.Editing
                 if (hasAudioStream)
                 {
                     //src audio out
-                    srcAudioOutputPin = DsFindPin.ByMediaType(srcFilter, PinDirection.Output, MediaType.Audio);
+                    srcAudioOutputPin = DsFindPin.ByMediaType(srcFilter, PinDirection.Output, Interop.MediaType.Audio);
                     // Likewise a missing audio pin drops the audio branch, and its renderer is
                     // removed further down.
                     if (srcAudioOutputPin == null)
@@ -320,43 +320,43 @@ namespace SelleVan.Editing
                 {
                     // Releases only the local runtime-callable wrappers; the graph keeps its own
                     // references to the filters added to it, so they remain in use.
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(srcAudioOutputPin);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(srcAudioOutputPin)) System.Runtime.InteropServices.Marshal.ReleaseComObject(srcAudioOutputPin);
                     srcAudioOutputPin = null;
                 }
 
                 if (srcVideoOutputPin != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(srcVideoOutputPin);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(srcVideoOutputPin)) System.Runtime.InteropServices.Marshal.ReleaseComObject(srcVideoOutputPin);
                     srcVideoOutputPin = null;
                 }
 
                 if (colorConvertInputPin != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(colorConvertInputPin);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(colorConvertInputPin)) System.Runtime.InteropServices.Marshal.ReleaseComObject(colorConvertInputPin);
                     colorConvertInputPin = null;
                 }
 
                 if (colorConvertOutputPin != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(colorConvertOutputPin);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(colorConvertOutputPin)) System.Runtime.InteropServices.Marshal.ReleaseComObject(colorConvertOutputPin);
                     colorConvertOutputPin = null;
                 }
 
                 if (resizeInputPin != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(resizeInputPin);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(resizeInputPin)) System.Runtime.InteropServices.Marshal.ReleaseComObject(resizeInputPin);
                     resizeInputPin = null;
                 }
 
                 if (resizeOutputPin != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(resizeOutputPin);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(resizeOutputPin)) System.Runtime.InteropServices.Marshal.ReleaseComObject(resizeOutputPin);
                     resizeOutputPin = null;
                 }
 
                 if (vmr9InputPin != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(vmr9InputPin);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(vmr9InputPin)) System.Runtime.InteropServices.Marshal.ReleaseComObject(vmr9InputPin);
                     vmr9InputPin = null;
                 }
 
@@ -364,19 +364,19 @@ namespace SelleVan.Editing
                 // the graph still holds them.
                 if (srcFilter != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(srcFilter);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(srcFilter)) System.Runtime.InteropServices.Marshal.ReleaseComObject(srcFilter);
                     srcFilter = null;
                 }
 
                 if (colorConvertFilter != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(colorConvertFilter);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(colorConvertFilter)) System.Runtime.InteropServices.Marshal.ReleaseComObject(colorConvertFilter);
                     colorConvertFilter = null;
                 }
 
                 if (vmrAudioInputPin != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(vmrAudioInputPin);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(vmrAudioInputPin)) System.Runtime.InteropServices.Marshal.ReleaseComObject(vmrAudioInputPin);
                     vmrAudioInputPin = null;
                 }
             }
@@ -509,49 +509,49 @@ namespace SelleVan.Editing
                 //remove the references of Pins
                 if (srcVideoOutputPin != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(srcVideoOutputPin);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(srcVideoOutputPin)) System.Runtime.InteropServices.Marshal.ReleaseComObject(srcVideoOutputPin);
                     srcVideoOutputPin = null;
                 }
 
                 if (colorConvertInputPin != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(colorConvertInputPin);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(colorConvertInputPin)) System.Runtime.InteropServices.Marshal.ReleaseComObject(colorConvertInputPin);
                     colorConvertInputPin = null;
                 }
 
                 if (colorConvertOutputPin != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(colorConvertOutputPin);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(colorConvertOutputPin)) System.Runtime.InteropServices.Marshal.ReleaseComObject(colorConvertOutputPin);
                     colorConvertOutputPin = null;
                 }
 
                 if (resizeInputPin != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(resizeInputPin);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(resizeInputPin)) System.Runtime.InteropServices.Marshal.ReleaseComObject(resizeInputPin);
                     resizeInputPin = null;
                 }
 
                 if (resizeOutputPin != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(resizeOutputPin);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(resizeOutputPin)) System.Runtime.InteropServices.Marshal.ReleaseComObject(resizeOutputPin);
                     resizeOutputPin = null;
                 }
 
                 if (vmr9InputPin != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(vmr9InputPin);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(vmr9InputPin)) System.Runtime.InteropServices.Marshal.ReleaseComObject(vmr9InputPin);
                     vmr9InputPin = null;
                 }
 
                 if (srcFilter != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(srcFilter);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(srcFilter)) System.Runtime.InteropServices.Marshal.ReleaseComObject(srcFilter);
                     srcFilter = null;
                 }
 
                 if (colorConvertFilter != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(colorConvertFilter);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(colorConvertFilter)) System.Runtime.InteropServices.Marshal.ReleaseComObject(colorConvertFilter);
                     colorConvertFilter = null;
                 }
 
@@ -559,7 +559,7 @@ namespace SelleVan.Editing
                 // skipped in that case.
                 if (resizeFilter != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(resizeFilter);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(resizeFilter)) System.Runtime.InteropServices.Marshal.ReleaseComObject(resizeFilter);
                     resizeFilter = null;
                 }
             }

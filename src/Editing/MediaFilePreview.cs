@@ -13,10 +13,10 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using SelleVan.Assets.Interface;
-using SelleVan.Controls;
 using SelleVan.Preview.Interface;
 using SelleVan.Utilities;
 using SelleVan.Editing.Interface;
+using RenderMode = SelleVan.Editing.Interface.RenderMode;
 
 namespace SelleVan.Editing
 {

@@ -9,7 +9,7 @@ namespace SelleVan.Editing
 	public abstract class MediaItem : SourceItem
 	{
 		#region Constructors
-		protected MediaItem(Interface.AssetId assetID, long startTime, long duration, double frameRate)
+		protected MediaItem(AssetId assetID, long startTime, long duration, double frameRate)
 			: base(assetID, startTime, duration, frameRate)
 		{ }
 

@@ -56,6 +56,7 @@ namespace SelleVan.Editing
             
             if (isAdvModeAssetsLoaded && isEasyModeAssetsLoaded)
             {
+                EditingSolution.GetEvent<LibraryDeserializeEvent>().Unsubscribe(OnLibraryDeserialized);
                 LoadCompleted(LoadError.NoError, null);
                 return;
             }
@@ -189,6 +190,7 @@ namespace SelleVan.Editing
                 }
                 catch (Exception ex)
                 {
+                    EditingSolution.GetEvent<LibraryDeserializeEvent>().Unsubscribe(OnLibraryDeserialized);
                     LoadCompleted(LoadError.Unknown, null);
                     NVTrace.ExceptionOutput(ex);
                     if (EditingSolution.Configuration.Debug.IsEditingDebugEnable)

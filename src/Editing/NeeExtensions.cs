@@ -336,7 +336,7 @@ namespace SelleVan.Editing
                 {
                     if (neTLParserCOM != null)
                     {
-                        Marshal.ReleaseComObject(neTLParserCOM);
+                        if (Marshal.IsComObject(neTLParserCOM)) Marshal.ReleaseComObject(neTLParserCOM);
                     }
                 }
             }
@@ -356,7 +356,7 @@ namespace SelleVan.Editing
                 {
                     if (neTLParserCOM != null)
                     {
-                        Marshal.ReleaseComObject(neTLParserCOM);
+                        if (Marshal.IsComObject(neTLParserCOM)) Marshal.ReleaseComObject(neTLParserCOM);
                     }
                 }
             }
@@ -378,7 +378,7 @@ namespace SelleVan.Editing
                 {
                     if (neTLParserCOM != null)
                     {
-                        Marshal.ReleaseComObject(neTLParserCOM);
+                        if (Marshal.IsComObject(neTLParserCOM)) Marshal.ReleaseComObject(neTLParserCOM);
                     }
                 }
             }
@@ -400,7 +400,7 @@ namespace SelleVan.Editing
                 {
                     if (neTLParserCOM != null)
                     {
-                        Marshal.ReleaseComObject(neTLParserCOM);
+                        if (Marshal.IsComObject(neTLParserCOM)) Marshal.ReleaseComObject(neTLParserCOM);
                     }
                 }
             }
@@ -421,7 +421,7 @@ namespace SelleVan.Editing
                 {
                     if (neTemp != null)
                     {
-                        Marshal.ReleaseComObject(neTemp);
+                        if (Marshal.IsComObject(neTemp)) Marshal.ReleaseComObject(neTemp);
                     }
                 }
             }
@@ -1029,9 +1029,10 @@ namespace SelleVan.Editing
                     result = TLAudioChannels.Stereo_2_0;
                     break;
                 case 5:
+                case 6:
                     result = TLAudioChannels.Surround_5_1;
                     break;
-                case 6:
+                case 7:
                     result = TLAudioChannels.Surround_6_1;
                     break;
                 default:

@@ -459,7 +459,7 @@ namespace SelleVan.Editing
                         ExpressTrackOperation.AVSync(timeline.MusicTrack, currentTime, overallPipDuration, timeline.MainVideoTrack.Duration);
                     }
                     ExpressTrackOperation.AVSync(timeline.NarrationTrack, currentTime, overallPipDuration, timeline.MainVideoTrack.Duration);
-                    mode = TrackOperateMode.Overrite;
+                    mode = TrackOperateMode.Overwrite;
                 }
 
                 VideoTrack videoTrackToInsert = null;
@@ -569,14 +569,14 @@ namespace SelleVan.Editing
                 if (mode == TrackOperateMode.Ripple)
                 {
                     timeline.ShiftAllItems(currentTime, overallPipDuration);
-                    mode = TrackOperateMode.Overrite;
+                    mode = TrackOperateMode.Overwrite;
                 }
                 else if (mode == TrackOperateMode.Cut)
                 {
                     timeline.ShiftRemove(currentTime, overallPipDuration);
 
                     timeline.ShiftAllItems(currentTime, overallPipDuration);
-                    mode = TrackOperateMode.Overrite;
+                    mode = TrackOperateMode.Overwrite;
                 }
 
                 Guid groupID = Guid.NewGuid();
@@ -863,7 +863,7 @@ namespace SelleVan.Editing
             {
                 if (neeTimeLine != null)
                 {
-                    Marshal.ReleaseComObject(neeTimeLine);
+                    if (Marshal.IsComObject(neeTimeLine)) Marshal.ReleaseComObject(neeTimeLine);
                 }
             }
 
@@ -1250,7 +1250,7 @@ namespace SelleVan.Editing
                     {
                         if (item is TextItem && item.StartTime <= source.StartTime && (item.StartTime + item.Duration) >= (source.StartTime + source.Duration))
                         {
-                            videoTrackToInsert.Remove((VisualItem)item, TrackOperateMode.Overrite, true);
+                            videoTrackToInsert.Remove((VisualItem)item, TrackOperateMode.Overwrite, true);
                             return;
                         }
                     }
@@ -1270,7 +1270,7 @@ namespace SelleVan.Editing
                 }
                 if (videoTrackToInsert != null)
                 {
-                    videoTrackToInsert.Insert(source, TrackOperateMode.Overrite);
+                    videoTrackToInsert.Insert(source, TrackOperateMode.Overwrite);
                 }
             }
         }

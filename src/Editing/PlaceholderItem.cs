@@ -7,7 +7,6 @@ using SelleVan.Common;
 using SelleVan.Editing.Internal;
 using SelleVan.Movie.Interface;
 using SelleVan.NVResources;
-using Log = Ellemex.Diagnostics.Log;
 using SelleVan.Editing.Interface;
 using SelleVan.Utilities.UndoRedo;
 using SelleVan.AssetsManager;
@@ -190,7 +189,7 @@ namespace SelleVan.Editing
 			{
 				if (_proxyItem == null && _frameProvider == null)
 				{
-					if (this.AssetType == Assets.Interface.AssetType.Video)
+					if (this.AssetType == SelleVan.Assets.Interface.AssetType.Video)
 					{
 						_frameProvider = new VideoFrameProvider(this);
 					}

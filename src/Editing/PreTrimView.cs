@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using SelleVan.Assets.Interface;
 using SelleVan.Assets;
 using SelleVan.Preview.Interface;
-using SelleVan.Configure;
 using SelleVan.Utilities;
 
 namespace SelleVan.Editing

@@ -320,7 +320,7 @@ namespace SelleVan.Editing
             foreach (var property in this.Properties)
             {
                 var cloneProperty = (FXProperty)property.Clone();
-                cloneProperty.PropertySet = this;
+                cloneProperty.PropertySet = result;
                 cloneProperty.PropertyChanged += new PropertyChangedEventHandler(result.FXProperty_PropertyChanged);
 
                 //Add to the result.
@@ -396,7 +396,7 @@ namespace SelleVan.Editing
 
             NFX.IFXDynamicPropertySet curPropertySet = this.FxPropertySet;
             this.FxPropertySet = null;
-            Marshal.ReleaseComObject(curPropertySet);
+            if (Marshal.IsComObject(curPropertySet)) Marshal.ReleaseComObject(curPropertySet);
         }
 
         /// <summary>
@@ -1077,13 +1077,13 @@ namespace SelleVan.Editing
                 //Release the COM object.
                 if (_fxPropertySet != null)
                 {
-                    Marshal.ReleaseComObject(_fxPropertySet);
+                    if (Marshal.IsComObject(_fxPropertySet)) Marshal.ReleaseComObject(_fxPropertySet);
                     _fxPropertySet = null;
                 }
 
                 if (_fxPropertyManager != null)
                 {
-                    Marshal.ReleaseComObject(_fxPropertyManager);
+                    if (Marshal.IsComObject(_fxPropertyManager)) Marshal.ReleaseComObject(_fxPropertyManager);
                     _fxPropertyManager = null;
                 }
             }

@@ -2,20 +2,13 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.ComponentModel;
-using NEE = ELLEMEX.EllemexBase;
 using SelleVan.Assets;
 using SelleVan.Assets.Interface;
-using AssetData = SelleVan.Assets.AssetData;
 using SelleVan.AssetsManager;
 using SelleVan.Common;
-using SelleVan.Movie.Data;
 using SelleVan.Movie.Interface;
 using SelleVan.Utilities.UndoRedo;
-using SelleVan.Editing.ConnectorData;
-using SelleVan.Editing.AssetsInfos;
-using SelleVan.Contracts;
 using SelleVan.Editing.Internal;
-using CommonHelpers = SelleVan.Common.CommonHelpers;
 
 namespace SelleVan.Editing
 {

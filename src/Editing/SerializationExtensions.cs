@@ -67,7 +67,7 @@ namespace SelleVan.Editing
                 if (@this != null)
                 {
                     timeline.TimelineId = System.Guid.Parse(@this.Id.ToString());
-                    timeline.EditingViewMode = @this.MovieMode == MovieMode.ExpressMode ? EditingViewMode.ExpressMode : EditingViewMode.DesktopMode;
+                    timeline.EditingViewMode = @this.MovieMode == MovieMode.ExpressMode ? EditingViewMode.Storyboard : EditingViewMode.Timeline;
                     timeline.ZoomRatio = @this.ZoomRatio;
                     timeline.Height = @this.Height;
                     timeline.IsWorkspaceEnabled = @this.IsWorkspaceEnabled;
@@ -161,7 +161,7 @@ namespace SelleVan.Editing
                     @this.Id = MovieId.NewID(timeline.TimelineId);
                 }
 
-                @this.MovieMode = timeline.EditingViewMode == EditingViewMode.DesktopMode ? MovieMode.DesktopMode : MovieMode.ExpressMode;
+                @this.MovieMode = timeline.EditingViewMode == EditingViewMode.Timeline ? MovieMode.AdvancedMode : MovieMode.ExpressMode;
                 @this.ZoomRatio = timeline.ZoomRatio;
                 @this.Height = timeline.Height;
                 @this.IsWorkspaceEnabled = timeline.IsWorkspaceEnabled;

@@ -90,7 +90,7 @@ namespace SelleVan.Editing
 
 				if (grabedFrame.frameData != null)
 				{
-					Marshal.ReleaseComObject(grabedFrame.frameData);
+					if (Marshal.IsComObject(grabedFrame.frameData)) Marshal.ReleaseComObject(grabedFrame.frameData);
 					grabedFrame.frameData = null;
 				}
 
@@ -112,13 +112,13 @@ namespace SelleVan.Editing
 				{
 					ThreadPool.QueueUserWorkItem(obj =>
 						{
-							Marshal.ReleaseComObject(neGrabberCOM);
+							if (Marshal.IsComObject(neGrabberCOM)) Marshal.ReleaseComObject(neGrabberCOM);
 						});
 				}
 
 				if (allTLGroup != null)
 				{
-					Marshal.ReleaseComObject(allTLGroup);
+					if (Marshal.IsComObject(allTLGroup)) Marshal.ReleaseComObject(allTLGroup);
 				}
 			}
 

@@ -171,7 +171,7 @@ namespace SelleVan.Editing
                         this._label,
                         value);
                     this._label = value;
-                    NotifyPropertyChanged("Label2");
+                    NotifyPropertyChanged("Label");
                 }
             }
         }
@@ -1111,7 +1111,7 @@ namespace SelleVan.Editing
         {
             if (this.BasicEffects.Count == 0)
             {
-                AssetId effectAsset = LibraryHelper.GetEffectAssetId(EffectGuids.LinearTransformEffect);
+                AssetId effectAsset = LibraryHelper.GetEffectAssetId(EffectGuids.LinearTransformEffect, -1);
                 var allEffects = new List<EffectItem>()
                 {
                     new BasicEffectItem(

@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.IO;
-using SelleVan.Movie.Implement;
 using SelleVan.Assets;
 using SelleVan.AssetsManager;
 using SelleVan.NVResources;

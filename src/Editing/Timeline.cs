@@ -649,7 +649,7 @@ namespace SelleVan.Editing
                 // Relies on music being the second-to-last entry, which AddTrack preserves by
                 // inserting audio-only tracks at Count - 2. Returns null when that entry is hidden
                 // or is not an AudioTrack.
-                if (_tracks.Count > 0)
+                if (_tracks.Count > 1)
                 {
                     AudioTrack at = _tracks[_tracks.Count - 2] as AudioTrack;
                     if (at != null && at.IsVisible)
@@ -1709,10 +1709,10 @@ namespace SelleVan.Editing
             // records an undo unit and broadcasts the cleared marks.
             Duration = 0;
             CurrentTime = 0;
-            IsWorkspaceEnabled = false;
             ChapterManager.RemoveAll();
             MarkIn = 0;
             MarkOut = DEFAULT_MARKOUT;
+            IsWorkspaceEnabled = false;
             ZoomRatio = 0;
             // The old collection is emptied and then discarded, because CreateDefaultTracks builds
             // a new TrackCollection; that is why the read-only wrapper is dropped as well.
@@ -1754,7 +1754,7 @@ namespace SelleVan.Editing
                             if (comp.TextItems.Count > 0)
                             {
                                 TextItem ti = comp.TextItems[0] as TextItem;
-                                if (comp != null)
+                                if (ti != null)
                                 {
                                     // Each run adds a new subscription for the same pair of items.
                                     textItem.TextEffectProperty.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(ti.OnSyncTextEffectPropertyChanged);

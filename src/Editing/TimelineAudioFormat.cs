@@ -3,6 +3,7 @@
  * equality.
  */
 using SelleVan.Common;
+using SelleVan.AssetsManager;
 
 namespace SelleVan.Editing
 {

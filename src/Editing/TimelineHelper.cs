@@ -1,4 +1,3 @@
-using ACMEEngineLib;
 using NEE;
 using Ellemex.License;
 using SelleVan.AssetsManager;
@@ -7,7 +6,6 @@ using SelleVan.Common;
 using SelleVan.Editing.Extensions;
 using SelleVan.Editing.Serialization;
 using SelleVan.Movie.Interface;
-using NETLVTRACK;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,6 +14,30 @@ namespace SelleVan.Editing
 {
     public static class TimelineHelper
     {
+        /// <summary>
+        /// Frames at the given rate to 100-ns units (the previews' player positions), as RefTime.
+        /// </summary>
+        public static long FrameCountToDuration(long frameCount, double frameRate)
+        {
+            return RefTime.FrameCountToDuration(frameCount, frameRate);
+        }
+
+        /// <summary>
+        /// 100-ns units to the nearest frame at the given rate, the inverse of FrameCountToDuration.
+        /// </summary>
+        public static long DurationToFrameCount(long duration, double frameRate)
+        {
+            return RefTime.DurationToFrameCount(duration, frameRate);
+        }
+
+        /// <summary>
+        /// The assets settings (default durations of pictures, effects and transitions).
+        /// </summary>
+        private static AssetsSection AssetConfiguration
+        {
+            get { return EditingSolution.Configuration.Assets; }
+        }
+
         public static AudioItem CreateAudioItemFromVideoItem(VideoItem videoItem)
         {
             if (videoItem != null)
@@ -1179,7 +1201,7 @@ namespace SelleVan.Editing
 
         internal static void CheckEssentialLicense(Timeline timeline)
         {
-            if (timeline != null && SelleVan.Common.LicenseHelper.GetApplicationVariant() == EllemexApplicationVariant.Essential)
+            if (timeline != null && LicenseHelper.GetApplicationVariant() == EllemexApplicationVariant.Essential)
             {
                 bool isModified = false;
 

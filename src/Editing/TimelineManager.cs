@@ -5,10 +5,7 @@
  */
 using System.Windows.Media.Animation;
 using SelleVan.Editing.Interface;
-using SelleVan.Notification;
-using SelleVan.ProjectServices;
 using SelleVan.Utilities;
-using SelleVan.Configure;
 
 namespace SelleVan.Editing
 {
@@ -29,7 +26,19 @@ namespace SelleVan.Editing
         /// <summary>
         /// To use the existing gaps to extend itself
         /// </summary>
-        UseGap
+        UseGap,
+        /// <summary>
+        /// Extended at its end, then placed again on its track with OverwriteWithShifting
+        /// </summary>
+        AfterwardOneSide,
+        /// <summary>
+        /// Extended at its end only
+        /// </summary>
+        AfterwardOneSideWithShifting,
+        /// <summary>
+        /// Extended at its end after the following items, and those after its linked item, are shifted
+        /// </summary>
+        BothSides
     };
 
     /// <summary>

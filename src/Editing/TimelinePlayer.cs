@@ -10,6 +10,7 @@
 namespace SelleVan.Editing
 {
     using Ellemex.EditingEngine;
+    using NEE;
     using SelleVan.Editing.Interface;
     using SelleVan.Editing.Interop;
     using SelleVan.Utilities;
@@ -503,7 +504,7 @@ namespace SelleVan.Editing
 
                         // Releases this method's reference to the removed renderer once it has
                         // left the graph.
-                        Marshal.ReleaseComObject(filter);
+                        if (Marshal.IsComObject(filter)) Marshal.ReleaseComObject(filter);
                         filter = null;
 
                         try
@@ -622,30 +623,30 @@ namespace SelleVan.Editing
 
             if (this._sourceFilter != null)
             {
-                Marshal.ReleaseComObject(this._sourceFilter);
+                if (Marshal.IsComObject(this._sourceFilter)) Marshal.ReleaseComObject(this._sourceFilter);
                 this._sourceFilter = null;
             }
 
             if (this._neeVideoPin != null)
             {
-                Marshal.ReleaseComObject(this._neeVideoPin);
+                if (Marshal.IsComObject(this._neeVideoPin)) Marshal.ReleaseComObject(this._neeVideoPin);
                 this._neeVideoPin = null;
             }
 
             if (this._neeAudioPin != null)
             {
-                Marshal.ReleaseComObject(this._neeAudioPin);
+                if (Marshal.IsComObject(this._neeAudioPin)) Marshal.ReleaseComObject(this._neeAudioPin);
                 this._neeAudioPin = null;
             }
 
             if (this._videoRenderPin != null)
             {
-                Marshal.ReleaseComObject(this._videoRenderPin);
+                if (Marshal.IsComObject(this._videoRenderPin)) Marshal.ReleaseComObject(this._videoRenderPin);
                 this._videoRenderPin = null;
             }
             if (this._audioRenderPin != null)
             {
-                Marshal.ReleaseComObject(this._audioRenderPin);
+                if (Marshal.IsComObject(this._audioRenderPin)) Marshal.ReleaseComObject(this._audioRenderPin);
                 this._audioRenderPin = null;
             }
 

@@ -12,10 +12,11 @@
 using System;
 
 using Ellemex.EditingEngine;
+using NEE;
 using SelleVan.Preview.Interface;
 using SelleVan.Editing.Interface;
-using SelleVan.Editing.Mvvm;
 using SelleVan.Utilities;
+using RenderMode = SelleVan.Editing.Interface.RenderMode;
 
 using System.Windows;
 using System.Windows.Interop;

@@ -6,6 +6,7 @@ using System;
 using System.Drawing;
 
 using SelleVan.Common;
+using SelleVan.AssetsManager;
 
 namespace SelleVan.Editing
 {

@@ -10,7 +10,6 @@ using SelleVan.Assets;
 using SelleVan.Assets.Interface;
 using SelleVan.Common;
 using SelleVan.Editing.Internal;
-using SelleVan.Resources;
 using SelleVan.Utilities.UndoRedo;
 
 namespace SelleVan.Editing
@@ -359,7 +358,7 @@ namespace SelleVan.Editing
         #region public methods
         public void NotifyLockEnabled()
         {
-            NotifyPropertyChanged("IsItemsLockEnabled");
+            NotifyPropertyChanged("IsItemsLocked");
         }
 
         public List<VisualItem> ReadjustToBeatMarkers(AudioItem beatAudioItem)
@@ -635,7 +634,7 @@ namespace SelleVan.Editing
                 throw new ArgumentNullException("items", "The items are null or empty");
             }
 
-            if (!items.All(item => (item.AssetType & this.SupportedItemAssetTypes) != Assets.Interface.AssetType.Empty))
+            if (!items.All(item => (item.AssetType & this.SupportedItemAssetTypes) != SelleVan.Assets.Interface.AssetType.Empty))
             {
                 throw new NotSupportedException("Not all the items are supported by this track.");
             }
@@ -697,7 +696,7 @@ namespace SelleVan.Editing
                 throw new ArgumentNullException("items", "The items are null or empty!");
             }
 
-            if (!items.All(item => (item.AssetType & this.SupportedItemAssetTypes) != Assets.Interface.AssetType.Empty))
+            if (!items.All(item => (item.AssetType & this.SupportedItemAssetTypes) != SelleVan.Assets.Interface.AssetType.Empty))
             {
                 throw new NotSupportedException("Not all the items are supported by this track.");
             }
@@ -1568,7 +1567,7 @@ namespace SelleVan.Editing
         {
             if (DurationChanged != null)
             {
-                DurationChangedEventArgs e = new DurationChangedEventArgs(action);
+                DurationChangedEventArgs e = new DurationChangedEventArgs(action, 0, this.Duration);
                 DurationChanged(this, e);
             }
         }
@@ -1829,15 +1828,7 @@ namespace SelleVan.Editing
 
         void IUndoableList<VisualItem>.Clear()
         {
-            foreach (var item in _items)
-            {
-                item.DurationChanged -= OnItemDurationChanged;
-                item.UpdateAssetReference(false);
-                if (item is IVideoTrackItem)
-                {
-                    --this.OwnerTimeline.InsertedSourceCount;
-                }
-            }
+            // ItemCollection.ClearItems detaches the items (events, asset references, counts).
             _items.Clear();
             NotifyDurationChanged(DurationChangedAction.Replace);
         }

@@ -1,5 +1,4 @@
 using NeeLib = NEE;
-using NEE.VideoRendering.VideoTrackFileSource;
 
 namespace SelleVan.Editing
 {

@@ -14,11 +14,10 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using Ellemex.EditingEngine;
-using SelleVan.Aes;
+using NEE;
 using SelleVan.Assets.Interface;
 using SelleVan.AssetsManager;
 using SelleVan.Preview.Interface;
-using Nfx.SmmBasics;
 using SelleVan.Utilities;
 using System.Windows.Threading;
 using System.ComponentModel;
@@ -95,7 +94,8 @@ namespace SelleVan.Editing
         /// </summary>
         private long _currentPosition = -1;
         /// <summary>
-        /// Step size used by PlayByFrameStep; ClearPendingReloads sets it to -1.
+        /// Step size used by PlayByFrameStep: the frame length of the video group the last Open
+        /// built (the rebuild's own MediaClosed must not clear it).
         /// </summary>
         private long _frameDuration = -1;
 
@@ -334,15 +334,14 @@ namespace SelleVan.Editing
         }
 
         /// <summary>
-        /// Drops any queued reload and forgets both position and frame step. Called on failure, on
-        /// close and by Reset, so the next load does not replay an old request.
+        /// Drops any queued reload and forgets the position. Called on failure, on close and by
+        /// Reset, so the next load does not replay an old request.
         /// </summary>
         protected void ClearPendingReloads()
         {
             _isloading = false;
             _needLoad = false;
             _currentPosition = -1;
-            _frameDuration = -1;
         }
 
         /// <summary>
@@ -679,6 +678,7 @@ namespace SelleVan.Editing
             fmt.Height = videoFormat.Height;
             // Frame length in 100-nanosecond units: 25 fps gives 10000000 / 25 = 400000.
             fmt.FrameDuration = (long)(10000000 / videoFormat.RealFrameRate);
+            _frameDuration = fmt.FrameDuration;
 
             outputFormat.Type = TLGroupType.GROUP_TYPE_VIDEO_ONLY;
             outputFormat.VideoFormat = fmt;
@@ -785,12 +785,12 @@ namespace SelleVan.Editing
         {
             if (assetID == null)
                 return false;
-            string fileName = assetID.MediaAsset.FullName;
             REFERENCE_TIME_SPAN timeRange = new REFERENCE_TIME_SPAN();
 
             IMediaAsset src = assetID.MediaAsset;
             if (src == null)
                 return false;
+            string fileName = src.FullName;
 
             timeRange.StartTime = src.MarkIn;
             timeRange.StopTime = src.MarkOut;

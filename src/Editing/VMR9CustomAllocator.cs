@@ -132,28 +132,28 @@ namespace SelleVan.Editing
                 TerminateDevice(IntPtr.Zero);
                 if (_device != null)
                 {
-                    Marshal.ReleaseComObject(_device);
+                    if (Marshal.IsComObject(_device)) Marshal.ReleaseComObject(_device);
                 }
 
                 _device = null;
 
                 if (_d3d != null)
                 {
-                    Marshal.ReleaseComObject(_d3d);
+                    if (Marshal.IsComObject(_d3d)) Marshal.ReleaseComObject(_d3d);
                 }
 
                 _d3d = null;
 
                 if (_d3dEx != null)
                 {
-                    Marshal.ReleaseComObject(_d3dEx);
+                    if (Marshal.IsComObject(_d3dEx)) Marshal.ReleaseComObject(_d3dEx);
                 }
 
                 _d3dEx = null;
 
                 if (_allocatorNotify != null)
                 {
-                    Marshal.ReleaseComObject(_allocatorNotify);
+                    if (Marshal.IsComObject(_allocatorNotify)) Marshal.ReleaseComObject(_allocatorNotify);
                 }
             }
 
@@ -191,6 +191,9 @@ namespace SelleVan.Editing
             // while the frame is copied.
             lock (this)
             {
+                // A lost device is recreated before the frame is copied.
+                TestRestoreLostDevice();
+
                 IntPtr pSurface = lpPresInfo.lpSurf;
                 long pts = lpPresInfo.rtStart;
 
@@ -206,7 +209,7 @@ namespace SelleVan.Editing
                 }
 
                 // get the DX backbuffers
-                if (pSurface != IntPtr.Zero || surf.Surface != IntPtr.Zero)
+                if (pSurface != IntPtr.Zero && surf.Surface != IntPtr.Zero)
                 {
                     // StretchRect() requires a source rectangle, so specify the whole surface
                     _device.StretchRect(pSurface, IntPtr.Zero, surf.Surface, IntPtr.Zero,
@@ -415,7 +418,7 @@ namespace SelleVan.Editing
 
         ~VMR9CustomAllocator()
         {
-           Dispose();
+           Dispose(false);
         }
 
         #region Private Methods
@@ -436,7 +439,7 @@ namespace SelleVan.Editing
 
             if (_device != null)
             {
-                Marshal.FinalReleaseComObject(_device);
+                if (Marshal.IsComObject(_device)) Marshal.FinalReleaseComObject(_device);
             }
 
             // Release the old device

@@ -1,11 +1,6 @@
 namespace SelleVan.Editing
 {
     using System.Collections.ObjectModel;
-    using SelleVan.MediaProject;
-    using SelleVan.MediaProject.COM;
-    using SelleVan.MediaProject.EditDomain;
-    using SelleVan.Scenes.End;
-    using SelleVan.UndoSupport;
     using System;
     using System.Drawing;
     using System.IO;
@@ -14,9 +9,9 @@ namespace SelleVan.Editing
     using SelleVan.Assets.Interface;
     using SelleVan.AssetsManager;
     using SelleVan.AssetsManager.Frame;
+    using NEE;
     using SelleVan.Common;
     using SelleVan.Movie.Interface;
-    using IWUI.Undo;
 
     /// <summary>
     /// Video frame retriever.
@@ -132,7 +127,7 @@ namespace SelleVan.Editing
                 //No undo, direct serial operation.
                 long position = Math.Max(RefTime.FrameCountToDuration(this.SourceItem.LeftOffset1X, this.SourceItem.FrameRate), 0);
 
-                if (this.SourceItem.GroupType == ItemGroupType.MovieWizard && this.SourceItem is VideoItem && title.ActiveMode == Vision.Movie.Interface.MovieMode.ExpressMode)
+                if (this.SourceItem.GroupType == ItemGroupType.MovieWizard && this.SourceItem is VideoItem && title.ActiveMode == MovieMode.ExpressMode)
                 {
                     position = (this.SourceItem as VideoItem).ThumbnailPos;
                 }
@@ -315,16 +310,10 @@ namespace SelleVan.Editing
             {
                 Size size = GetActualThumbSize(asset, new Size(width, height));
 
-                VideoFile fileInfo = null;
-                if (fileInfo == null)
-                {
-                    return;
-                }
-
-                var resolution = FormatSettings.ConvertAspectRatioToSize(fileInfo.VideoFormat.AspectRatio);
+                var resolution = FormatSettings.ConvertAspectRatioToSize(asset.AspectRatio.ToAspectRatio());
                 if (resolution.IsEmpty)
                 {
-                    resolution = new Size(fileInfo.VideoFormat.Width, fileInfo.VideoFormat.Height);
+                    resolution = new Size(asset.Resolution.Width, asset.Resolution.Height);
                 }
 
 
@@ -395,8 +384,12 @@ namespace SelleVan.Editing
 
                     if (_frameSpan > 0 && frame.Position % _frameSpan == 0)
                     {
-                        var index =(int)(frame.Position / _frameSpan);
-                        SerialFrames[index] = frame.FrameSource;
+                        // slots count from the clip's left offset
+                        var index =(int)((frame.Position - RefTime.FrameCountToDuration(this.SourceItem.LeftOffset, this.SourceItem.FrameRate)) / _frameSpan);
+                        if (index >= 0 && index < SerialFrames.Count)
+                        {
+                            SerialFrames[index] = frame.FrameSource;
+                        }
                     }
         }
 

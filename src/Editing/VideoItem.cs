@@ -107,7 +107,7 @@ namespace SelleVan.Editing
             }
         }
 
-        internal override Assets.Interface.AssetType SupportedEffectType
+        internal override SelleVan.Assets.Interface.AssetType SupportedEffectType
         {
             get { return AssetType.VideoEffect; }
         }
@@ -370,7 +370,7 @@ namespace SelleVan.Editing
             {
                 RemoveCustomEffect(mt);
             }
-            AssetId id = LibraryHelper.GetEffectAssetId(EffectGuids.VideoMotionTracker);
+            AssetId id = LibraryHelper.GetEffectAssetId(EffectGuids.VideoMotionTracker, -1);
             if (id != null)
             {
                 double zoomRatio = EditingSolution.Manager.CurrentItem.Setting.FrameRate.DoubleValue;

@@ -1,10 +1,8 @@
 using SelleVan.Assets.Interface;
 using SelleVan.Common;
 using SelleVan.Utilities.UndoRedo;
-using SelleVan.Utilities.Wrapper;
 using System;
 using System.Globalization;
-using SelleVan.Common.Exceptions;
 
 namespace SelleVan.Editing
 {
@@ -105,7 +103,7 @@ namespace SelleVan.Editing
         internal VideoTrack(string name, DataNode parent) : this(name)
         {
             this.Parent = parent;
-            _audioTrack = new AudioTrack(name, this);
+            _audioTrack.Parent = this;
         }
 
     }

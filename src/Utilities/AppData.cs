@@ -22,7 +22,7 @@ namespace SelleVan.Utilities
         /// Relative path placed under both the roaming and the local profile roots, so roaming data
         /// and local cache sit in parallel trees with the same three-level name.
         /// </summary>
-        private const string AppFolder = @"Ellemex\Ellemex 12\Ellemex Vision";
+        private static readonly string AppFolder = Path.Combine("Ellemex", "Ellemex 12", "Ellemex Vision");
         private const string CacheFolder = "Cache";
         private const string RenderedFolder = "Rendered Files";
         private const string DebugFolder = "Debug";
@@ -30,6 +30,7 @@ namespace SelleVan.Utilities
         private const string WaveformCache = "WaveformCache";
         private const string EffectsFolder = "Effect";
         private const string EllemexDebugFolder = "Ellemex_Debug";
+        private const string CustomEffectFolder = "CustomEffect";
 
         public const string CacheFileExtension = ".cache";
         /// <summary>
@@ -40,19 +41,18 @@ namespace SelleVan.Utilities
         private const string DatabaseName = "localstorage.db";
         private static string sysAppDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
         /// <summary>
-        /// If TEMP is unset this is null, and the Path.Combine in the static constructor throws
-        /// ArgumentNullException. That exception is an ArgumentException, so the catch there ends
-        /// construction with the remaining paths still empty.
+        /// Where TEMP is unset, as on Linux, the system's temp path stands in for it.
         /// </summary>
-        private static string sysTempFolder = Environment.GetEnvironmentVariable("TEMP");
+        private static string sysTempFolder = Environment.GetEnvironmentVariable("TEMP") ?? Path.GetTempPath();
         private static string sysLocalDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
         /// <summary>
-        /// Cuts the main module's path at its last backslash to get the executable's folder, so
-        /// C:\Apps\Vision\Vision.exe gives C:\Apps\Vision. Static field initializers run before the
-        /// static constructor, so this value is ready when the effects path is built.
+        /// The folder the application was started from, so C:\Apps\Vision\Vision.exe gives
+        /// C:\Apps\Vision (under Mono the main module is the runtime, not the program). Static field
+        /// initializers run before the static constructor, so this value is ready when the effects
+        /// path is built.
         /// </summary>
-        private static string ApplicationModulePath = Process.GetCurrentProcess().MainModule.FileName.Remove(Process.GetCurrentProcess().MainModule.FileName.LastIndexOf('\\'));
+        private static string ApplicationModulePath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
 
         /// <summary>
         /// Every path field starts as an empty string, so if the constructor stops at an exception
@@ -69,6 +69,7 @@ namespace SelleVan.Utilities
         private static string _waveformCacheFolder = string.Empty;
         private static string _effectsConfigFolder = string.Empty;
         private static string _databaseFilePath = string.Empty;
+        private static string _appCustomEffectFolder = string.Empty;
 
         /// <summary>
         /// All paths are built before any folder is created, and the cache subfolder and database
@@ -94,6 +95,7 @@ namespace SelleVan.Utilities
                 _waveformCacheFolder = Path.Combine(_appDataCacheFolder, WaveformCache);
                 _effectsConfigFolder = Path.Combine(ApplicationModulePath, EffectsFolder);
                 _databaseFilePath = Path.Combine(_appDataCacheFolder, DatabaseName);
+                _appCustomEffectFolder = Path.Combine(_appDataFolder, CustomEffectFolder);
 
                 // Directory.CreateDirectory also creates any missing parent folders, so each call
                 // works even on a profile where none of the Ellemex folders exist yet.
@@ -188,6 +190,15 @@ namespace SelleVan.Utilities
         public static string EffectsConfigFolder
         {
             get { return _effectsConfigFolder; }
+        }
+
+        /// <summary>
+        /// The user's own effect settings, under the roaming folder; the custom effect helper
+        /// creates the subfolders when it saves.
+        /// </summary>
+        public static string AppCustomEffectFolder
+        {
+            get { return _appCustomEffectFolder; }
         }
 
         /// <summary>

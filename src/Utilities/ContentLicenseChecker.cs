@@ -12,6 +12,7 @@ using System.Runtime.InteropServices;
 using System.ComponentModel;
 
 using ACMELib;
+using Ellemex.License;
 
 using SelleVan.Common;
 
@@ -110,12 +111,12 @@ namespace SelleVan.Utilities
             {
             if (_acmeContentStatus != null)
                 {
-                Marshal.ReleaseComObject(_acmeContentStatus);
+                if (Marshal.IsComObject(_acmeContentStatus)) Marshal.ReleaseComObject(_acmeContentStatus);
                 _acmeContentStatus = null;
                 }
             if (_acmeMaster != null)
                 {
-                Marshal.ReleaseComObject(_acmeMaster);
+                if (Marshal.IsComObject(_acmeMaster)) Marshal.ReleaseComObject(_acmeMaster);
                 _acmeMaster = null;
                 }
             }

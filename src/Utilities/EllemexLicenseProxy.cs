@@ -8,7 +8,6 @@ using SelleVan.Editing.Interface;
 using System.Windows;
 using SelleVan.Utilities.ExternalFunction;
 using Ellemex.License;
-using Ellemex.Foundation.Mvvm;
 
 namespace SelleVan.Utilities
 {
@@ -27,6 +26,19 @@ namespace SelleVan.Utilities
         return webLink.GetURL();
       else
         return null;
+    }
+
+    /// <summary>
+    /// Asks the licence manager to open the shop page of the link; false when no licence manager
+    /// is reachable.
+    /// </summary>
+    public static bool OpenWebLink(WebLinkId id)
+    {
+      ILicenseManager licenseManager = null;
+      if (Router.ExternalFunctionManager != null)
+        if ((licenseManager = Router.ExternalFunctionManager.GetLicenseManager()) != null)
+          return licenseManager.OpenWebLink((int)id);
+      return false;
     }
 
     public static CultureInfo Language

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows;
 
 using Ellemex.License;
@@ -47,11 +48,10 @@ namespace SelleVan.Utilities
                     InstallationPath;
 
                 // Drops the last path segment of the BasicPiPMgr installation path and appends
-                // PiPWizard, so the wizard folder is a sibling of that segment. If the path has no
-                // backslash, LastIndexOf returns -1 and Remove throws.
-                _basicPiPPackageInstallationPath = _basicPiPPackageInstallationPath.Remove(_basicPiPPackageInstallationPath.LastIndexOf('\\'));
+                // PiPWizard, so the wizard folder is a sibling of that segment.
+                _basicPiPPackageInstallationPath = Path.GetDirectoryName(_basicPiPPackageInstallationPath);
 
-                _basicPiPPackageInstallationPath += "\\PiPWizard\\";
+                _basicPiPPackageInstallationPath = Path.Combine(_basicPiPPackageInstallationPath, "PiPWizard") + Path.DirectorySeparatorChar;
             }
             catch (SEGenericException e)
             {

@@ -1,12 +1,23 @@
 /*
- * Declares exceptions for an invalid timeline and an invalid node; each constructor passes its
- * arguments unchanged to NVException, so callers can catch either type alone or both through that
- * base.
+ * Declares NVException, the base of the editor's own exceptions, and the exceptions for an invalid
+ * timeline and an invalid node; each constructor passes its arguments unchanged to NVException, so
+ * callers can catch either type alone or both through that base.
  */
 using System;
 
 namespace SelleVan.Utilities
 {
+	[Serializable()]
+	public class NVException : Exception
+	{
+		public NVException() : base() { }
+		public NVException(string message) : base(message) { }
+		public NVException(string message, System.Exception inner) : base(message, inner) { }
+		protected NVException(System.Runtime.Serialization.SerializationInfo info,
+							  System.Runtime.Serialization.StreamingContext context)
+			: base(info, context) { }
+	}
+
 	[Serializable()]
 	public class NVInvalidTimelineException : NVException
 	{

@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading;
 
 using SelleVan.Editing;
-using SelleVan.Editing.EditingSolution.Configuration;
 using SelleVan.Utilities.ExternalFunction;
 
 namespace SelleVan.Utilities
@@ -31,7 +30,7 @@ namespace SelleVan.Utilities
         {
             _isEnabled = true;
 
-            string logFilePath = AppData.AppDataFolder + "\\EllemexVideoLog.txt";
+            string logFilePath = Path.Combine(AppData.AppDataFolder, "EllemexVideoLog.txt");
 
             try
             {

@@ -1,7 +1,10 @@
 /*
  * Defines the fixed ratios between seconds, milliseconds, nanoseconds and media units. It converts
- * whole milliseconds to and from media units by multiplying or dividing by 10,000.
+ * whole milliseconds to and from media units by multiplying or dividing by 10,000, and frame counts
+ * to and from media units through the frame rate's exact fraction (30000/1001 for 29.97).
  */
+using System;
+
 namespace SelleVan.Utilities
 {
 	/// <summary>
@@ -37,6 +40,11 @@ namespace SelleVan.Utilities
 		/// </summary>
 		public const long MSUnits = 10000L;
 
+		/// <summary>
+		/// One second in units.
+		/// </summary>
+		public const long ONESECOND = Units;
+
 		///<summary>
 		/// Convert from milliseconds to units
 		///</summary>
@@ -55,6 +63,25 @@ namespace SelleVan.Utilities
 			// Integer division drops the remainder toward zero: 12,345 units give 1 ms and -5,000
 			// units give 0, so any time under a millisecond is lost.
 			return units / MSUnits;
+		}
+
+		///<summary>
+		/// Convert a count of frames at the given frame rate to units.
+		///</summary>
+		public static long FrameCountToDuration(long frameCount, double frameRate)
+		{
+			return SelleVan.Editing.MTProjectManager.FrameCountToDuration(frameCount, frameRate);
+		}
+
+		///<summary>
+		/// Convert units to the nearest count of frames at the given frame rate, the inverse of
+		/// FrameCountToDuration, so a frame count survives the round trip.
+		///</summary>
+		public static long DurationToFrameCount(this long duration, double frameRate)
+		{
+			uint frameRateNumerator = 0, frameRateDenominator = 0;
+			SelleVan.Editing.MTProjectManager.GetFrameRateNumeratorAndDenominator(frameRate, ref frameRateNumerator, ref frameRateDenominator);
+			return (long)Math.Round((double)duration * frameRateNumerator / ((double)frameRateDenominator * Units));
 		}
 	}
 }

@@ -248,7 +248,7 @@ namespace SelleVan.Utilities
                 cmd.Parameters.AddRange(parameters.ToArray());
                 try
                 {
-                    var reader = cmd.ExecuteReader();
+                    using (var reader = cmd.ExecuteReader())
 
                     // True when at least one row matches all of the given pairs; the item may
                     // match only some of the columns.

@@ -1,7 +1,7 @@
 /*
  * Holds an aspect ratio as a width-to-height double. It is built only through factories: from a
- * double, from a string, from the 4:3 or 16:9 constants, or from the AssetsManager.AspectRatio
- * enum. Is4x3, Is16x9, Is221x100 and == all use DoubleUtilities.AreClose instead of exact
+ * double, from a string, from the 4:3, 16:9 or 9:16 constants, or from the AssetsManager.AspectRatio
+ * enum. Is4x3, Is16x9, Is221x100, Is2x1, Is9x16 and == all use DoubleUtilities.AreClose instead of exact
  * equality. ToAspectRatio maps the value back to the enum through those same checks and returns
  * Custom for anything else.
  */
@@ -58,6 +58,18 @@ namespace SelleVan.Utilities
         public bool Is221x100
         {
             get { return DoubleUtilities.AreClose(value, 221.0 / 100.0); }
+        }
+
+        /// <summary>Is this a 2:1 aspect ratio video?</summary>
+        public bool Is2x1
+        {
+            get { return DoubleUtilities.AreClose(value, 2.0); }
+        }
+
+        /// <summary>Is this a 9:16 (portrait) aspect ratio video?</summary>
+        public bool Is9x16
+        {
+            get { return DoubleUtilities.AreClose(value, 9.0/16.0); }
         }
 
         /// <summary>Is this either a standard definition aspect ratio (4:3)? Or a high definition aspect ratio (16:9)?</summary>
@@ -128,6 +140,14 @@ namespace SelleVan.Utilities
         {
 			VMDAspectRatio retVal = new VMDAspectRatio();
 			retVal.value = 16.0/9.0;
+			return retVal;
+        }
+
+        /// <summary>Factory method: Create a new VMDAspectRatio representing a 9:16 aspect ratio</summary>
+        public static VMDAspectRatio From9x16()
+        {
+			VMDAspectRatio retVal = new VMDAspectRatio();
+			retVal.value = 9.0/16.0;
 			return retVal;
         }
 

@@ -24,6 +24,9 @@ namespace SelleVan.Utilities
         /// <summary>Frame rate value stored as a double value</summary>
         private double value;
 
+        /// <summary>Units in one second, for converting between a frame rate and a frame duration</summary>
+        public const double TenMillion = 10000000.0;
+
 
         /************************************************************************/
         // Properties

@@ -66,6 +66,12 @@ namespace SelleVan.Utilities
             }
         }
 
+        /// <summary>Is this frame taller than it is wide?</summary>
+        public bool IsPortraitVideo
+        {
+            get { return height > width; }
+        }
+
         /************************************************************************/
         // Constructions & Destruction
         /************************************************************************/

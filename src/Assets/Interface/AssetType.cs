@@ -6,6 +6,7 @@ namespace SelleVan.Assets.Interface
     public enum AssetType
     {
         None    = 0x00,
+        Empty   = None,
         Video   = 0x01,
         Image   = 0x02,
         Audio   = 0x04,

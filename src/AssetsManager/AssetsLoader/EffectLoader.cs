@@ -1,4 +1,3 @@
-using Acme;
 using Ellemex.License;
 using SelleVan.Assets.Interface;
 using SelleVan.AssetsManager.Frame;
@@ -188,7 +187,7 @@ namespace SelleVan.AssetsManager.AssetsLoader
                         LicenseLimitationId limitationId = LicenseLimitationId.LL_Zero;
                         bool limitationVisible = true;
                         bool canUse = CheckCanuse(effect.ID, effect.MediaType, ref limitationId, ref limitationVisible);
-                        effect.CanUse = canUse;
+                        effect.CanUse = effect.CanUse && canUse;
                         if (!canUse)
                         {
                             if(limitationId == LicenseLimitationId.LL_Zero )
@@ -388,7 +387,7 @@ namespace SelleVan.AssetsManager.AssetsLoader
             finally
             {
                 if (effectMgr != null)
-                    Marshal.ReleaseComObject(effectMgr);
+                    if (Marshal.IsComObject(effectMgr)) Marshal.ReleaseComObject(effectMgr);
             }
 
 
@@ -581,7 +580,7 @@ namespace SelleVan.AssetsManager.AssetsLoader
                 //Now, get the thumb from COM, change it, convert it , save to local,return it.
                 IStream dataStream = effectMgr.GetEffectThumbDIB(ref id, size);
                 BitmapSource bitmapSource = AssetHelper.StreamToFrame(dataStream);
-                Marshal.ReleaseComObject(dataStream);
+                if (Marshal.IsComObject(dataStream)) Marshal.ReleaseComObject(dataStream);
                 BitmapSource ret = bitmapSource;
                 if (!canUse)
                 {
@@ -828,7 +827,7 @@ namespace SelleVan.AssetsManager.AssetsLoader
                 if (!reader.ReadToDescendant("Effect"))
                     return;
 
-                var folder = configureFile.Remove(configureFile.LastIndexOf('\\'));
+                var folder = Path.GetDirectoryName(configureFile);
 
                 do
                 {

@@ -5,9 +5,7 @@ using System.Windows.Threading;
 using SelleVan.Common;
 using SelleVan.AssetsManager.Serialization;
 using System.Linq;
-using SelleVan.Serialization.Assets;
 using SelleVan.Assets.Interface;
-using SelleVan.Assets.Implement;
 
 namespace SelleVan.AssetsManager.AssetsLoader
 {

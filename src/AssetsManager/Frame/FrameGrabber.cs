@@ -194,7 +194,7 @@ namespace SelleVan.AssetsManager.Frame
                 {
                     // The frame data is a COM object, so it is released explicitly as soon as it
                     // has been converted.
-                    Marshal.ReleaseComObject(neFrame.frameData);
+                    if (Marshal.IsComObject(neFrame.frameData)) Marshal.ReleaseComObject(neFrame.frameData);
                     neFrame.frameData = null;
                 }
 
@@ -241,7 +241,7 @@ namespace SelleVan.AssetsManager.Frame
             // Nothing is released when disposing is false.
             if (disposing && _neGrabber != null)
             {
-                Marshal.ReleaseComObject(_neGrabber);
+                if (Marshal.IsComObject(_neGrabber)) Marshal.ReleaseComObject(_neGrabber);
                 _neGrabber = null;
             }
         }

@@ -202,7 +202,7 @@ namespace SelleVan.AssetsManager.Frame
             if (position == 0)
             {
                 // Thumbnail for Video, Thumbnail for Music.
-                string thumbnailPath = SelleVan.Common.AMCMethods.ExpressFunc.GetThumbnail(_fileName);
+                string thumbnailPath = Router.ExternalFunctionManager.GetThumbnail(_fileName);
                 if (string.IsNullOrEmpty(thumbnailPath))
                 {
                     return null;
@@ -256,14 +256,14 @@ namespace SelleVan.AssetsManager.Frame
                 {
                     visualStreamInfo.Index = (int)i;
                     visualStreamInfo.Type = stream.Type;
-                    Marshal.ReleaseComObject(stream);
+                    if (Marshal.IsComObject(stream)) Marshal.ReleaseComObject(stream);
                     break;
                 }
 
-                Marshal.ReleaseComObject(stream);
+                if (Marshal.IsComObject(stream)) Marshal.ReleaseComObject(stream);
             }
 
-            Marshal.ReleaseComObject(mediaInfo);
+            if (Marshal.IsComObject(mediaInfo)) Marshal.ReleaseComObject(mediaInfo);
             return visualStreamInfo;
         }
 

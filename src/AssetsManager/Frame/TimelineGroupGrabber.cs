@@ -106,7 +106,7 @@ namespace SelleVan.AssetsManager.Frame
             // releases its grabber when disposing is true.
             if (_neTimelineGroup != null)
             {
-                Marshal.ReleaseComObject(_neTimelineGroup);
+                if (Marshal.IsComObject(_neTimelineGroup)) Marshal.ReleaseComObject(_neTimelineGroup);
                 _neTimelineGroup = null;
             }
 

@@ -4,7 +4,6 @@ using SelleVan.Assets.Interface;
 using SelleVan.AssetsManager;
 using SelleVan.Common;
 using SelleVan.Editing.Internal;
-using SelleVan.Library.Interface;
 using SelleVan.MovieOption.Interface;
 
 namespace SelleVan.Editing.Extensions

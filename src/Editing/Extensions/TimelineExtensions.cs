@@ -234,7 +234,7 @@ namespace SelleVan.Editing.Extensions
                             //if found, removed directly
                             if (item.AssetID == id)
                             {
-                                track.Remove(item);
+                                track.Remove(item, mode);
                             }
                         }
                     }

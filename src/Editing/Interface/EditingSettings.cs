@@ -63,20 +63,20 @@ namespace SelleVan.Editing.Interface
         ListMode
     };
 
-    public enum LinkedAudioBehavior
-    {
-        UnlinkAndMute = 0,
-        UnlinkAndDelete
-    };
-
     /// <summary>
     /// Numbering starts at 1, so default(PreviewSize), which is 0, matches no named member.
+    /// QualityLow..QualityHigh are the saved preview quality; Normal..HD are the engine preview
+    /// sizes that the timeline conversion picks.
     /// </summary>
     public enum PreviewSize
     {
         QualityLow = 1,
         QualityMedium,
-        QualityHigh
+        QualityHigh,
+        Normal,
+        Large,
+        WideScreen,
+        HD
     };
 
     public enum ProjectMode
@@ -111,6 +111,20 @@ namespace SelleVan.Editing.Interface
         Long,
         None
     };
+}
+
+// The editing code names these two in SelleVan.Editing.
+namespace SelleVan.Editing
+{
+    public enum LinkedAudioBehavior
+    {
+        UnlinkAndMute = 0,
+        UnlinkAndDelete,
+        MuteAudio,
+        SeparateFromVideoItem,
+        AdjustingBgMusicToFitMovieDuration,
+        RetainPitch
+    };
 
     /// <summary>
     /// Not a flag set: values are fixed explicitly and 2 is skipped, so casting 2 to
@@ -120,6 +134,26 @@ namespace SelleVan.Editing.Interface
     {
         Standard = 0,
         Shift = 1,
-        Overwrite = 3
+        Overwrite = 3,
+        General,
+        Normal,
+        Express,
+        Insert,
+        Overlay,
+        Overlap,
+        Ripple,
+        Cut,
+        Forced,
+        MiscOverwrite,
+        InsertWithShifting,
+        OverwriteWithShifting,
+        DropInsert,
+        NoOverwriting,
+        // The fill modes of the speed effect (FXPropertySpeed.FillMode).
+        All,
+        AdjustingClipToTrackDuration,
+        AutoFillGap,
+        PullWithTransition,
+        Morph
     };
 }

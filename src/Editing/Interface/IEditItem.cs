@@ -1,4 +1,3 @@
-using SelleVan.Document;
 using SelleVan.Assets.Interface;
 using SelleVan.Movie.Interface;
 using SelleVan.MovieOption.Interface;

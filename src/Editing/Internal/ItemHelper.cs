@@ -3,9 +3,7 @@ using SelleVan.AssetsManager;
 using SelleVan.Assets.Interface;
 using SelleVan.Common;
 using NFX;
-using NFX.Interop;
 using NEE;
-using NEE.Interop;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +28,7 @@ namespace SelleVan.Editing.Internal
             return RefTime.DurationToFrameCount(mediaDuration, frameRate);
         }
 
-        internal static int GetSubIdFromTransitionItem(TransitionItem transitionItem)
+        internal static int GetSubIdFromTransitionItem(this TransitionItem transitionItem)
         {
             int subId = -1;
             if (transitionItem != null)
@@ -356,7 +354,7 @@ namespace SelleVan.Editing.Internal
                         initPropMan = ((IFXPropertyConfigEx)tempEeCom.PropertyConfig).GetDynamicPropertyManager(manaType);
                         cusPropMan.CopyFrom(initPropMan);
 
-                        Marshal.ReleaseComObject(tempEeCom);
+                        if (Marshal.IsComObject(tempEeCom)) Marshal.ReleaseComObject(tempEeCom);
 
                         // 先赋值，才会更新属性
                         basicEffectItem.UpdateEffectPropery();

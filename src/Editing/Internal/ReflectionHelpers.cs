@@ -16,7 +16,7 @@ namespace SelleVan.Editing.Internal
             field.SetValue(instanceObj, value);
         }
 
-        internal static void SetPrivateInstanceFieldValue<InstanceType>(object instanceObj, string memberName, object value)
+        internal static void SetPrivateInstanceFieldValue<InstanceType>(this object instanceObj, string memberName, object value)
         {
             FieldInfo field = typeof(InstanceType).GetField(memberName, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetField);
 

@@ -15,6 +15,14 @@ namespace SelleVan.Editing.Internal
     internal static class TrackHelper
     {
         /// <summary>
+        /// The assets settings (default durations of pictures, effects and transitions).
+        /// </summary>
+        private static AssetsSection AssetConfiguration
+        {
+            get { return EditingSolution.Configuration.Assets; }
+        }
+
+        /// <summary>
         /// Move items in the track
         /// </summary>
         /// <param name="track">The track</param>

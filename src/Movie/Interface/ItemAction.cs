@@ -1,9 +1,5 @@
-using SelleVan.Movie.Clip.Trim;
 using NeeLib = NEE;
-using SelleVan.Movie.Audio;
 using SelleVan.Utilities;
-using SelleVan.Movie.Transition;
-using AbtLib = SelleVan.Editing.AbT;
 using SelleVan.Common;
 
 namespace SelleVan.Movie.Interface

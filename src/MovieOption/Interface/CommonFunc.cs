@@ -164,7 +164,13 @@ namespace SelleVan.MovieOption.Interface {
         /// <summary>opt type.</summary>
         SingleVideo,
         /// <summary>opt type.</summary>
-        Movie
+        Movie,
+        /// <summary>title for disc; opens in express mode.</summary>
+        TitleDisc,
+        /// <summary>title for PC.</summary>
+        TitlePC,
+        /// <summary>title for mobile; opens in advanced mode.</summary>
+        TitleMobile
     };
 
     #region OptionsAudioFormat

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 
-using NeEditingEngine;
 
 namespace SelleVan.MovieOption.Interface
 {
@@ -196,7 +195,7 @@ namespace SelleVan.MovieOption.Interface
         /// </summary>
         public static OptionsFrameRate DoubleToFrameRate(double value)
         {
-            if (Math.Round(value, 2) == 23.97)
+            if (Math.Round(value, 2) == 23.98)
             {
                 return OptionsFrameRate.FrameRate_23_976;
             }

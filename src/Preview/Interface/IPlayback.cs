@@ -1,5 +1,6 @@
 using System;
 using Ellemex.EditingEngine;
+using NEE;
 
 namespace SelleVan.Preview.Interface {
 
@@ -84,6 +85,11 @@ namespace SelleVan.Preview.Interface {
         /// Playback stops state.
         /// </summary>
         Stopped,
+
+        /// <summary>
+        /// The same as Stopped.
+        /// </summary>
+        Stop = Stopped,
 
         /// <summary>
         /// Playback pauses state.

@@ -1,4 +1,5 @@
 using Ellemex.EditingEngine;
+using NEE;
 
 
 namespace SelleVan.Preview.Interface {

@@ -34,6 +34,11 @@ namespace SelleVan.Preview.Interface
             return arg;
         }
 
+        public PlaybackEventArgs(PlaybackEvent e)
+            : this(e, null)
+        {
+        }
+
         public PlaybackEventArgs(PlaybackEvent e, object data)
         {
             Event = e;

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using Ellemex.License;
 using SelleVan.Utilities.Logging;
-using NVResources;
 
 namespace SelleVan.Utilities.ExternalFunction
 {
@@ -27,6 +26,15 @@ namespace SelleVan.Utilities.ExternalFunction
         /// file and report through isLoaded whether it was loaded.
         /// </summary>
         void OnNotifyMissingFile(ref string fullName, ref bool isLoaded);
+        /// <summary>
+        /// Path of the project file the host has open; empty when there is none.
+        /// </summary>
+        string GetNVProjectPath();
+        /// <summary>
+        /// Path of a thumbnail picture the host made for the media file; null or empty when it has
+        /// none.
+        /// </summary>
+        string GetThumbnail(string fileName);
     }
 
     public interface ILicenseManager

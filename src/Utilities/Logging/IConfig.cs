@@ -1,5 +1,3 @@
-using Nfx.SmmAppConfig;
-
 namespace SelleVan.Utilities.Logging
 {
     /// <summary>

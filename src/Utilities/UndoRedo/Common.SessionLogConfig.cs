@@ -2,6 +2,8 @@ using System;
 using System.IO;
 
 using SelleVan.Common;
+using SelleVan.Utilities.Logging;
+using SelleVan.Utilities.Logging.Layout;
 
 namespace SelleVan.Utilities.UndoRedo
 {

@@ -88,7 +88,7 @@ namespace SelleVan.Utilities.UndoRedo
 
         public static IUndoUnit CombineObjectChanges(ObjectUndoUnit preUnit, ObjectUndoUnit curUnit)
         {
-        	if (preUnit.OldValue == curUnit.NewValue)
+        	if (object.Equals(preUnit.OldValue, curUnit.NewValue))
         	{
                 //cancel each other, do nothing
         	    return null;

@@ -88,7 +88,7 @@ namespace SelleVan.Utilities.UndoRedo
                 {
                     ObjectUndoUnit  currUnit = undoUnit as ObjectUndoUnit;
 
-                    if (currUnit.NewValue == currUnit.OldValue)
+                    if (object.Equals(currUnit.NewValue, currUnit.OldValue))
                     {
                         return;
                     }
@@ -109,7 +109,7 @@ namespace SelleVan.Utilities.UndoRedo
                                 {
                                     ObjectUndoUnit combinedUnit = undoUnit as ObjectUndoUnit;
 
-                                    if (combinedUnit.NewValue == combinedUnit.OldValue)
+                                    if (object.Equals(combinedUnit.NewValue, combinedUnit.OldValue))
                                     {
                                         return;
                                     }

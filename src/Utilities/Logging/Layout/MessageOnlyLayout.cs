@@ -4,7 +4,6 @@
  */
 using System;
 using System.IO;
-using SelleVan.Media;
 
 namespace SelleVan.Utilities.Logging.Layout
 {

@@ -1,0 +1,7 @@
+namespace SelleVan.Common
+{
+    public class TitleOptions
+    {
+        public string MovieName;
+    }
+}
