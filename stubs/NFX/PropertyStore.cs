@@ -510,6 +510,9 @@ namespace NFX
 
         public IFXDynamicPropertySet GetDynamicPropertySet(uint index)
         {
+            // The default keyframe at 0 is there even for an effect that declares no parameter.
+            if (Sets.Count == 0)
+                Sets.Add(new FXDynamicPropertySetClass());
             Sets = Sets.OrderBy(s => s.Position).ToList();
             return Sets[(int)index];
         }
