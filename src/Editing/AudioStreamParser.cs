@@ -121,7 +121,8 @@ namespace SelleVan.Editing
             _neAudioStreamParser.CancelParsing();
             _timer.Stop();
 
-            Dispatcher.Invoke(new Action(() =>
+            // runs at once on the parser's own thread (Mono's same-thread Invoke never returns), else as Invoke did
+            Dispatcher.TryInvoke(DispatcherPriority.Send, new Action(() =>
             {
                 if (_cancelAction != null)
                 {
