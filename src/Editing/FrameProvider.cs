@@ -2,7 +2,6 @@ namespace SelleVan.Editing
 {
     using System;
     using System.Collections.ObjectModel;
-    using System.Drawing;
     using SelleVan.Assets.Interface;
 
     /// <summary>
@@ -83,34 +82,6 @@ namespace SelleVan.Editing
             {
                 handler(this, new FrameRetrievedEventArgs(frameType));
             }
-        }
-
-        /// <summary>
-        /// Gets the largest size that fits in the given size and keeps the asset's picture aspect ratio
-        /// (width and height swapped for a picture rotated by 90 or 270 degrees).
-        /// </summary>
-        protected static Size GetActualThumbSize(IMediaAsset asset, Size size)
-        {
-            if (asset == null || asset.Resolution == null
-                || asset.Resolution.Width <= 0 || asset.Resolution.Height <= 0
-                || size.Width <= 0 || size.Height <= 0)
-            {
-                return size;
-            }
-
-            double ratio = (double)asset.Resolution.Width / asset.Resolution.Height;
-            int angle = (int)asset.Rotation;
-            if (angle == 90 || angle == 270)
-            {
-                ratio = 1 / ratio;
-            }
-
-            if (ratio >= (double)size.Width / size.Height)
-            {
-                return new Size(size.Width, Math.Max(1, (int)Math.Round(size.Width / ratio)));
-            }
-
-            return new Size(Math.Max(1, (int)Math.Round(size.Height * ratio)), size.Height);
         }
     }
 }

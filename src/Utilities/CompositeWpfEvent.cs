@@ -89,14 +89,6 @@ namespace SelleVan.Utilities
             }
         }
 
-        public virtual bool Contains(Action<TPayload> subscriber)
-        {
-            lock (Subscriptions)
-            {
-                return FindSubscription(subscriber) != null;
-            }
-        }
-
         private IEventSubscription FindSubscription(Action<TPayload> subscriber)
         {
             return Subscriptions.Cast<EventSubscription<TPayload>>().FirstOrDefault(subscription => subscription.Action == subscriber);

@@ -44,22 +44,6 @@ namespace SelleVan.Utilities
             }
         }
 
-        public virtual void Unsubscribe(SubscriptionToken token)
-        {
-            lock (_subscriptions)
-            {
-                _subscriptions.RemoveAll(subscription => subscription.SubscriptionToken == token);
-            }
-        }
-
-        public virtual bool Contains(SubscriptionToken token)
-        {
-            lock (_subscriptions)
-            {
-                return _subscriptions.Exists(subscription => subscription.SubscriptionToken == token);
-            }
-        }
-
         private List<Action<object[]>> PruneAndReturnStrategies()
         {
             List<Action<object[]>> returnList = new List<Action<object[]>>();

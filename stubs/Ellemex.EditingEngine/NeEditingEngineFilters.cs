@@ -55,16 +55,13 @@ namespace Ellemex.EditingEngine
         double PlayingRate { get; set; }
     }
 
-    /// <summary>The engine's source filter; it plays the timeline it is given.</summary>
+    /// <summary>The engine's source filter; no graph runs here, so the timeline it is given is not played.</summary>
     public class NeEditingEngineFilter : INeEditingEngineModeEx
     {
-        private NeTimeline _timeline;
-
         public NES_EngineMode EngineMode { get; set; }
 
         public void LoadTimeline(NeTimeline timeline)
         {
-            _timeline = timeline;
         }
     }
 

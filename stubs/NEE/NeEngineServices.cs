@@ -16,21 +16,18 @@ namespace NEE
     }
 
     /// <summary>
-    /// Keeps the memory budget it is given and grants it whole; the managed stand-in caches
-    /// nothing, so the timeline does not change the threshold.
+    /// Grants the memory budget it is given whole; the managed stand-in caches nothing, so the
+    /// timeline does not change the threshold.
     /// </summary>
     public class NeMemoryControlCenterClass : INeMemoryControl
     {
-        private int _remainMegabytes;
-
         public void AdjustThresholdByTimeLine(NeTimeline timeline)
         {
         }
 
         public void SetRemainMemorySize(int remainMegabytes, out int allocatedMegabytes)
         {
-            _remainMegabytes = remainMegabytes;
-            allocatedMegabytes = _remainMegabytes;
+            allocatedMegabytes = remainMegabytes;
         }
     }
 }

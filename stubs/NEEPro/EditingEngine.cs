@@ -1,6 +1,5 @@
 // Stand-in for the NEEPro editing engine (EditingEngineClass) that loads, cuts and saves motion-tracker (.nmc) timelines, held as NEE timeline XML through the NEE parser stand-in.
 using System;
-using System.Collections.Generic;
 using NEE;
 
 namespace NEEPro
@@ -39,13 +38,11 @@ namespace NEEPro
         }
     }
 
+    /// <summary>No effect plugins are loaded: the stand-in engine cuts timelines without running their effects.</summary>
     internal class EffectManager : IEffectManager
     {
-        internal readonly List<string> PluginFolders = new List<string>();
-
         public void LoadPlugins(string folder)
         {
-            PluginFolders.Add(folder);
         }
     }
 

@@ -267,22 +267,6 @@ namespace NFX
         {
             return a + (b - a) * t;
         }
-
-        public static FXPropertyClass Create(FXPropertyType type)
-        {
-            switch (type)
-            {
-                case FXPropertyType.FXPropertyType_Bool: return new FXPropertyBoolClass();
-                case FXPropertyType.FXPropertyType_Long: return new FXPropertyLongClass();
-                case FXPropertyType.FXPropertyType_Double: return new FXPropertyDoubleClass();
-                case FXPropertyType.FXPropertyType_Enum: return new FXPropertyEnumClass();
-                case FXPropertyType.FXPropertyType_Text: return new FXPropertyTextClass();
-                case FXPropertyType.FXPropertyType_Color: return new FXPropertyColorClass();
-                case FXPropertyType.FXPropertyType_Frame: return new FXPropertyFrameClass();
-                case FXPropertyType.FXPropertyType_Position: return new FXPropertyPositionClass();
-                default: throw new ArgumentOutOfRangeException("type");
-            }
-        }
     }
 
     public class FXPropertyBoolClass : FXPropertyClass, IFXPropertyBool
@@ -465,13 +449,6 @@ namespace NFX
             if (value == null || value.GetType() != Properties[(int)index].GetType())
                 throw new ArgumentException("Not a property of the kind at " + index, "property");
             Properties[(int)index] = value.Clone();
-        }
-
-        /// <summary>Appends a property (as the effect's definition declares it); returns its index.</summary>
-        public uint Add(IFXProperty property)
-        {
-            Properties.Add(((FXPropertyClass)property).Clone());
-            return (uint)(Properties.Count - 1);
         }
     }
 

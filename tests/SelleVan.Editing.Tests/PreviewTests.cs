@@ -18,7 +18,7 @@ namespace SelleVan.Editing.Tests
     /// <summary>
     /// The parts of preview and playback that run without WPF's PresentationCore: the audio stream
     /// pre-parse, the conversion of a timeline into the engine's model for the preview and back,
-    /// the font conversion to the effect engine, and the overlap comparer of the track operations.
+    /// and the overlap comparer of the track operations.
     /// </summary>
     [Collection("EditingSolution")]
     public class PreviewTests
@@ -166,37 +166,6 @@ namespace SelleVan.Editing.Tests
             Assert.Equal(6, back.AudioChannel.NumOfChannel);
             Assert.Equal(48000, back.SamplingRate.Value);
             Assert.Equal(FrameRate, back.FrameRate.DoubleValue);
-        }
-
-        [Fact]
-        public void LogFontCopiesEveryFieldToTheEngineFontAndBack()
-        {
-            var engineFont = new NFX.LOGFONTW
-            {
-                lfHeight = -24, lfWidth = 10, lfEscapement = 900, lfOrientation = 900, lfWeight = 700,
-                lfItalic = 1, lfUnderline = 1, lfStrikeOut = 0, lfCharSet = 134, lfOutPrecision = 3,
-                lfClipPrecision = 2, lfQuality = 5, lfPitchAndFamily = 34,
-                lfFaceName = new ushort[32],
-            };
-            for (int i = 0; i < "Segoe UI".Length; i++)
-            {
-                engineFont.lfFaceName[i] = "Segoe UI"[i];
-            }
-
-            var font = new LOGFONT(engineFont);
-            Assert.Equal("Segoe UI", font.lfFaceName);
-            Assert.Equal(new object[] { -24, 10, 900, 900, 700, (byte)1, (byte)1, (byte)0, (byte)134, (byte)3, (byte)2, (byte)5, (byte)34 },
-                new object[] { font.lfHeight, font.lfWidth, font.lfEscapement, font.lfOrientation, font.lfWeight, font.lfItalic,
-                    font.lfUnderline, font.lfStrikeOut, font.lfCharSet, font.lfOutPrecision, font.lfClipPrecision, font.lfQuality,
-                    font.lfPitchAndFamily });
-
-            NFX.LOGFONTW again = font.LOGFONTW();
-            Assert.Equal(engineFont.lfFaceName, again.lfFaceName);
-            Assert.Equal(new object[] { engineFont.lfHeight, engineFont.lfWeight, engineFont.lfItalic, engineFont.lfCharSet, engineFont.lfPitchAndFamily },
-                new object[] { again.lfHeight, again.lfWeight, again.lfItalic, again.lfCharSet, again.lfPitchAndFamily });
-
-            // an engine font without a face name reads as Arial
-            Assert.Equal("Arial", new LOGFONT(new NFX.LOGFONTW { lfFaceName = new ushort[32] }).lfFaceName);
         }
 
         [Fact]

@@ -24,25 +24,6 @@ namespace SelleVan.Editing.Tests
     public class SharedTests
     {
         [Fact]
-        public void ThemeGuidSetThroughTheSolutionIsSavedAndLoadedBack()
-        {
-            Guid previous = EditingSolution.ConfigurationThemeGuid;
-            Guid theme = Guid.NewGuid();
-            try
-            {
-                EditingSolution.ConfigurationThemeGuid = theme;
-                EditingSolution.Configuration.Save();
-
-                Assert.Equal(theme, Configuration.Load().MovieWizard.ThemeGuid);
-            }
-            finally
-            {
-                EditingSolution.ConfigurationThemeGuid = previous;
-                EditingSolution.Configuration.Save();
-            }
-        }
-
-        [Fact]
         public void UndoAndRedoOfAThemeChangeRunInUndoRedoStatusAndKeepTheConfigurationInStep()
         {
             // An edit item with its own history, as EditingLoader.PreLoad makes them.

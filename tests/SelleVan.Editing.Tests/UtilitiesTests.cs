@@ -58,7 +58,6 @@ namespace SelleVan.Editing.Tests
             Assert.Equal(uiThread, deliveredOn);
 
             ev.Unsubscribe(publisherHandler);
-            Assert.False(ev.Contains(publisherHandler));
             ev.Publish(undo);
             Assert.Single(onPublisher);
         }
@@ -108,7 +107,6 @@ namespace SelleVan.Editing.Tests
 
             // Callers unsubscribe with a new delegate of the same method, as they subscribed.
             ev.Unsubscribe(live.OnEvent);
-            Assert.False(ev.Contains(live.OnEvent));
             ev.Publish(new UndoRedoRidBlackEdgeEventArgs(true, true));
             Assert.Equal(1, liveCalls[0]);
             GC.KeepAlive(live);

@@ -106,11 +106,6 @@ namespace SelleVan.Editing.Interop
             this.Value = value;
         }
 
-        public long ToInt64()
-        {
-            return this.Value;
-        }
-
         public static explicit operator DsLong(long value)
         {
             return new DsLong(value);

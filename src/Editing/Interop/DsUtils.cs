@@ -31,36 +31,7 @@ namespace SelleVan.Editing.Interop
         /// </summary>
         public static IPin ByDirection(IBaseFilter vSource, PinDirection vDir, int iIndex)
         {
-            IEnumPins ppEnum;
-            if (vSource == null || vSource.EnumPins(out ppEnum) < 0 || ppEnum == null)
-            {
-                return null;
-            }
-
-            IPin found = null;
-            IPin[] pins = new IPin[1];
-            try
-            {
-                while (found == null && ppEnum.Next(1, pins, IntPtr.Zero) == 0)
-                {
-                    PinDirection dir;
-                    if (pins[0].QueryDirection(out dir) == 0 && dir == vDir && iIndex-- == 0)
-                    {
-                        found = pins[0];
-                    }
-                    else
-                    {
-                        Release(pins[0]);
-                    }
-                    pins[0] = null;
-                }
-            }
-            finally
-            {
-                Release(ppEnum);
-            }
-
-            return found;
+            return First(vSource, vDir, pin => iIndex-- == 0);
         }
 
         /// <summary>
@@ -68,6 +39,15 @@ namespace SelleVan.Editing.Interop
         /// major type, or null when there is none.
         /// </summary>
         public static IPin ByMediaType(IBaseFilter vSource, PinDirection vDir, Guid majorType)
+        {
+            return First(vSource, vDir, pin => OffersMajorType(pin, majorType));
+        }
+
+        /// <summary>
+        /// Returns the first of the filter's pins of the given direction, in the filter's order,
+        /// that the match accepts, or null when there is none.
+        /// </summary>
+        private static IPin First(IBaseFilter vSource, PinDirection vDir, Predicate<IPin> match)
         {
             IEnumPins ppEnum;
             if (vSource == null || vSource.EnumPins(out ppEnum) < 0 || ppEnum == null)
@@ -82,7 +62,7 @@ namespace SelleVan.Editing.Interop
                 while (found == null && ppEnum.Next(1, pins, IntPtr.Zero) == 0)
                 {
                     PinDirection dir;
-                    if (pins[0].QueryDirection(out dir) == 0 && dir == vDir && OffersMajorType(pins[0], majorType))
+                    if (pins[0].QueryDirection(out dir) == 0 && dir == vDir && match(pins[0]))
                     {
                         found = pins[0];
                     }
