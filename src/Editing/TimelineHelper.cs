@@ -9,6 +9,7 @@ using SelleVan.Movie.Interface;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AssetConfiguration = SelleVan.Assets.AssetConfiguration;
 
 namespace SelleVan.Editing
 {
@@ -28,14 +29,6 @@ namespace SelleVan.Editing
         public static long DurationToFrameCount(long duration, double frameRate)
         {
             return RefTime.DurationToFrameCount(duration, frameRate);
-        }
-
-        /// <summary>
-        /// The assets settings (default durations of pictures, effects and transitions).
-        /// </summary>
-        private static AssetsSection AssetConfiguration
-        {
-            get { return EditingSolution.Configuration.Assets; }
         }
 
         public static AudioItem CreateAudioItemFromVideoItem(VideoItem videoItem)

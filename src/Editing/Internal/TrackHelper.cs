@@ -9,19 +9,12 @@ using SelleVan.AssetsManager;
 using SelleVan.Common;
 using SelleVan.Editing;
 using SelleVan.Editing.Extensions;
+using AssetConfiguration = SelleVan.Assets.AssetConfiguration;
 
 namespace SelleVan.Editing.Internal
 {
     internal static class TrackHelper
     {
-        /// <summary>
-        /// The assets settings (default durations of pictures, effects and transitions).
-        /// </summary>
-        private static AssetsSection AssetConfiguration
-        {
-            get { return EditingSolution.Configuration.Assets; }
-        }
-
         /// <summary>
         /// Move items in the track
         /// </summary>
