@@ -43,6 +43,17 @@ namespace SelleVan.Editing.Tests
         }
 
         [Fact]
+        public void ContentPackagesNotBoughtAreReportedMissingWithTheShopLinkOfTheFirst()
+        {
+            ContentLicenseChecker checker = ContentLicenseChecker.Instance;
+
+            Assert.True(checker.IsSampleOrEffectMissing());
+            Assert.Equal((int)WebLinkId.MenuColorOverlay, checker.MissingSampleOrEffectId);
+            Assert.True(checker.IsPiPMissing());
+            Assert.True(checker.IsMovieThemeMissing());
+        }
+
+        [Fact]
         public void MyVideoEffectsAreNotListedUntilTheHostGrantsThem()
         {
             Guid effect = Guid.NewGuid();
