@@ -31,9 +31,6 @@ namespace NEE
     public enum NMDAudioCodec
     {
         NMD_AUDIO_CODEC_UNKNOWN,
-        NMD_AUDIO_CODEC_PCM,
-        NMD_AUDIO_CODEC_MPEG,
-        NMD_AUDIO_CODEC_AAC,
         NMD_AUDIO_CODEC_APPLE_LOSSLESS,
         NMD_AUDIO_CODEC_OFFICIAL_DTS,
         NMD_AUDIO_CODEC_DNH,
@@ -239,7 +236,7 @@ namespace NEE
 
         /// <summary>
         /// The MIME type TagLib read the file as; its own "taglib/ext" names become the kind of
-        /// media and the extension (the standard spelling where the reading class declares one).
+        /// media and the extension.
         /// </summary>
         private static string GetMimeType(TagLib.File file)
         {
@@ -253,16 +250,7 @@ namespace NEE
             string prefix = (types & TagLib.MediaTypes.Video) != 0 ? "video/"
                 : (types & TagLib.MediaTypes.Audio) != 0 ? "audio/"
                 : "image/";
-            string extension = mimeType.Substring("taglib/".Length);
-            foreach (TagLib.SupportedMimeType supported in file.GetType().GetCustomAttributes(typeof(TagLib.SupportedMimeType), false))
-            {
-                if (string.Equals(supported.MimeType, prefix + extension, StringComparison.OrdinalIgnoreCase)
-                    || string.Equals(supported.MimeType, prefix + "x-" + extension, StringComparison.OrdinalIgnoreCase))
-                {
-                    return supported.MimeType;
-                }
-            }
-            return prefix + extension;
+            return prefix + mimeType.Substring("taglib/".Length);
         }
     }
 
@@ -342,19 +330,7 @@ namespace NEE
             info.refStrmID = id;
 
             string description = codec.Description ?? string.Empty;
-            if (codec is TagLib.Riff.WaveFormatEx && (((TagLib.Riff.WaveFormatEx)codec).FormatTag == 1 || ((TagLib.Riff.WaveFormatEx)codec).FormatTag == 3))
-            {
-                info.audioCodec = NMDAudioCodec.NMD_AUDIO_CODEC_PCM;
-            }
-            else if (codec is TagLib.Mpeg.AudioHeader)
-            {
-                info.audioCodec = NMDAudioCodec.NMD_AUDIO_CODEC_MPEG;
-            }
-            else if (codec is TagLib.Aac.AudioHeader || description.Contains("mp4a"))
-            {
-                info.audioCodec = NMDAudioCodec.NMD_AUDIO_CODEC_AAC;
-            }
-            else if (description.Contains("alac"))
+            if (description.Contains("alac"))
             {
                 info.audioCodec = NMDAudioCodec.NMD_AUDIO_CODEC_APPLE_LOSSLESS;
             }

@@ -201,7 +201,7 @@ namespace NFX
         uint DynamicPropertySetCount { get; }
         /// <summary>The keyframe at index, in order of position.</summary>
         IFXDynamicPropertySet GetDynamicPropertySet(uint index);
-        /// <summary>The values at the position (interpolated between keyframes), not added as a keyframe.</summary>
+        /// <summary>The values at the position (those of the keyframe before it), not added as a keyframe.</summary>
         IFXDynamicPropertySet GetDynamicPropertySetByPosition(double position);
         /// <summary>Adds a keyframe at the position with the values there (or returns the one there).</summary>
         IFXDynamicPropertySet CreateDynamicPropertySet(double position);
@@ -247,26 +247,6 @@ namespace NFX
         {
             return (FXPropertyClass)MemberwiseClone();
         }
-
-        /// <summary>
-        /// The value at t (0..1) of the way to the next keyframe's property. This default, and the
-        /// jump method, keep this keyframe's value; the numeric types go in a straight line
-        /// (Catmull-Rom too, between the two neighbours).
-        /// </summary>
-        internal virtual FXPropertyClass Interpolate(FXPropertyClass next, double t)
-        {
-            return Clone();
-        }
-
-        internal bool IsStepped(FXPropertyClass next)
-        {
-            return InterpolateMethodType == FXInterpolateMethod.cJumpMethod || next == null || next.GetType() != GetType();
-        }
-
-        internal static double Lerp(double a, double b, double t)
-        {
-            return a + (b - a) * t;
-        }
     }
 
     public class FXPropertyBoolClass : FXPropertyClass, IFXPropertyBool
@@ -289,14 +269,6 @@ namespace NFX
         public int ValueStep { get; set; }
 
         public override FXPropertyType PropertyType => FXPropertyType.FXPropertyType_Long;
-
-        internal override FXPropertyClass Interpolate(FXPropertyClass next, double t)
-        {
-            var result = (FXPropertyLongClass)Clone();
-            if (!IsStepped(next))
-                result.Value = (int)Math.Round(Lerp(Value, ((FXPropertyLongClass)next).Value, t));
-            return result;
-        }
     }
 
     public class FXPropertyDoubleClass : FXPropertyClass, IFXPropertyDouble
@@ -309,14 +281,6 @@ namespace NFX
         public double ValueMax { get; set; }
 
         public override FXPropertyType PropertyType => FXPropertyType.FXPropertyType_Double;
-
-        internal override FXPropertyClass Interpolate(FXPropertyClass next, double t)
-        {
-            var result = (FXPropertyDoubleClass)Clone();
-            if (!IsStepped(next))
-                result.Value = Lerp(Value, ((FXPropertyDoubleClass)next).Value, t);
-            return result;
-        }
     }
 
     public class FXPropertyEnumClass : FXPropertyClass, IFXPropertyEnum
@@ -346,20 +310,6 @@ namespace NFX
         public uint Value { get; set; }
 
         public override FXPropertyType PropertyType => FXPropertyType.FXPropertyType_Color;
-
-        /// <summary>Each of the four bytes (alpha, red, green, blue) on its own.</summary>
-        internal override FXPropertyClass Interpolate(FXPropertyClass next, double t)
-        {
-            var result = (FXPropertyColorClass)Clone();
-            if (!IsStepped(next))
-            {
-                uint to = ((FXPropertyColorClass)next).Value, value = 0;
-                for (int shift = 0; shift < 32; shift += 8)
-                    value |= (uint)Math.Round(Lerp((Value >> shift) & 0xFF, (to >> shift) & 0xFF, t)) << shift;
-                result.Value = value;
-            }
-            return result;
-        }
     }
 
     public class FXPropertyFrameClass : FXPropertyClass, IFXPropertyFrame
@@ -386,17 +336,6 @@ namespace NFX
         public double MaxY { get; set; }
 
         public override FXPropertyType PropertyType => FXPropertyType.FXPropertyType_Position;
-
-        internal override FXPropertyClass Interpolate(FXPropertyClass next, double t)
-        {
-            var result = (FXPropertyPositionClass)Clone();
-            if (!IsStepped(next))
-            {
-                result.X = Lerp(X, ((FXPropertyPositionClass)next).X, t);
-                result.Y = Lerp(Y, ((FXPropertyPositionClass)next).Y, t);
-            }
-            return result;
-        }
     }
 
     public class FXPropertyTextClass : FXPropertyClass, IFXPropertyText
@@ -521,26 +460,14 @@ namespace NFX
         }
 
         /// <summary>
-        /// The values at position between the keyframes before and after it; before the first or
-        /// after the last keyframe, that keyframe's values.
+        /// The values at position: those of the keyframe before it; before the first keyframe, the
+        /// first one's values.
         /// </summary>
         private FXDynamicPropertySetClass Interpolate(double position)
         {
             FXDynamicPropertySetClass before = Sets.Where(s => s.Position <= position).OrderBy(s => s.Position).LastOrDefault();
             FXDynamicPropertySetClass after = Sets.Where(s => s.Position > position).OrderBy(s => s.Position).FirstOrDefault();
-            FXDynamicPropertySetClass result;
-            if (before == null || after == null)
-            {
-                result = (before ?? after)?.Clone() ?? new FXDynamicPropertySetClass();
-            }
-            else
-            {
-                double t = (position - before.Position) / (after.Position - before.Position);
-                result = new FXDynamicPropertySetClass
-                {
-                    Properties = before.Properties.Select((p, i) => p.Interpolate(i < after.Properties.Count ? after.Properties[i] : null, t)).ToList()
-                };
-            }
+            FXDynamicPropertySetClass result = (before ?? after)?.Clone() ?? new FXDynamicPropertySetClass();
             result.Position = position;
             return result;
         }
@@ -615,7 +542,7 @@ namespace NFX
         }
 
         /// <summary>The whole config as one element named PropertyConfig (for a saved timeline).</summary>
-        public static XElement ToXml(IFXPropertyConfig config)
+        internal static XElement ToXml(IFXPropertyConfig config)
         {
             var document = new XDocument();
             using (var writer = document.CreateWriter())
@@ -626,7 +553,7 @@ namespace NFX
         }
 
         /// <summary>A config read back from what ToXml wrote.</summary>
-        public static FXPropertyConfigClass FromXml(XElement element)
+        internal static FXPropertyConfigClass FromXml(XElement element)
         {
             using (var reader = element.CreateReader())
             {
