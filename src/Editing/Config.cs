@@ -67,6 +67,7 @@ namespace SelleVan.Editing
         public int          ImportLimitation = 2000;
         public bool         StablizeVideoVisible = true;
         public bool         FastSlowMotionVisible = true;
+        public DefaultScaleType DefaultScale = DefaultScaleType.FillOutToFrame;
     }
 
     public class TimelineSetion

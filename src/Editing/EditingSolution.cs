@@ -78,12 +78,11 @@ namespace SelleVan.Editing
         }
 
         /// <summary>
-        /// The scale preset new picture and video clips get. The configuration holds no choice of
-        /// its own for it, so clips fill out the frame.
+        /// The scale preset new picture and video clips get, kept in the assets section of the configuration.
         /// </summary>
         public static DefaultScaleType GetEffectiveDefaultScale()
         {
-            return DefaultScaleType.FillOutToFrame;
+            return _configuration.Assets.DefaultScale;
         }
     }
 }

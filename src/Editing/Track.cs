@@ -358,7 +358,7 @@ namespace SelleVan.Editing
         #region public methods
         public void NotifyLockEnabled()
         {
-            NotifyPropertyChanged("IsItemsLocked");
+            NotifyPropertyChanged("IsItemsLockEnabled");
         }
 
         public List<VisualItem> ReadjustToBeatMarkers(AudioItem beatAudioItem)

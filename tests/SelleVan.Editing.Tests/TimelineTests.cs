@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SelleVan.Editing;
+using SelleVan.Editing.Extensions;
 using SelleVan.Movie.Interface;
 using SelleVan.MovieOption;
 using SelleVan.Utilities.UndoRedo;
@@ -151,6 +152,42 @@ namespace SelleVan.Editing.Tests
                 Assert.Equal(expected[i], Layout(track));
             }
             Assert.Equal(150, timeline.Duration);
+        }
+
+        [Fact]
+        public void StoryboardClipsAddedAndRemovedWithOverlapMoveTheFollowingClipsAndUndo()
+        {
+            EditItem movie = NewMovie(MovieMode.ExpressMode);
+            History history = movie.History;
+            EffectTrack track = ((Timeline)movie.Movie).EffectTrack;
+            Edit(history, () => track.Insert(new List<VisualItem> { NewEffect(0, 100), NewEffect(100, 100) }, -1, TrackOperateMode.Overlap));
+
+            EffectItem added = NewEffect(100, 50);
+            Edit(history, () => track.Insert(added, TrackOperateMode.Overlap));
+            Assert.Equal("0+100 100+50 150+100", Layout(track));
+            Edit(history, () => track.Remove(added, TrackOperateMode.Overlap));
+            Assert.Equal("0+100 100+100", Layout(track));
+
+            history.Undo();
+            Assert.Equal("0+100 100+50 150+100", Layout(track));
+            history.Undo();
+            Assert.Equal("0+100 100+100", Layout(track));
+        }
+
+        [Fact]
+        public void TheConfiguredDefaultScaleIsTheOneResolvedForInsertedClips()
+        {
+            AssetsSection assets = EditingSolution.Configuration.Assets;
+            DefaultScaleType saved = assets.DefaultScale;
+            try
+            {
+                assets.DefaultScale = DefaultScaleType.OriginalSize;
+                Assert.Equal(DefaultScaleType.OriginalSize, ItemExtensions.ResolveDefaultScale(null, new MovieSetting(null)));
+            }
+            finally
+            {
+                assets.DefaultScale = saved;
+            }
         }
 
         [Fact]

@@ -127,8 +127,8 @@ namespace SelleVan.Editing
     };
 
     /// <summary>
-    /// Not a flag set: values are fixed explicitly and 2 is skipped, so casting 2 to
-    /// TrackOperateMode yields an unnamed value.
+    /// Not a flag set: values are fixed explicitly and 2, 5, 6, 9 and 14 are skipped, so casting
+    /// one of them to TrackOperateMode yields an unnamed value.
     /// </summary>
     public enum TrackOperateMode
     {
@@ -136,17 +136,13 @@ namespace SelleVan.Editing
         Shift = 1,
         Overwrite = 3,
         General,
-        Normal,
-        Express,
-        Insert,
+        Insert = 7,
         Overlay,
-        Overlap,
-        Ripple,
+        Ripple = 10,
         Cut,
         Forced,
         MiscOverwrite,
-        InsertWithShifting,
-        OverwriteWithShifting,
+        OverwriteWithShifting = 15,
         DropInsert,
         NoOverwriting,
         // The fill modes of the speed effect (FXPropertySpeed.FillMode).
@@ -154,6 +150,11 @@ namespace SelleVan.Editing
         AdjustingClipToTrackDuration,
         AutoFillGap,
         PullWithTransition,
-        Morph
+        Morph,
+        // Names other versions' callers give to the Track modes General and Insert.
+        Normal = General,
+        Express = Insert,
+        Overlap = Insert,
+        InsertWithShifting = Insert
     };
 }
