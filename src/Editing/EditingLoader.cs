@@ -97,6 +97,7 @@ namespace SelleVan.Editing
                 {
                     MovieSetting movieSetting = new MovieSetting();
                     movieSetting.FromNeeXMLString(loadInfo.NEEStream);
+                    movieSetting.MovieName = loadInfo.Options.MovieName;
                     preSetting = movieSetting;
                 }
 
@@ -326,10 +327,32 @@ namespace SelleVan.Editing
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 EditingSolution.Manager.SetEditingStatus(EditingStatus.IsInEditing);
+                ParseAudios(new Queue<KeyValuePair<string, int>>(EditingSolution.NeedParseAudios));
+                EditingSolution.NeedParseAudios.Clear();
                 EditingSolution.GetEvent<EditingLoadedEvent>().Publish(new EditingLoadedEventArgs(error, files));
             }));
 
             Clear();
+        }
+
+        /// <summary>
+        /// Parses the audio streams queued during the load one after another: each RunAsync cancels
+        /// the parse before it, so the next one starts when the parser stops.
+        /// </summary>
+        private void ParseAudios(Queue<KeyValuePair<string, int>> audios)
+        {
+            if (audios.Count == 0)
+                return;
+
+            var audio = audios.Dequeue();
+            EventHandler onStop = null;
+            onStop = (sender, e) =>
+            {
+                AudioStreamParser.Instance.ParserStop -= onStop;
+                ParseAudios(audios);
+            };
+            AudioStreamParser.Instance.ParserStop += onStop;
+            AudioStreamParser.Instance.RunAsync(audio.Key, audio.Value, null);
         }
 
         /// <summary>
@@ -485,7 +508,7 @@ namespace SelleVan.Editing
             return new MovieSetting()
             {
                 MovieName = name,
-                AspectRatio = VMDAspectRatio.FromAspectRatio(vFormat.AspectRatio),
+                AspectRatio = vFormat.AspectRatio == SelleVan.AssetsManager.AspectRatio.Custom ? VMDAspectRatio.FromDouble((double)vFormat.CustomAspectRatio.Width / vFormat.CustomAspectRatio.Height) : VMDAspectRatio.FromAspectRatio(vFormat.AspectRatio),
                 FrameRate = VMDFrameRate.FromDouble(vFormat.CustomFps),
                 Resolution = VMDResolution.FromInt(vFormat.Width, vFormat.Height),
                 SampleFormat = VMDSampleFormat.FromSampleFormat(vFormat.TVFormat == TVFormat.PAL ? SampleFormat.PAL : SampleFormat.NTSC),

@@ -112,6 +112,35 @@ namespace SelleVan.Editing.Tests
         }
 
         [Fact]
+        public void TitleOpenedFromItsEngineStreamKeepsItsNameOnTheNextSave()
+        {
+            EditTitle title = NewTitle(MovieMode.AdvancedMode, new MovieSetting(null) { MovieName = "Trip" });
+            var saved = new TitleLoadInfo();
+            try
+            {
+                Assert.True(EditingSolution.Manager.Saver.SaveTitle(title.TitleId, ref saved));
+                EditingSolution.Manager.RemoveEditTitle(title.TitleId);
+                EditingSolution.Manager.Loader.PreLoad(saved);
+                EditTitle opened = EditingSolution.Manager.CurrentTitle;
+                // The movie as CreateAdvMovie makes it; its Library holds WPF images (see README).
+                opened.AdvMovie.Movie = new Timeline(MovieMode.AdvancedMode, opened.AdvMovie.EditId);
+                opened.AdvMovie.Movie.Initialize();
+
+                var resaved = new TitleLoadInfo();
+                Assert.True(EditingSolution.Manager.Saver.SaveTitle(opened.TitleId, ref resaved));
+                Assert.Equal("Trip", resaved.Options.MovieName);
+            }
+            finally
+            {
+                EditingSolution.Manager.Loader.Clear();
+                if (EditingSolution.Manager.CurrentTitle != null)
+                {
+                    EditingSolution.Manager.RemoveEditTitle(EditingSolution.Manager.CurrentTitle.TitleId);
+                }
+            }
+        }
+
+        [Fact]
         public void ChaptersKeepTheirDistanceAndOrderAreNamedByPlaceAndComeBackOnUndo()
         {
             EditTitle title = NewTitle(MovieMode.AdvancedMode, new MovieSetting(null));
