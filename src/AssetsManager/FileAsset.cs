@@ -195,6 +195,7 @@ namespace SelleVan.AssetsManager
             _label = fileAsset._label;
             _label2 = fileAsset._label2;
             _lastWriteTime = fileAsset._lastWriteTime;
+            _mimeType = fileAsset._mimeType;
             if (fileAsset._importTime == DateTime.MinValue)
             {
                 _importTime = DateTime.Now;

@@ -100,6 +100,7 @@ namespace SelleVan.AssetsManager
         FormatTo9x16,
         Fullscreen,
         Unsupported,
+        Ratio16_9,
         Undefined = Unknown,
         Fit_4x3 = AR_4_3,
         FormatTo4x3 = AR_4_3,
@@ -107,7 +108,6 @@ namespace SelleVan.AssetsManager
         _4x3 = AR_4_3,
         Fit_16x9 = AR_16_9,
         FormatTo16x9 = AR_16_9,
-        Ratio16_9 = AR_16_9,
         _16x9 = AR_16_9,
         Wide = AR_16_9
     }

@@ -103,7 +103,9 @@ namespace SelleVan.AssetsManager
                 }
             }
 
-            IList<GraphicsAsset> graphicObjects = _graphicObjectProvider.GetGraphicObjects(format);
+            // The provider files 4:3 graphics under Format16x9SD and 16:9 ones under Format16x9Big, each with those of no ratio.
+            IList<GraphicsAsset> graphicObjects = _graphicObjectProvider.GetGraphicObjects(format == AssetFormat.NTSC_4_3 || format == AssetFormat.PAL_4_3
+                ? AssetFormat.Format16x9SD : format == AssetFormat.Unknown ? format : AssetFormat.Format16x9Big);
             if (graphicObjects == null)
             {
                 return;

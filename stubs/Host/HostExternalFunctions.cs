@@ -1,7 +1,9 @@
-// Stand-in for the host program's external functions (src's IExternalFunctionManager, ILicenseManager, IMediaDetector): a licence manager that refuses everything, media info from the NEE media detector, no host dialogs.
+// Stand-in for the host program's external functions (src's IExternalFunctionManager, ILicenseManager, IMediaDetector): a licence manager that refuses everything, media info from the NEE media detector, thumbnails from the NEE media grabber, no host dialogs.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
+using System.Runtime.InteropServices.ComTypes;
 using Ellemex.License;
 using NEE;
 using SelleVan.Utilities.ExternalFunction;
@@ -85,9 +87,33 @@ namespace SelleVan.Stubs.Host
             return string.Empty;
         }
 
-        /// <summary>The host made no thumbnail.</summary>
+        /// <summary>
+        /// The first frame of the file's first video or image stream, grabbed by the NEE grabber at the
+        /// stream's size and written to a BMP file in the temp folder; none for a file without a picture.
+        /// </summary>
         public string GetThumbnail(string fileName)
         {
+            INeMediaInfo mediaInfo = new NeMediaDetectorClass().GetMediaInfo(fileName, null);
+            for (uint i = 0; i < mediaInfo.StreamsCount; i++)
+            {
+                INeStreamInfo stream = mediaInfo.GetStreamInfo(i);
+                if (stream.Type != NMDStreamType.NMDST_Video && stream.Type != NMDStreamType.NMDST_Image)
+                    continue;
+                bool isVideo = stream.Type == NMDStreamType.NMDST_Video;
+                var grabber = new NeMediaGrabberClass
+                {
+                    FrameWidth = (uint)(isVideo ? stream.VideoInfo.lWidth : stream.ImageInfo.lWidth),
+                    FrameHeight = (uint)(isVideo ? stream.VideoInfo.lHeight : stream.ImageInfo.lHeight)
+                };
+                grabber.GrabbingFromMediaFile(fileName, (int)i);
+                IStream frameData = grabber.Grab(0).frameData;
+                frameData.Stat(out STATSTG stat, 1);
+                byte[] data = new byte[stat.cbSize];
+                frameData.Read(data, data.Length, IntPtr.Zero);
+                string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bmp");
+                File.WriteAllBytes(path, data);
+                return path;
+            }
             return null;
         }
     }

@@ -111,6 +111,23 @@ namespace SelleVan.Editing.Tests
         }
 
         [Fact]
+        public void A16x9SampleVideoOfTheContentIsFiledUnderTheFormatA16x9MovieAsksFor()
+        {
+            // The creator of sample files is internal: it is fed through its interface, as AcmeAdapter
+            // feeds it, and its entries are read through reflection.
+            var creator = (IAcmeMetadataSink)Activator.CreateInstance(typeof(IAcmeMetadataSink).Assembly.GetType("SelleVan.AssetsManager.SampleFilesCreator"), true);
+            creator.MediaType = MediaTypes.Video;
+            creator.New(Guid.NewGuid());
+            creator.SetMetadata(VariantKeys.AspectRatio, AspectRatio.Fit_16x9);
+            creator.SetMetadata(VariantKeys.Quality, PerformanceQuality.SD);
+            creator.SetMetadata(VariantKeys.TvSystem, SampleFormat.NTSC);
+            creator.Done();
+
+            object entry = ((System.Collections.IEnumerable)creator.GetType().GetProperty("SampleFileEntries").GetValue(creator)).Cast<object>().Single();
+            Assert.Equal(AssetFormat.NTSC_16_9_SD, entry.GetType().GetProperty("Format").GetValue(entry));
+        }
+
+        [Fact]
         public void RemovalOfARegisteredMediaFileIsReportedUntilItIsUnregistered()
         {
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
