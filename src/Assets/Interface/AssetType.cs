@@ -24,6 +24,6 @@ namespace SelleVan.Assets.Interface
         PictureInPictureTemplate = 0x4000,
         Placeholder = 0x8000,
         CompositeObject = 0x10000,
-        All     = 0xFF
+        All     = 0x1FFFF
     }
 }
