@@ -151,9 +151,11 @@ namespace SelleVan.Assets.Interface
             reader.ReadEndElement();
 
             reader.ReadStartElement("Width");
+            reader.ReadString();
             reader.ReadEndElement();
 
             reader.ReadStartElement("Height");
+            reader.ReadString();
             reader.ReadEndElement();
 
             reader.ReadEndElement();
