@@ -225,9 +225,12 @@ namespace SelleVan.AssetsManager.AssetsLoader
 
                             // These categories should be added in Easy mode
                             // to support the on fly creation of categories from source template.
-                            if (!easyModeSupportEffectGroupsName.Contains(effect.TopCategoryName))
+                            lock (easyModeSupportEffectGroupsName)
                             {
-                                easyModeSupportEffectGroupsName.Add(effect.TopCategoryName);
+                                if (!easyModeSupportEffectGroupsName.Contains(effect.TopCategoryName))
+                                {
+                                    easyModeSupportEffectGroupsName.Add(effect.TopCategoryName);
+                                }
                             }
                         }
 
@@ -630,18 +633,23 @@ namespace SelleVan.AssetsManager.AssetsLoader
             if (advancedCategory != null)
                 AddEffectToGroup(advancedCategory, groupName, effect, comparer);
 
-            if (!easyModeSupportEffectGroupsName.Contains(groupName))
+            bool easySupported;
+            lock (easyModeSupportEffectGroupsName)
             {
-                if (EffectGuids.PanAndZoomLinearEffect.CompareTo(effect.ID) == 0 ||
-                    EffectGuids.CrossfadeEffect.CompareTo(effect.ID) == 0)
+                if (!easyModeSupportEffectGroupsName.Contains(groupName))
                 {
-                    easyModeSupportEffectGroupsName.Add(groupName);
+                    if (EffectGuids.PanAndZoomLinearEffect.CompareTo(effect.ID) == 0 ||
+                        EffectGuids.CrossfadeEffect.CompareTo(effect.ID) == 0)
+                    {
+                        easyModeSupportEffectGroupsName.Add(groupName);
+                    }
                 }
+                easySupported = easyModeSupportEffectGroupsName.Contains(groupName);
             }
 
             //add to the easy mode
             var easyCategory = CategoryManager.Instance.GetEasyModeCategory(effectType);
-            if (easyCategory != null && easyModeSupportEffectGroupsName.Contains(groupName))
+            if (easyCategory != null && easySupported)
                 AddEffectToGroup(easyCategory, groupName, effect, comparer);
         }
 
@@ -693,6 +701,8 @@ namespace SelleVan.AssetsManager.AssetsLoader
                         var filename = Path.Combine(subFolder, "Group.xml");
                         if (!File.Exists(filename)) continue;
 
+                        if (reader != null)
+                            reader.Close();
                         reader = new XmlTextReader(filename);
                         reader.XmlResolver = null;
                         reader.MoveToContent();
