@@ -62,7 +62,19 @@ namespace SelleVan.AssetsManager
           effect.CanUse = _canUse;
           this.AddToGroup(effects, effect, group);
         }
-        _specialEffectGroups.Add(GetGroupNameByPackId(group.MetaInfo.PackId), effects);
+        var groupName = GetGroupNameByPackId(group.MetaInfo.PackId);
+        IList<SpecialEffect> existing;
+        if (_specialEffectGroups.TryGetValue(groupName, out existing))
+        {
+          foreach (var e in effects)
+          {
+            existing.Add(e);
+          }
+        }
+        else
+        {
+          _specialEffectGroups.Add(groupName, effects);
+        }
       }
       return true;
     }
