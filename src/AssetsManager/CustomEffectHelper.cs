@@ -258,8 +258,16 @@ namespace SelleVan.AssetsManager
                     if ((type & (AssetType.VideoTransition | AssetType.AudioTransition)) != 0)//For transition, folder = id + "_" + effectName
                     {
                         int index = directoryName.IndexOf('_');
-                        guid.ID = new Guid(directoryName.Substring(0, index));
-                        guid.Name = directoryName.Substring(index + 1);
+                        if (index < 0)
+                        {
+                            guid.ID = new Guid(directoryName);
+                            guid.Name = string.Empty;
+                        }
+                        else
+                        {
+                            guid.ID = new Guid(directoryName.Substring(0, index));
+                            guid.Name = directoryName.Substring(index + 1);
+                        }
                     }
                     else
                     {
