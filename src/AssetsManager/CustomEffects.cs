@@ -38,6 +38,8 @@ namespace SelleVan.AssetsManager
         return;
       }
 
+      _localizer = null;
+
       if (!reader.Read())
       {
         return;
@@ -89,7 +91,7 @@ namespace SelleVan.AssetsManager
 
     public static String GetLocalizeString(string input)
     {
-      return _localizer.GetLocalText(input);
+      return _localizer == null ? input : _localizer.GetLocalText(input);
     }
   }
 
