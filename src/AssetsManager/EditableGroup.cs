@@ -229,7 +229,7 @@ namespace SelleVan.AssetsManager
         {
             if (_assets == null || _assets.Count == 0)
                 return null;
-            lock (assetEnumerLocker)
+            lock (lockObj)
             {
                 foreach (Asset asset in _assets)
                 {
