@@ -260,6 +260,12 @@ namespace SelleVan.AssetsManager
             _canUse = effectAsset._canUse;
             _id = effectAsset._id;
             _canShowInPortraitMode = effectAsset._canShowInPortraitMode;
+            _canShowInHDSDMode = effectAsset._canShowInHDSDMode;
+            _category = effectAsset._category;
+            _topCategory = effectAsset._topCategory;
+            _categoryIsHidden = effectAsset._categoryIsHidden;
+            _isCustom = effectAsset._isCustom;
+            _rootEffect = effectAsset._rootEffect;
         }
         #region override asset class 
         public override object Clone()
