@@ -30,7 +30,7 @@ namespace SelleVan.AssetsManager
                     FileInfo info = new FileInfo(value);
                     _fullname = value;
                     this._name = info.Name;
-                    this._size = info.Length;
+                    this._size = info.Exists ? info.Length : 0;
                     this._creationTime = info.CreationTimeUtc;
                     this._lastWriteTime = info.LastWriteTimeUtc;
                     this.NotifyPropertyChanged(nameof(FullName));
@@ -186,7 +186,7 @@ namespace SelleVan.AssetsManager
                 throw new ArgumentNullException(nameof(fileAsset));
             }
 
-            _creationTime = new FileInfo(fileAsset._fullname).CreationTimeUtc;
+            _creationTime = fileAsset._creationTime;
             _duration = fileAsset._duration;
             _fullname = fileAsset._fullname;
             _isSampleFile = fileAsset._isSampleFile;
