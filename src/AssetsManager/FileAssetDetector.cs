@@ -55,7 +55,7 @@ namespace SelleVan.AssetsManager
 
             string[] array = fullName.Split(new char[] { '.' });
 
-            if (array[array.Length - 1].CompareTo("DNG") == 0)
+            if (string.Compare(array[array.Length - 1], "DNG", StringComparison.OrdinalIgnoreCase) == 0)
             {
                 return null;
             }
@@ -88,6 +88,11 @@ namespace SelleVan.AssetsManager
                     uint streamsCount = mediaInfo.StreamsCount;
                     for (uint i = 0; i < streamsCount; ++i)
                     {
+                        if (streamInfo != null)
+                        {
+                            if (Marshal.IsComObject(streamInfo)) Marshal.ReleaseComObject(streamInfo);
+                            streamInfo = null;
+                        }
                         streamInfo = mediaInfo.GetStreamInfo(i);
                         if (streamInfo.Type == NMDStreamType.NMDS_VIDEO && vindex == -1)
                         {
@@ -469,6 +474,11 @@ namespace SelleVan.AssetsManager
                 uint streamsCount = mediaInfo.StreamsCount;
                 for (uint i = 0; i < streamsCount; ++i)
                 {
+                    if (streamInfo != null)
+                    {
+                        if (Marshal.IsComObject(streamInfo)) Marshal.ReleaseComObject(streamInfo);
+                        streamInfo = null;
+                    }
                     streamInfo = mediaInfo.GetStreamInfo(i);
 
                     if (streamInfo.Type == NMDStreamType.NMDS_VIDEO && vindex == -1)
@@ -480,6 +490,7 @@ namespace SelleVan.AssetsManager
                     {
                         aindex = streamInfo.ID;
                         audioDuration = streamInfo.Duration;
+                        audioCodec = streamInfo.AudioInfo.audioCodec;
                     }
                     else if (streamInfo.Type == NMDStreamType.NMDS_IMAGE && iindex == -1)
                     {
@@ -561,11 +572,11 @@ namespace SelleVan.AssetsManager
             string ext = Path.GetExtension(fileName);
             if (string.IsNullOrEmpty(ext))
                 return MediaTypes.None;
-            if (Consts.VideoFileExtensions.IndexOf(ext, StringComparison.OrdinalIgnoreCase) >= 0)
+            if ((Consts.VideoFileExtensions + ";").IndexOf("*" + ext + ";", StringComparison.OrdinalIgnoreCase) >= 0)
                 return MediaTypes.Video;
-            else if (Consts.ImageFileExtensions.IndexOf(ext, StringComparison.OrdinalIgnoreCase) >= 0)
+            else if ((Consts.ImageFileExtensions + ";").IndexOf("*" + ext + ";", StringComparison.OrdinalIgnoreCase) >= 0)
                 return MediaTypes.Image;
-            else if (Consts.AudioFileExtensions.IndexOf(ext, StringComparison.OrdinalIgnoreCase) >= 0)
+            else if ((Consts.AudioFileExtensions + ";").IndexOf("*" + ext + ";", StringComparison.OrdinalIgnoreCase) >= 0)
                 return MediaTypes.Audio;
 
             return MediaTypes.None;
