@@ -146,7 +146,7 @@ namespace SelleVan.AssetsManager.Frame
             {
                 JpegBitmapEncoder jpg = new JpegBitmapEncoder();
                 jpg.Frames.Add(BitmapFrame.Create(bmp));
-                fs = File.Open(framePath, FileMode.OpenOrCreate);
+                fs = File.Open(framePath, FileMode.Create);
                 jpg.Save(fs);
                 fs.Close();
                 return framePath;
@@ -175,7 +175,7 @@ namespace SelleVan.AssetsManager.Frame
             {
                 JpegBitmapEncoder jpg = new JpegBitmapEncoder();
                 jpg.Frames.Add(BitmapFrame.Create(bmp));
-                fs = File.Open(framePath, FileMode.OpenOrCreate);
+                fs = File.Open(framePath, FileMode.Create);
                 jpg.Save(fs);
                 fs.Close();
 
