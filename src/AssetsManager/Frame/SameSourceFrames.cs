@@ -1,7 +1,7 @@
 /*
  * Groups one source's cached frames by target width, with one SameSizeFrames per width key, and
- * keeps a byte total over them. Adds and lookups both use the group stored under the smallest
- * width key present. A group for targetSize is created only when no group exists yet.
+ * keeps a byte total over them. Adds and lookups both use the group stored under the requested
+ * width key. A group for targetSize is created only when no group exists for its width yet.
  * ClearOutdatedFrames prunes each group, drops empty ones and rebuilds the total from what
  * remains.
  */
@@ -52,9 +52,7 @@ namespace SelleVan.AssetsManager.Frame
             SameSizeFrames sameSizeFrames = null;
             if (_sameSourceFrames.Count > 0)
             {
-                // SortedList keys are kept in order, so index 0 holds the smallest stored width.
-                int firstKey = _sameSourceFrames.Keys[0];
-                _sameSourceFrames.TryGetValue(firstKey, out sameSizeFrames);
+                _sameSourceFrames.TryGetValue(targetSize.Width, out sameSizeFrames);
             }
 
             if (sameSizeFrames == null)
@@ -89,8 +87,7 @@ namespace SelleVan.AssetsManager.Frame
             SameSizeFrames sameSizeFrames = null;
             if (_sameSourceFrames.Count > 0)
             {
-                int firstKey = _sameSourceFrames.Keys[0];
-                _sameSourceFrames.TryGetValue(firstKey, out sameSizeFrames);
+                _sameSourceFrames.TryGetValue(width, out sameSizeFrames);
             }
 
             if (sameSizeFrames != null)
