@@ -342,6 +342,11 @@ namespace SelleVan.AssetsManager
             this._guid = movieThemeAsset._guid;
             this._category = movieThemeAsset._category;
             this._localizationFile = movieThemeAsset._localizationFile;
+            this._author = movieThemeAsset._author;
+            this.PackageAffiliation = movieThemeAsset.PackageAffiliation;
+            this._sortPriority = movieThemeAsset._sortPriority;
+            this._isPortrait = movieThemeAsset._isPortrait;
+            this._isBonus = movieThemeAsset._isBonus;
 
             foreach (MovieThemeConfig config in movieThemeAsset._configurations)
             {
