@@ -156,6 +156,7 @@ namespace SelleVan.AssetsManager
             catch (System.Xml.XmlException e)
             {
                 NVTrace.ExceptionOutput(e);
+                xmlDoc = null;
             }
 
             return xmlDoc;
