@@ -123,6 +123,7 @@ namespace SelleVan.AssetsManager
             LocalizationFile = pipConfig.LocalizationFile;
             ThumbnailSource = pipConfig.ThumbnailSource;
             PreviewVideoFile = pipConfig.PreviewVideoFile;
+            DefaultBackground = pipConfig.DefaultBackground;
             DefaultDurationInSecond = pipConfig.DefaultDurationInSecond;
             MinDurationInSecond = pipConfig.MinDurationInSecond;
             AspectRatio = pipConfig.AspectRatio;
