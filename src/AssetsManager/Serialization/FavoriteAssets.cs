@@ -59,16 +59,13 @@ namespace SelleVan.AssetsManager.Serialization
             }
             set
             {
-                // Setting null deletes the row of the item currently at that index and reloads the
-                // list before the slot is written.
-                if (value == null)
-                {
-                    DeleteFromDatabase(_favorites[index]);
-                }
-
+                // Setting a value deletes the row of the item currently at that index, and the
+                // reload that follows replaces the whole list, including the slot written here.
+                FavoriteItem oldItem = _favorites[index];
                 _favorites[index] = value;
-                // A non-null value is written as a new row, and the reload that follows replaces
-                // the whole list, including the slot set above.
+                DeleteFromDatabase(oldItem);
+
+                // A non-null value is then written as a new row and the list is reloaded again.
                 if (value != null)
                 {
                     AddToDatabase(value);
