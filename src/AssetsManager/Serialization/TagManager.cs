@@ -56,6 +56,11 @@ namespace SelleVan.AssetsManager.Serialization
 
         static IList<string> InternalGetTagsFromFile(string filePath)
         {
+            return InternalGetTagsFromFile(filePath, false);
+        }
+
+        static IList<string> InternalGetTagsFromFile(string filePath, bool throwOnError)
+        {
             try
             {
                 IGlobalMetadataProvider provider = CreateMetadataProvider();
@@ -74,6 +79,8 @@ namespace SelleVan.AssetsManager.Serialization
             catch (Exception ex)
             {
                 NVTrace.ExceptionOutput(ex);
+                if (throwOnError)
+                    throw;
                 return null;
             }
         }
@@ -147,7 +154,7 @@ namespace SelleVan.AssetsManager.Serialization
             {
                 if (tagsToAdd == null)
                     return false;
-                var orginalTags = GetTagsForFile(filePath);
+                var orginalTags = InternalGetTagsFromFile(filePath, true);
                 orginalTags = MergeTags(orginalTags, tagsToAdd);
                 return SetTagsToFile(filePath, orginalTags);
             }
@@ -180,7 +187,7 @@ namespace SelleVan.AssetsManager.Serialization
             {
                 if (tagsToRemove == null || tagsToRemove.Count == 0)
                     return false;
-                var orginalTags = GetTagsForFile(filePath);
+                var orginalTags = InternalGetTagsFromFile(filePath, true);
                 orginalTags = CrossMergeTags(orginalTags, tagsToRemove);
                 return SetTagsToFile(filePath, orginalTags);
             }
@@ -275,7 +282,11 @@ namespace SelleVan.AssetsManager.Serialization
             }
             foreach (var tag in tagsToRemove)
             {
-                tagList.Remove(tag);
+                for (int i = tagList.Count - 1; i >= 0; i--)
+                {
+                    if (String.Compare(tagList[i], tag, StringComparison.OrdinalIgnoreCase) == 0)
+                        tagList.RemoveAt(i);
+                }
             }
             return tagList;
         }
