@@ -85,7 +85,7 @@ namespace SelleVan.AssetsManager
             }
 
             _subId = specialEffect._subId;
-            _propertySet = new Dictionary<int, object>(specialEffect._propertySet);
+            _propertySet = specialEffect._propertySet == null ? null : new Dictionary<int, object>(specialEffect._propertySet);
         }
 
         /// <summary>
