@@ -418,6 +418,23 @@ namespace SelleVan.AssetsManager
 
             if (ModelDispatcher.CheckAccess())
             {
+                if (MediaType == MediaTypes.Video && frame.FrameSource != null)
+                {
+                    double rotation = this.AssetID.MediaAsset.Rotation;
+                    if (DoubleUtilities.AreClose(rotation, 90))
+                    {
+                        frame.FrameSource.ImageRotation = Rotation.Rotate90;
+                    }
+                    else if (DoubleUtilities.AreClose(rotation, 180))
+                    {
+                        frame.FrameSource.ImageRotation = Rotation.Rotate180;
+                    }
+                    else if (DoubleUtilities.AreClose(rotation, 270))
+                    {
+                        frame.FrameSource.ImageRotation = Rotation.Rotate270;
+                    }
+                }
+
                 this.ThumbnailSource = frame.FrameSource;
             }
             else
@@ -509,8 +526,8 @@ namespace SelleVan.AssetsManager
                 stop = _asset.MediaDuration;
             }
 
-            _start = start;
-            _stop = stop;
+            MarkIn = start;
+            MarkOut = stop;
 
             NotifyPropertyChanged("Start_End");
         }
