@@ -338,6 +338,10 @@ namespace SelleVan.Editing
                             addItems[j].StartTime += offset;
                         }
                     }
+                    else
+                    {
+                        retItems.Add(it);
+                    }
                 }
                 else
                 {
