@@ -174,7 +174,7 @@ namespace SelleVan.Editing
 					{
 						for (int i = firstClip.CustomEffects.Count - 1; i >= 0; i--)
 						{
-							if (!EffectGuids.IsFastSlowMotion(firstClip.CustomEffects[i].NeeGuid))
+							if (firstClip.CustomEffects[i].NeeGuid != EffectGuids.PillarBoxFiller && !EffectGuids.IsFastSlowMotion(firstClip.CustomEffects[i].NeeGuid))
 							{
 								firstClip.RemoveCustomEffect(firstClip.CustomEffects[i]);
 							}
