@@ -417,8 +417,8 @@ namespace SelleVan.Editing
             }
             internal set
             {
-                _childReplaceUpdate = value;
                 ObjectUndoUnit.SetProperty(this, "ChildReplaceUpdate", _childReplaceUpdate, value);
+                _childReplaceUpdate = value;
                 NotifyPropertyChanged("ChildReplaceUpdate");
             }
         }
@@ -505,13 +505,13 @@ namespace SelleVan.Editing
             var track = _nestedItemsMap.FirstOrDefault(i => i.Value.Contains(item));
             if (track.Value != null)
             {
+                CollectionUndoUnit.CollectionRemove(this, track.Key, item);
                 track.Value.Remove(item);
                 if (track.Value.Count == 0)
                 {
                     _nestedItemsMap.Remove(track.Key);
                 }
                 item.UpdateAssetReference(false);
-                CollectionUndoUnit.CollectionRemove(this, track.Key, item);
 
                 (item as DataModel).PropertyChanged -= item_PropertyChanged;
                 NotifyPropertyChanged("FirstFrame");
@@ -570,11 +570,11 @@ namespace SelleVan.Editing
                 placeHolder.GroupType = oldItem.GroupType;
                 placeHolder.GroupID = oldItem.GroupID;
 
-                if (!string.IsNullOrEmpty((oldItem as PlaceholderItem).DefaultFullName))
+                if (oldItem is PlaceholderItem && !string.IsNullOrEmpty((oldItem as PlaceholderItem).DefaultFullName))
                 {
                     placeHolder.DefaultFullName = (oldItem as PlaceholderItem).DefaultFullName;
                 }
-                else
+                else if (oldItem is PlaceholderItem)
                 {
                     placeHolder.DefaultFullName = (oldItem as PlaceholderItem).FullName;
                 }
@@ -1208,6 +1208,11 @@ namespace SelleVan.Editing
                 }
 
                 var unit = new CollectionUndoUnit(ChangeType.Remove, collection, index, item);
+                List<VisualItem> itemList;
+                if (collection._nestedItemsMap.TryGetValue(index, out itemList))
+                {
+                    unit._itemIndex = itemList.IndexOf(item);
+                }
                 collection.UndoHistory.CurrentCommand.Add(unit);
             }
 
@@ -1226,6 +1231,7 @@ namespace SelleVan.Editing
                         if (_item != null && _collection != null)
                         {
                             _collection.Add(_index, _item);
+                            _collection.MoveNestedItemTo(_index, _item, _itemIndex);
                         }
 
                         break;
@@ -1272,6 +1278,11 @@ namespace SelleVan.Editing
             /// The index of the item to add or remove
             /// </summary>
             private int _index;
+
+            /// <summary>
+            /// The position of the removed item inside its track
+            /// </summary>
+            private int _itemIndex = -1;
         }
 
         #endregion
