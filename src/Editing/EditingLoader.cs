@@ -134,12 +134,16 @@ namespace SelleVan.Editing
                     catch (Exception e)
                     {
                         // When parsing fails, the mode is chosen by the fallback rules below, and
-                        // editingProject keeps whatever value it held before this call.
+                        // editingProject is left empty.
                         isParsed = false;
+                        editingProject = null;
                         NVTrace.ExceptionOutput(e);
                         NVTrace.ErrorOutput("The NV stream of title {0} could not be read, falling back to the saved view mode ({1}).", 
                                             loadInfo.TitleId, loadInfo.ViewMode);
                     }
+
+                    if (null == editingProject)
+                        isParsed = false;
 
                     if (isParsed)
                     {
