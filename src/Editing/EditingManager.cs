@@ -136,7 +136,7 @@ namespace SelleVan.Editing
 
             foreach (EditTitle title in movieTitles)
             {
-                if ((title.AdvMovie.Movie.Id == item.Movie.Id) || (title.EasyMovie.Movie.Id == item.Movie.Id) || (title.TemplateMovie.Movie.Id == item.Movie.Id))
+                if ((title.AdvMovie.Movie != null && title.AdvMovie.Movie.Id == item.Movie.Id) || (title.EasyMovie.Movie != null && title.EasyMovie.Movie.Id == item.Movie.Id) || (title.TemplateMovie.Movie != null && title.TemplateMovie.Movie.Id == item.Movie.Id))
                     return title;
             }
 
