@@ -304,7 +304,7 @@ namespace SelleVan.Editing
 
                     NVTrace.TraceOutput("Dump title successfully");
                 }
-                catch (System.Runtime.Serialization.SerializationException ex)
+                catch (Exception ex)
                 {
                     NVTrace.ErrorOutput("Dump title failed");
                     NVTrace.ExceptionOutput(ex);
@@ -366,7 +366,7 @@ namespace SelleVan.Editing
                     catch (Exception) { }
                 }
             }
-            catch (System.Runtime.Serialization.SerializationException ex)
+            catch (Exception ex)
             {
                 NVTrace.ErrorOutput("Dump MovieTheme failed");
                 NVTrace.ExceptionOutput(ex);
