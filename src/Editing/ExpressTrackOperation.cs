@@ -992,7 +992,7 @@ namespace SelleVan.Editing
                         }
 
                         overlays.Add(eachTrack, tmpOverlayItem);
-                        oldOverlayTracks.Add(item, overlays);
+                        oldOverlayTracks[item] = overlays;
                         if (this.OverlayTracks.Count == 1 && tmpOverlayItem[0] is TextItem)
                         {
                             deletedTextItems.Add(item, tmpOverlayItem[0]);
@@ -1049,6 +1049,11 @@ namespace SelleVan.Editing
                 Dictionary<Track, List<VisualItem>> overlayTrackItemPair = null;
                 if (oldOverlayTracks.TryGetValue(item, out overlayTrackItemPair))
                 {
+                    foreach (Track eachOverlayTrack in this.OverlayTracks.ToList())
+                    {
+                        eachOverlayTrack.Shift(newStartTime, item.Duration);
+                    }
+
                     foreach (KeyValuePair<Track, List<VisualItem>> pair in overlayTrackItemPair)
                     {
                         foreach (VisualItem eachOverlayItem in pair.Value)
@@ -1075,7 +1080,6 @@ namespace SelleVan.Editing
                                 eachOverlayItem.StartTime = newStartTime + startOffset;
                             }
 
-                            pair.Key.Shift(newStartTime, item.Duration);
                             pair.Key.Insert(eachOverlayItem, TrackOperateMode.Overwrite);
                         }
                     }
