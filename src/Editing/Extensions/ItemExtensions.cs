@@ -528,7 +528,10 @@ namespace SelleVan.Editing.Extensions
 				return true;
 			}
 
-			track.Remove(avItem, opeMode, true);
+			if (track != null)
+			{
+				track.Remove(avItem, opeMode, true);
+			}
 			NVTrace.TraceOutput("Load Audio/Video file {0} failed!", avItem.FullName);
 			return false;
 		}
@@ -563,7 +566,10 @@ namespace SelleVan.Editing.Extensions
 				return true;
 			}
 
-			track.Remove(imageItem, opeMode, true);
+			if (track != null)
+			{
+				track.Remove(imageItem, opeMode, true);
+			}
 			NVTrace.TraceOutput("Load image file {0} failed!", imageItem.FullName);
 			return false;
 		}
@@ -653,7 +659,10 @@ namespace SelleVan.Editing.Extensions
 				return CheckItemAssetID(placeholderItem.ProxyItem as CompositeItem, timeline);
 			}
 
-			track.Remove(placeholderItem, opeMode, true);
+			if (track != null)
+			{
+				track.Remove(placeholderItem, opeMode, true);
+			}
 			NVTrace.TraceOutput("Load placeholder file {0} failed!", placeholderItem.FullName);
 			return false;
 		}
