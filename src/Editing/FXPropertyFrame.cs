@@ -58,7 +58,7 @@ namespace SelleVan.Editing
             }
             set
             {
-                if (_valueIndex != value && value < _items.Count)
+                if (_valueIndex != value && value < Items.Count)
                 {
                     ObjectUndoUnit.SetProperty(this, "ValueIndex", _valueIndex, value);
                     _valueIndex = value;
@@ -322,12 +322,14 @@ namespace SelleVan.Editing
                                 _value = newFullPath;//modify path to file location
                             }
                             //open file to write contents to
-                            FileStream fs = new FileStream(newFullPath, FileMode.Create);
-                            //make byte array for file content
-                            byte[] bytes = Compression.DecompressStringToBytes(fx.MTContent);
-                            fs.Write(bytes, 0, bytes.Length);
-                            fs.Flush();
-                            fs.Close();
+                            using (FileStream fs = new FileStream(newFullPath, FileMode.Create))
+                            {
+                                //make byte array for file content
+                                byte[] bytes = Compression.DecompressStringToBytes(fx.MTContent);
+                                fs.Write(bytes, 0, bytes.Length);
+                                fs.Flush();
+                                fs.Close();
+                            }
                         }
                         catch (Exception exception)
                         {
