@@ -248,6 +248,7 @@ namespace SelleVan.Editing {
                 this.Vertical = prop.Vertical;
                 this.PresetTemplate = prop.PresetTemplate;
             } catch( Exception ) {
+                throw;
             }
         }
 
