@@ -20,6 +20,9 @@ namespace SelleVan.Editing
             : base(from)
         {
             _type = FXPropertyType.Speed;
+            _fillMode = from._fillMode;
+            _linkedAudioBehavior = from._linkedAudioBehavior;
+            IsAutoFillGap = from.IsAutoFillGap;
         }
 
 
