@@ -958,6 +958,8 @@ namespace SelleVan.Editing
             _outlineTileTex = copyFrom.OutlineTileTex;
             DefaultOutlineTileTex = copyFrom.DefaultOutlineTileTex;
 
+            _fontInfo = copyFrom.FontInfo;
+
         }
 
         #endregion
