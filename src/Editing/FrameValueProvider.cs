@@ -123,9 +123,10 @@ namespace SelleVan.Editing
 				}
 				_isLoaded = true;
 
+				XmlTextReader reader = null;
 				try
 				{
-					XmlTextReader reader = new XmlTextReader(AppData.EffectsConfigFolder + _xmlSubFolder + _xmlFileName);
+					reader = new XmlTextReader(AppData.EffectsConfigFolder + _xmlSubFolder + _xmlFileName);
 					reader.XmlResolver = null;
 
 					string fontDir = AppData.EffectsConfigFolder + _xmlSubFolder;
@@ -193,6 +194,13 @@ namespace SelleVan.Editing
 				catch (UriFormatException)
 				{
 
+				}
+				finally
+				{
+					if (reader != null)
+					{
+						reader.Close();
+					}
 				}
 			}
 
