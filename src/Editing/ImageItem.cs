@@ -147,7 +147,12 @@ namespace SelleVan.Editing
 		{
 			get
 			{
-				return this.MediaAsset.Orientation;
+				if (this.MediaAsset != null)
+				{
+					return this.MediaAsset.Orientation;
+				}
+
+				return 0;
 			}
 		}
 
