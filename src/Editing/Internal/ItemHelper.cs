@@ -245,6 +245,7 @@ namespace SelleVan.Editing.Internal
                     if (preSourceItem.BuddyItem == sourceItem.BuddyItem && preSourceItem != sourceItem) // 通过buddyItem比较相同后，替换成可用item
                     {
                         PreLinkageItems[i] = new WeakReference(sourceItem);
+                        foundItem = true;
                         break;
                     }
                     else if (preSourceItem.BuddyItem.LinkedItem == sourceItem.BuddyItem && preSourceItem.BuddyItem == sourceItem.BuddyItem.LinkedItem) // 相互匹配，关联起来
