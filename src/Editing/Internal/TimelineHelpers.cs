@@ -6,11 +6,16 @@ namespace SelleVan.Editing.Internal
     class TimelineHelpers
     {
         static AssetId s_blackBackgroundAssetID;
+        static ILibrary s_blackBackgroundLibrary;
+        static double s_blackBackgroundAspectRatio;
 
         internal static AssetId CreateBlackBackgroundImage(ILibrary library, double aspectRatio)
         {
-            if (s_blackBackgroundAssetID == null)
+            if (s_blackBackgroundAssetID == null || s_blackBackgroundLibrary != library || s_blackBackgroundAspectRatio != aspectRatio)
             {
+                s_blackBackgroundAssetID = null;
+                s_blackBackgroundLibrary = library;
+                s_blackBackgroundAspectRatio = aspectRatio;
                 var backgroundProvider  = new BackgroundImageFetcher(aspectRatio);
 
                 AssetHelper.AssetDispathcer.Invoke(() => { AcmeAdapter.OpenAcme(backgroundProvider); });
