@@ -41,6 +41,7 @@ namespace SelleVan.Editing
         protected bool _isEnable;
         protected bool _isSticky;
         protected bool _isSelected;
+        bool _isAdded;
 
         //Undo
         WeakReference _undoHistory;
@@ -173,6 +174,7 @@ namespace SelleVan.Editing
             if (_isEnable)
             {
                 _propertySet.PropertyChanged += PropertySet_PropertyChanged;
+                _isAdded = true;
             }
         }
 
@@ -218,6 +220,7 @@ namespace SelleVan.Editing
 
             _propertySet.RemoveSelf();
             _propertySet.PropertyChanged -= PropertySet_PropertyChanged;
+            _isAdded = false;
         }
 
         /// <summary>
@@ -228,7 +231,7 @@ namespace SelleVan.Editing
         /// </summary>
         internal void AddSelf()
         {
-            if (_effectItem.NeEffectCOM == null || !IsEnable)
+            if (_effectItem.NeEffectCOM == null || !IsEnable || _isAdded)
                 return;
 
             if (_propertySet == null)
@@ -245,6 +248,7 @@ namespace SelleVan.Editing
             }
 
             _propertySet.PropertyChanged += PropertySet_PropertyChanged;
+            _isAdded = true;
         }
 
         void PropertySet_PropertyChanged(object sender, PropertyChangedEventArgs e)
