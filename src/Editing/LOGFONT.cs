@@ -70,7 +70,7 @@ namespace SelleVan.Editing
             logFont.lfEscapement = lfEscapement;
 
             logFont.lfFaceName = new ushort[32];
-            for ( int i = 0; lfFaceName != null && i < lfFaceName.Length; i++ )
+            for ( int i = 0; lfFaceName != null && i < lfFaceName.Length && i < logFont.lfFaceName.Length - 1; i++ )
             {
                 logFont.lfFaceName[i] = lfFaceName[i];
             }
