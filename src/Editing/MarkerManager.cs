@@ -47,15 +47,8 @@ namespace SelleVan.Editing
         public void RemoveRange(IEnumerable<T> items)
         {
             this.isInRange = true;
-            int index = -2;
             foreach (T item in items)
             {
-                if (index == -2)
-                {
-                    index = this.IndexOf(item);
-                }
-
-
                 this.Remove(item);
             }
             this.isInRange = false;
@@ -64,7 +57,7 @@ namespace SelleVan.Editing
             {
                 this.OnPropertyChanged(new PropertyChangedEventArgs("Count"));
                 this.OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-                NotifyCollectionChangedEventArgs e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, items.ToList(), index);
+                NotifyCollectionChangedEventArgs e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
                 base.OnCollectionChanged(e);
             }
         }
