@@ -192,7 +192,7 @@ namespace SelleVan.Editing
                         {
                             // After a new file opens, the position requested by Load is applied
                             // again.
-                            Seek(_currentPosition, true);
+                            SetCurrentPosition(_currentPosition);
                         }
                         else if (e.Event == PlaybackEvent.StateChanged)
                         {
@@ -321,7 +321,7 @@ namespace SelleVan.Editing
                 Reset();
                 OpenPlayer();
 
-                _player.Dispatcher.Invoke(new Action(() => _player.BuildFileGraph(filePath, AssetType.Video | AssetType.Audio, aspectX, aspectY, 1.0)));
+                _player.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => _player.BuildFileGraph(filePath, AssetType.Video | AssetType.Audio, aspectX, aspectY, 1.0)));
 
                 _currentFilePath = filePath;
             }
@@ -370,8 +370,8 @@ namespace SelleVan.Editing
                 _frameRate = frameRate;
             }
 
-            _currentPosition = position;
-            Seek(_currentPosition, true);
+            _currentPosition = TimelineHelper.FrameCountToDuration(position, _frameRate);
+            Seek(position, true);
         }
 
         /// <summary>
@@ -403,8 +403,8 @@ namespace SelleVan.Editing
                 _frameRate = frameRate;
             }
 
-            _currentPosition = position;
-            Seek(_currentPosition, true);
+            _currentPosition = TimelineHelper.FrameCountToDuration(position, _frameRate);
+            Seek(position, true);
         }
 
         /// <summary>
@@ -651,7 +651,8 @@ namespace SelleVan.Editing
             }
             set
             {
-                _player.Dispatcher.Invoke(new Action(() => _player.Volume = value));
+                if (_player != null)
+                    _player.Dispatcher.Invoke(new Action(() => _player.Volume = value));
             }
         }
 
