@@ -78,9 +78,11 @@ namespace SelleVan.Editing
             catch (System.Runtime.InteropServices.COMException e)
             {
                 NVTrace.ExceptionOutput(e);
+                throw;
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
