@@ -805,6 +805,7 @@ namespace SelleVan.Editing
                         }
                         else if (item is AudioItem)
                         {
+                            g_compositeItem = false;
                             continue;
                         }
                         else if (item is ImageItem)
@@ -2416,7 +2417,7 @@ namespace SelleVan.Editing
                         }
                     }
 
-                    if(effectItem.StartTime + effectItem.Duration <= tempMarkIn || effectItem.StartTime > tempMarkOut)
+                    if(effectItem.StartTime + effectItem.Duration <= tempMarkIn || effectItem.StartTime >= tempMarkOut)
                     {
                         return null;
                     }
@@ -2869,7 +2870,7 @@ namespace SelleVan.Editing
                     Timeline timeline = imageItem.FindParent<Timeline>();
                     if (timeline != null)
                     {
-                        assetId = timeline.MyLibrary.GetMediaAsset(neSourceCOM.MediaName);
+                        assetId = timeline.MyLibrary.GetMediaAsset(fileName);
                     }
 
                     if (assetId == null)
