@@ -1439,6 +1439,7 @@ namespace SelleVan.Editing
                 if (fxPropertyScale != null)
                 {
                     fxPropertyScale.Horizontal = value;
+                    fxPropertyScale.Vertical = value;
                 }
             }
         }
