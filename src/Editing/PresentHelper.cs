@@ -69,8 +69,8 @@ namespace SelleVan.Editing
                 }
             }
 
-			// Only UnLockRender sets the event, so this loop, like the one in LockPresent, moves
-			// on only after a surface comes back from the render side.
+			// UnLockRender and UnLockPresent set the event, so this loop, like the one in LockPresent,
+			// moves on only after a surface comes back from either side.
 			while(num != _surfacesNum)
 			{
 				_event.WaitOne();
@@ -155,6 +155,7 @@ namespace SelleVan.Editing
             lock (_surfaces)
             {
                 _surfaces.Push(info);
+                _event.Set();
             }
             // Raised outside the lock, on the calling thread.
             InvokeImageUpdated();
