@@ -383,7 +383,7 @@ namespace SelleVan.Editing
         /// </summary>
         public ObservableCollection<FrameSource> SerialFrames
         {
-            get { return FrameProvider.SerialFrames; }
+            get { return FrameProvider == null ? null : FrameProvider.SerialFrames; }
         }
 
         /// <summary>
