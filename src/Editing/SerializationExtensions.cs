@@ -979,7 +979,7 @@ namespace SelleVan.Editing
                             {
                                 string[] parts = originalEffectName.Split(new char[] { '/' });
                                 int count = parts.Length;
-                                if (count > 2)
+                                if (count >= 2)
                                 {
                                     topCategory = parts[count - 2];
                                     effectName = parts[count - 1];
