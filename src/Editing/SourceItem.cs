@@ -644,8 +644,8 @@ namespace SelleVan.Editing
         /// <param name="newIndex"></param>
         public virtual void MoveCustomEffect(int oldIndex, int newIndex)
         {
-            if (oldIndex < 0 && oldIndex >= this._customEffects.Count &&
-                newIndex < 0 && newIndex >= this._customEffects.Count)
+            if (oldIndex < 0 || oldIndex >= this._customEffects.Count ||
+                newIndex < 0 || newIndex >= this._customEffects.Count)
             {
                 throw new ArgumentOutOfRangeException("oldIndex", "oldIndex or newIndex is incorrect!");
             }
@@ -1062,7 +1062,7 @@ namespace SelleVan.Editing
                 }
             }
 
-            return 0;
+            return -1;
         }
 
         protected int GetCustomEffectIndex(EffectItem effectItem)
