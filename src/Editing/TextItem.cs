@@ -372,21 +372,24 @@ namespace SelleVan.Editing
 		{
 			try
 			{
-				//Customize the property of the object.
-				this.CustomName = effectName;
 				string directory = CustomEffectHelper.GetEffectPath(this.EffectAsset.Type,
 						this.EffectAsset.NeeGuid, effectName);
-
-				//This effect doesn't exist. Add it to the customized effect asset
-				if (!File.Exists(directory))
-					this.EffectAsset.AddCustomEffect(effectName);
+				bool effectExists = File.Exists(directory);
 
 				CustomEffectHelper.SaveProperties(directory, this.TextEffectProperty);
+
+				//This effect didn't exist. Add it to the customized effect asset
+				if (!effectExists)
+					this.EffectAsset.AddCustomEffect(effectName);
+
+				//Customize the property of the object.
+				this.CustomName = effectName;
 			}
 
 			catch (Exception ex)
 			{
 				NVTrace.ExceptionOutput(ex);
+				throw;
 			}
 		}
 		/// <summary>
