@@ -1433,8 +1433,8 @@ namespace SelleVan.Editing
 
             if (items != null && items.Count > 0)
             {
-                // When hasVideo is set, the track at this index is the one just inserted.
-                int trackIndex = GetTopVideoTrackIndex();
+                // The track at this index is the one just inserted.
+                int trackIndex = hasVideo ? GetTopVideoTrackIndex() : _tracks.Count - (BASIC_TRACK_NUM - 2);
                 _tracks[trackIndex].Insert(items, startTime, TrackOperateMode.Normal);
             }
 
@@ -1486,9 +1486,10 @@ namespace SelleVan.Editing
             }
 
             int index = _tracks.IndexOf(track);
-            // Nothing happens for a track that is not in the list, or when the list holds
-            // BASIC_TRACK_NUM tracks or fewer, so the default layout cannot be reduced.
-            if (index >= 0 && _tracks.Count > BASIC_TRACK_NUM)
+            // Nothing happens for a track that is not in the list or is not a video track (music,
+            // narration), or when the list holds BASIC_TRACK_NUM tracks or fewer, so the default
+            // layout cannot be reduced.
+            if (index >= 0 && _tracks.Count > BASIC_TRACK_NUM && track is VideoTrack)
             {
                 // Removing from the collection first detaches the track's DurationChanged
                 // handlers, so clearing its items afterwards no longer reaches
@@ -1513,9 +1514,9 @@ namespace SelleVan.Editing
             // error.
             if (index >= 0 && index < _tracks.Count)
             {
-                if (_tracks.Count > BASIC_TRACK_NUM)
+                VideoTrack vt = _tracks[index] as VideoTrack;
+                if (_tracks.Count > BASIC_TRACK_NUM && vt != null)
                 {
-                    VideoTrack vt = _tracks[index] as VideoTrack;
                     _tracks.RemoveAt(index);
                     vt.RemoveAll();
                     vt.AudioTrack.RemoveAll();
@@ -1614,12 +1615,11 @@ namespace SelleVan.Editing
                     else if (vt.AudioTrack.Items.Count == 0)
                     {
                         // A partly hidden track below the main track whose audio half is empty is
-                        // removed and recorded for undo. The i++ cancels the loop's decrement, so
-                        // the same index is examined again after the list shifts.
+                        // removed and recorded for undo. The loop's decrement then moves to the
+                        // track above, which the removal did not shift.
                         _tracks.RemoveAt(i);
                         ListUndoUnit<Track>.ListRemoveAt(this, vt, i);
 
-                        i++;
                         pos--;
                         vt = null;
                     }
@@ -1681,9 +1681,10 @@ namespace SelleVan.Editing
         /// <returns>True if timeline has changed; false, otherwise.</returns>
         public bool IsChanged(bool bClear)
         {
-            // Through short-circuit evaluation, UndoHistory.IsChanged(bClear) is called only when
-            // IsModified is false. IsModified itself is reset whenever bClear is true.
-            bool isChanged = IsModified || UndoHistory.IsChanged(bClear);
+            // UndoHistory.IsChanged(bClear) is always called, whatever IsModified holds.
+            // IsModified itself is reset whenever bClear is true.
+            bool historyChanged = UndoHistory.IsChanged(bClear);
+            bool isChanged = IsModified || historyChanged;
             if (bClear)
             {
                 IsModified = false;
@@ -1710,8 +1711,8 @@ namespace SelleVan.Editing
             Duration = 0;
             CurrentTime = 0;
             ChapterManager.RemoveAll();
-            MarkIn = 0;
-            MarkOut = DEFAULT_MARKOUT;
+            _markIn = 0;
+            _markOut = DEFAULT_MARKOUT;
             IsWorkspaceEnabled = false;
             ZoomRatio = 0;
             // The old collection is emptied and then discarded, because CreateDefaultTracks builds
