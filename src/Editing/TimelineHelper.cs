@@ -1177,6 +1177,7 @@ namespace SelleVan.Editing
                                     VisualItem item = timeline.MainVideoTrack.Items[0];
                                     audioTrack.Items[i].StartTime = item.StartTime + item.Duration;
                                 }
+                                timelineAudioTrackDuration = timeline.MainVideoTrack.Duration - audioTrack.Items[i].StartTime - audioTrack.Items[i].Duration;
                                 audioTrack.Items[i].Trim(false, timelineAudioTrackDuration); 
                             }
                             else
