@@ -225,6 +225,11 @@ namespace SelleVan.Editing
             if (this._isNeeLoaded)
             {
                 base.Stop();
+
+                if (this._isLogRenderQualityEnable)
+                {
+                    this._updateQualPropTimer.Stop();
+                }
             }
         }
 
@@ -379,6 +384,11 @@ namespace SelleVan.Editing
                 // Any other failure leaves the player unloaded, so Play, Pause and Stop stay
                 // without effect.
                 this._isNeeLoaded = false;
+                if (this._neeVideoPin != null)
+                {
+                    if (Marshal.IsComObject(this._neeVideoPin)) Marshal.ReleaseComObject(this._neeVideoPin);
+                    this._neeVideoPin = null;
+                }
                 this.NotifyMediaFailed(error);
             }
         }
@@ -519,6 +529,12 @@ namespace SelleVan.Editing
                             DsError.ThrowExceptionForHR(hr);
 
                             IPin audioRenderPin = DsFindPin.ByDirection(filter, PinDirection.Input, 0);
+                            if (this._audioRenderPin != null)
+                            {
+                                if (Marshal.IsComObject(this._audioRenderPin)) Marshal.ReleaseComObject(this._audioRenderPin);
+                            }
+
+                            this._audioRenderPin = audioRenderPin;
                             if (audioRenderPin != null)
                             {
                                 hr = this._graph.ConnectDirect(this._neeAudioPin as IPin, audioRenderPin, null);
@@ -795,6 +811,12 @@ namespace SelleVan.Editing
                 }
                 catch (IOException)
                 {
+                    if (this._fileStream != null)
+                    {
+                        this._fileStream.Dispose();
+                    }
+
+                    throw;
                 }
             }
 
