@@ -438,6 +438,12 @@ namespace SelleVan.Editing
             {
                 if (disposing)
                 {
+                    if (this._positionChangedTimer != null)
+                    {
+                        this._positionChangedTimer.Stop();
+                        this._positionChangedTimer.Tick -= _positionChangedTimer_Tick;
+                    }
+
                     if (this._bgRendering != null)
                     {
                         this._bgRendering.Dispatcher.Invoke(new Action(() => { this._bgRendering.Dispose(); }));
@@ -512,13 +518,19 @@ namespace SelleVan.Editing
             // the existing graph, and leaves it paused in editing mode.
             _player.Dispatcher.BeginInvoke(new Action(() =>
             {
+                NeTimeline current = _timeline;
+                if (current == null || current.Duration <= 0)
+                {
+                    return;
+                }
+
                 if (IsTimelineLoaded == false || isForceRebuild)
                 {
-                    _player.BuildGraph(_timeline);
+                    _player.BuildGraph(current);
                 }
                 else
                 {
-                    _player.UpdateGraph(_timeline);
+                    _player.UpdateGraph(current);
                 }
                  
                 _player.SetEditingMode(true);
@@ -546,7 +558,13 @@ namespace SelleVan.Editing
 
                 _player.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    _player.UpdateAudioFormat(_timeline);
+                    NeTimeline current = _timeline;
+                    if (current == null || current.Duration <= 0)
+                    {
+                        return;
+                    }
+
+                    _player.UpdateAudioFormat(current);
                     _player.SetEditingMode(true);
                     _player.Pause();
                 }));
@@ -881,6 +899,7 @@ namespace SelleVan.Editing
 
             if (_bgRendering != null)
             {
+                VMDResolution resolution = GetResolution();
                 _bgRendering.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     if (_player == null ||
@@ -893,7 +912,7 @@ namespace SelleVan.Editing
                     _bgRendering.Start(_player._neeVideoPin as INeBackgroundRendering,
                         _timelineId,
                         _frameRate,
-                        GetResolution());
+                        resolution);
                 }));
             }
         }
