@@ -60,7 +60,15 @@ namespace SelleVan.Editing
 		
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			unchecked
+			{
+				int hash = this.Width;
+				hash = hash * 31 + this.Height;
+				hash = hash * 31 + this.AspectRatio.GetHashCode();
+				hash = hash * 31 + this.TVFormat.GetHashCode();
+				hash = hash * 31 + this.CustomFps.GetHashCode();
+				return hash;
+			}
 		}
 	}
 }
