@@ -30,12 +30,15 @@ namespace SelleVan.Editing.Title
         /// <returns></returns>
         public static DataNote GetFromId(int id)
         {
-            if (_itemMap.ContainsKey(id))
+            lock (_syncRoot)
             {
-                var target = _itemMap[id];
-                if (target.IsAlive)
+                if (_itemMap.ContainsKey(id))
                 {
-                    return target.Target as DataNote;
+                    var target = _itemMap[id];
+                    if (target.IsAlive)
+                    {
+                        return target.Target as DataNote;
+                    }
                 }
             }
 
@@ -381,7 +384,7 @@ namespace SelleVan.Editing.Title
             // if actual value changes is zero, return null, else return the change which equal to the combining of p and c
             public static IUndoUnit CombineObjectChanges(ObjectUndoUnit preUnit, ObjectUndoUnit curUnit)
             {
-                if (preUnit.OldValue == curUnit.NewValue)
+                if (object.Equals(preUnit.OldValue, curUnit.NewValue))
                 {
                     // no actual result changes
                     return null;
