@@ -183,18 +183,18 @@ namespace SelleVan.Editing.Title
                 int typeIndex = typeName.LastIndexOf('_');
                 if (-1 == typeIndex)
                 {
-                    return;
+                    continue;
                 }
                 string type = typeName.Substring(typeIndex + 1);
                 Type nonType = Type.GetType(typeof(Property) + type);
                 if (null == nonType)
                 {
-                    return;
+                    continue;
                 }
                 Property property = Activator.CreateInstance(nonType) as Property;
                 if (property == null)
                 {
-                    return;
+                    continue;
                 }
                 property.InitValue(i, fxPropertySet, _neeEffect.PropertyConfig);
                 if (isVariable)
