@@ -57,7 +57,12 @@ namespace SelleVan.Editing.Title
             _propertySet = propertySet;
             if (propertySet != null)
             {
-                propertySet.GetProperty(_neeIndex).InterpolateMethodType = _interplateMethod;
+                var property = propertySet.GetProperty(_neeIndex);
+                if (property.InterpolateMethodType != _interplateMethod)
+                {
+                    property.InterpolateMethodType = _interplateMethod;
+                    propertySet.SetProperty(_neeIndex, (IFXProperty)property);
+                }
             }
         }
     }
