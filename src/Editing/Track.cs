@@ -97,7 +97,7 @@ namespace SelleVan.Editing
             {
                 if (_isVisible != value)
                 {
-                    if (!_isVisible)
+                    if (!value)
                     {
                         RemoveAllItems();
                     }
