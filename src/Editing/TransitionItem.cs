@@ -435,9 +435,9 @@ namespace SelleVan.Editing
                     long maxTime = sourceItem.StartTime + sourceItem.Duration;
                     if (nextSourceItem != null && nextSourceItem.FadeInTransition != null)
                     {
-                        maxTime = nextSourceItem.FadeInTransition.StartTime;
+                        maxTime = Math.Min(maxTime, nextSourceItem.FadeInTransition.StartTime);
                     }
-                    else if (sourceItem.FadeOutTransition != null)
+                    if (sourceItem.FadeOutTransition != null)
                     {
                         maxTime = Math.Min(maxTime, sourceItem.FadeOutTransition.StartTime);
                     }
@@ -460,7 +460,7 @@ namespace SelleVan.Editing
                     }
 
                     SourceItem nextSourceItem = sourceItem.FindParent<Track>().GetNextItem(sourceItem) as SourceItem;
-                    if (nextSourceItem != null && nextSourceItem.FadeInTransition != null && this.Duration <= nextSourceItem.FadeInTransition.StartTime - sourceItem.StartTime)
+                    if (sourceItem.FadeOutTransition == null && nextSourceItem != null && nextSourceItem.FadeInTransition != null && this.Duration <= nextSourceItem.FadeInTransition.StartTime - sourceItem.StartTime)
                     {
                         this.StartTime = sourceItem.StartTime;
                         return;
@@ -606,19 +606,22 @@ namespace SelleVan.Editing
         {
             try
             {
-                this.CustomName = effectName;
                 var path = CustomEffectHelper.GetEffectPath(this.EffectAsset.Type, this.EffectAsset.NeeGuid, effectName, this.EffectAsset.Name);
+                bool effectExists = File.Exists(path);
 
-                if (!File.Exists(path))
+                CustomEffectHelper.SaveProperties(path, this.TransitionProperty);
+
+                if (!effectExists)
                 {
                     this.EffectAsset.AddCustomEffect(effectName);
                 }
 
-                CustomEffectHelper.SaveProperties(path, this.TransitionProperty);
+                this.CustomName = effectName;
             }
             catch (Exception e)
             {
                 NVTrace.ExceptionOutput(e);
+                throw;
             }
         }
 
