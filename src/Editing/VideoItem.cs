@@ -308,6 +308,11 @@ namespace SelleVan.Editing
                         catch (Exception ex)
                         {
                             NVTrace.ExceptionOutput(ex);
+                            if (!string.IsNullOrEmpty(videoItem.OriginalMTPath))
+                            {
+                                path.Value = videoItem.OriginalMTPath;
+                                path.SyncToNee();
+                            }
                         }
                     }
             }
