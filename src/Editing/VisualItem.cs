@@ -180,7 +180,7 @@ namespace SelleVan.Editing
             {
                 if (value < 0)
                 {
-                    Trace.Assert(value < 0, "Start time must be large than 0.");
+                    Trace.Assert(value >= 0, "Start time must be large than 0.");
                     value = 0;
                 }
 
@@ -567,7 +567,7 @@ namespace SelleVan.Editing
         {
             if (startTime < 0)
             {
-                Trace.Assert(startTime < 0, "Start time must be large than 0.");
+                Trace.Assert(startTime >= 0, "Start time must be large than 0.");
                 startTime = 0;
             }
 
