@@ -97,7 +97,15 @@ namespace SelleVan.Editing
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = FileName == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(FileName);
+                hash = hash * 31 + (ID == null ? 0 : ID.GetHashCode());
+                hash = hash * 31 + AudioStreamIndex;
+                hash = hash * 31 + StartTime.GetHashCode();
+                hash = hash * 31 + Duration.GetHashCode();
+                return hash;
+            }
         }
     }
 }
