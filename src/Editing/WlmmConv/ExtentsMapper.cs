@@ -36,6 +36,7 @@ namespace SelleVan.Editing.WlmmConv
 
             string extentType = Convert.ToString(extentInfo.Type, CultureInfo.InvariantCulture);
             NeeGadgetSet ns = null;
+            XmlTextReader xr = null;
 
             try
             {
@@ -51,7 +52,7 @@ namespace SelleVan.Editing.WlmmConv
                         break;
                 }
 
-                XmlTextReader xr = new XmlTextReader(extentsStream);
+                xr = new XmlTextReader(extentsStream);
                 xr.DtdProcessing = DtdProcessing.Prohibit;
                 xr.XmlResolver = null;
                 if (xr.MoveToContent() == XmlNodeType.Element && string.Compare(xr.Name, "WlmmExtentMap", StringComparison.OrdinalIgnoreCase) == 0)
@@ -99,7 +100,12 @@ namespace SelleVan.Editing.WlmmConv
             catch (Exception e)
             {
                 NVTrace.ExceptionOutput(e);
-                throw new NVException(e.Message, e.InnerException);
+                throw new NVException(e.Message, e);
+            }
+            finally
+            {
+                if (xr != null)
+                    xr.Close();
             }
         }
 
