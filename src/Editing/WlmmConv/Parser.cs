@@ -565,7 +565,7 @@ namespace SelleVan.Editing.WlmmConv
                             double r = bpfs.Value[0].Value;
                             double g = bpfs.Value[1].Value;
                             double b = bpfs.Value[2].Value;
-                            color = (uint)(r * 255 + g * (255 * 256) + b * (255 * 256 * 256));
+                            color = (uint)(r * 255) | ((uint)(g * 255) << 8) | ((uint)(b * 255) << 16);
                         }
                     }
                 }
@@ -573,7 +573,7 @@ namespace SelleVan.Editing.WlmmConv
 
             FXFontInfo info1 = new FXFontInfo
             {
-                fontName = "Arial",
+                fontName = string.IsNullOrEmpty(fontType) ? "Arial" : fontType,
                 fontStyle = (uint)fontStyle,
                 fontSize = fontSize
             };
