@@ -118,6 +118,9 @@ namespace SelleVan.Utilities
             catch (System.IO.IOException)
             {
             }
+            catch (UnauthorizedAccessException)
+            {
+            }
         }
 
         /// <summary>
