@@ -46,25 +46,25 @@ namespace SelleVan.Utilities.Logging
             {
                 throw new ArgumentException("Please specified the name of trace", "name");
             }
-            // A duplicate name is rejected before the listener is created, so no listener is built
-            // for a name that cannot be added.
-            if (_traceDict.ContainsKey(name))
-            {
-                throw new ArgumentException("The tracer already exist.", "name");
-            }
-            if (config == null)
-            {
-                throw new ArgumentNullException("config");
-            }
-
-            // Create the tracer.
-            TraceImplementation newTrace = new TraceImplementation(config.CreateListener(name));
-
-            //Add the tracer to dictionary.
             lock (_traceDict)
             {
-                // Only the insert and CloseAllTrace take this lock; lookups in Exists, GetTrace
-                // and CloseTrace read the dictionary without it.
+                // A duplicate name is rejected before the listener is created, so no listener is built
+                // for a name that cannot be added.
+                if (_traceDict.ContainsKey(name))
+                {
+                    throw new ArgumentException("The tracer already exist.", "name");
+                }
+                if (config == null)
+                {
+                    throw new ArgumentNullException("config");
+                }
+
+                // Create the tracer.
+                TraceImplementation newTrace = new TraceImplementation(config.CreateListener(name));
+
+                //Add the tracer to dictionary.
+                // The check, creation and insert share this lock with every lookup in Exists,
+                // GetTrace, CloseTrace and CloseAllTrace.
                 _traceDict.Add(name, newTrace);
             }
         }
@@ -85,7 +85,10 @@ namespace SelleVan.Utilities.Logging
                 throw new ArgumentException("Please specified the name of trace", "name");
             }
 
-            return _traceDict.ContainsKey(name);
+            lock (_traceDict)
+            {
+                return _traceDict.ContainsKey(name);
+            }
         }
 
         /// <summary>
@@ -105,13 +108,16 @@ namespace SelleVan.Utilities.Logging
             }
 
             // An unknown name returns null instead of throwing, so callers must check the result.
-            if (_traceDict.ContainsKey(name))
+            lock (_traceDict)
             {
-                return _traceDict[name];
-            }
-            else
-            {
-                return null;
+                if (_traceDict.ContainsKey(name))
+                {
+                    return _traceDict[name];
+                }
+                else
+                {
+                    return null;
+                }
             }
         }
 
@@ -133,10 +139,13 @@ namespace SelleVan.Utilities.Logging
 
             // Closing leaves the tracer in the dictionary, so the name stays taken and GetTrace
             // still returns the closed tracer.
-            if ( _traceDict.ContainsKey(name) )
+            lock (_traceDict)
             {
-                TraceImplementation trace = _traceDict[name];
-                trace.Close();
+                if ( _traceDict.ContainsKey(name) )
+                {
+                    TraceImplementation trace = _traceDict[name];
+                    trace.Close();
+                }
             }
         }
 
