@@ -33,6 +33,8 @@ namespace SelleVan.Utilities
 
         private SQLiteConnection _conn;
 
+        private long lastKey;
+
         /// <summary>
         /// Cache of table names filled by GetAllTables. The list object itself is handed to
         /// callers, so an Add made by a caller also updates the cache.
@@ -96,9 +98,11 @@ namespace SelleVan.Utilities
             cmdStr.AppendFormat(CultureInfo.CurrentCulture, "INSERT INTO [{0}] VALUES(\n", tableName);
 
             // The key is the current clock tick count, which is written into the SQL as a plain
-            // number. Two inserts within the same tick would produce the same key and break the
-            // primary-key constraint.
-            var keyStr = Convert.ToString(DateTime.Now.Ticks);
+            // number. A tick count that is not above the previous key is raised to one more than
+            // it, so keys stay unique.
+            var ticks = DateTime.Now.Ticks;
+            lastKey = ticks > lastKey ? ticks : lastKey + 1;
+            var keyStr = Convert.ToString(lastKey);
             cmdStr.AppendFormat("{0},\n", keyStr);
 
             var command = new SQLiteCommand(_conn);
@@ -106,6 +110,12 @@ namespace SelleVan.Utilities
 
             foreach (DataRecordUnit record in dataPool)
             {
+                // Units whose type has no column in the table supply no value.
+                if (String.IsNullOrEmpty(ConvertFieldTypeToDataType(record.TargetType)))
+                {
+                    continue;
+                }
+
                 if (record.Content == null)
                 {
                     cmdStr.Append("NULL,\n");
@@ -126,7 +136,10 @@ namespace SelleVan.Utilities
             cmdStr.AppendFormat(")");
 
             command.CommandText = cmdStr.ToString();
-            command.ExecuteNonQuery();
+            using (command)
+            {
+                command.ExecuteNonQuery();
+            }
 
             return keyStr;
         }
@@ -157,22 +170,25 @@ namespace SelleVan.Utilities
             List<string> columnNames = new List<string>();
 
             string queryTableInfo = new StringBuilder().AppendFormat("PRAGMA table_info([{0}])", tableName).ToString();
-            var command = new SQLiteCommand(queryTableInfo, _conn);
-            var reader = command.ExecuteReader();
-            while (reader.Read())
+            using (var command = new SQLiteCommand(queryTableInfo, _conn))
             {
-                columnNames.Add(reader["name"].ToString());
+                var reader = command.ExecuteReader();
+                while (reader.Read())
+                {
+                    columnNames.Add(reader["name"].ToString());
+                }
+                reader.Close();
             }
-            reader.Close();
 
             return columnNames;
         }
 
         /// <summary>
-        /// For each field of the type, looks for an unmatched column with the same name, ignoring
-        /// case, and adds a column when none is found. For example, with columns [U.ID, Name] and
-        /// fields Name and Count, Name matches column 1 and Count produces ALTER TABLE ADD [Count]
-        /// INTEGER. It always returns true.
+        /// For each field of the type, looks for an unmatched column named with the field's
+        /// converted property name, ignoring case, and adds a column with that name when none is
+        /// found. For example, with columns for U.ID and Name and fields Name and Count, Name
+        /// matches column 1 and Count produces ALTER TABLE ADD of its converted name as INTEGER.
+        /// It always returns true.
         /// </summary>
         private bool TryWashTable(Type type)
         {
@@ -205,7 +221,7 @@ namespace SelleVan.Utilities
                         continue;
                     }
 
-                    if (String.Compare(column, fieldInfo.Name, StringComparison.OrdinalIgnoreCase) == 0)
+                    if (String.Compare(column, FieldToPropertyConvert.GetPropertyName(fieldInfo.FieldType, fieldInfo.Name), StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         added.Add(i);
                         isExist = true;
@@ -219,9 +235,11 @@ namespace SelleVan.Utilities
                 {
                     var addstr = new StringBuilder();
                     addstr.AppendFormat("ALTER TABLE [{0}]\n", name);
-                    addstr.AppendFormat("ADD [{0}] {1}", fieldInfo.Name, ConvertFieldTypeToDataType(fieldInfo.FieldType));
-                    var cmd = new SQLiteCommand(addstr.ToString(), _conn);
-                    cmd.ExecuteNonQuery();
+                    addstr.AppendFormat("ADD [{0}] {1}", FieldToPropertyConvert.GetPropertyName(fieldInfo.FieldType, fieldInfo.Name), ConvertFieldTypeToDataType(fieldInfo.FieldType));
+                    using (var cmd = new SQLiteCommand(addstr.ToString(), _conn))
+                    {
+                        cmd.ExecuteNonQuery();
+                    }
                 }
             }
 
@@ -272,8 +290,10 @@ namespace SelleVan.Utilities
 
             try
             {
-                var command = new SQLiteCommand(tableContent.ToString(), _conn);
-                command.ExecuteNonQuery();
+                using (var command = new SQLiteCommand(tableContent.ToString(), _conn))
+                {
+                    command.ExecuteNonQuery();
+                }
                 // Adds the new table to the cached list so the next InsertSingleRecord for it
                 // skips creation.
                 tableList.Add(tableName);
@@ -330,8 +350,10 @@ namespace SelleVan.Utilities
 
             try
             {
-                var command = new SQLiteCommand(tableContent.ToString(), _conn);
-                command.ExecuteNonQuery();
+                using (var command = new SQLiteCommand(tableContent.ToString(), _conn))
+                {
+                    command.ExecuteNonQuery();
+                }
 
                 return t.ToString();
             }
@@ -414,6 +436,7 @@ namespace SelleVan.Utilities
             }
 
             reader.Close();
+            cmd.Dispose();
             return allTablesName;
         }
 
