@@ -433,9 +433,9 @@ namespace SelleVan.Utilities.UndoRedo
                 {
                 case UndoListChangeType.Insert:
                     #region Insert
-                    // Only the single-item constructors set _item, so when it is unset the batch
+                    // Only the batch constructors set _items, so when it is unset the single-item
                     // branch runs.
-                    if (_item != null)
+                    if (_items == null)
                         {
                         _list.RemoveAt(_index);
                         }
@@ -447,7 +447,7 @@ namespace SelleVan.Utilities.UndoRedo
                     break;
                 case UndoListChangeType.Remove:
                     #region Remove
-                    if (_item != null)
+                    if (_items == null)
                         {
                         _list.Insert(_index, _item);
                         }
@@ -460,7 +460,7 @@ namespace SelleVan.Utilities.UndoRedo
                 case UndoListChangeType.Replace:
                     #region Replace
                     // Undo writes the old item, or the old batch, back at the recorded index.
-                    if (_item != null)
+                    if (_items == null)
                         {
                         _list.Replace(_index, _item);
                         }
@@ -505,7 +505,7 @@ namespace SelleVan.Utilities.UndoRedo
                 {
                 case UndoListChangeType.Insert:
                     #region Insert
-                    if (_item != null)
+                    if (_items == null)
                         {
                         _list.Insert(_index, _item);
                         }
@@ -517,7 +517,7 @@ namespace SelleVan.Utilities.UndoRedo
                     break;
                 case UndoListChangeType.Remove:
                     #region Remove
-                    if (_item != null)
+                    if (_items == null)
                         {
                         _list.RemoveAt(_index);
                         }
@@ -530,7 +530,7 @@ namespace SelleVan.Utilities.UndoRedo
                 case UndoListChangeType.Replace:
                     #region Replace
                     // Redo tests the new-item fields, mirroring Undo's test of the old ones.
-                    if (_newItem != null)
+                    if (_newItems == null)
                         {
                         _list.Replace(_index, _newItem);
                         }
