@@ -24,7 +24,7 @@ namespace SelleVan.Utilities
 
         public override string ToString()
         {
-            return value.ToString();
+            return value == null ? string.Empty : value.ToString();
         }
 
         #region Operators ==, !=, >, and <
