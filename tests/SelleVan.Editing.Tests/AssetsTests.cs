@@ -62,6 +62,34 @@ namespace SelleVan.Editing.Tests
         }
 
         [Fact]
+        public void AFavouriteReplacedOrClearedThroughItsIndexLeavesOnlyWhatWasSet()
+        {
+            string file = NewMediaPath();
+            var whole = new FavoriteData { Type = FavoriteType.Video, ID = file, MarkIn = 0, MarkOut = 50000000, IsSubClip = false };
+            var trimmed = new FavoriteData { Type = FavoriteType.Video, ID = file, MarkIn = 0, MarkOut = 30000000, IsSubClip = false };
+            var favorites = SelleVan.AssetsManager.Serialization.FavoriteAssets.Instance;
+            Func<int> indexOfFile = () => Enumerable.Range(0, favorites.Count).Single(i => favorites[i].FilePath == file);
+
+            try
+            {
+                FavoriteHelper.AddData(whole, false);
+                favorites[indexOfFile()] = new SelleVan.AssetsManager.Serialization.FavoriteItem { CategoryType = FavoriteType.Video, FilePath = file, MarkOut = 30000000 };
+                Assert.False(FavoriteHelper.IsExistInDatabase(whole));
+                Assert.True(FavoriteHelper.IsExistInDatabase(trimmed));
+
+                int count = favorites.Count;
+                favorites[indexOfFile()] = null;
+                Assert.Equal(count - 1, favorites.Count);
+                Assert.False(FavoriteHelper.IsExistInDatabase(trimmed));
+            }
+            finally
+            {
+                FavoriteHelper.RemoveData(whole);
+                FavoriteHelper.RemoveData(trimmed);
+            }
+        }
+
+        [Fact]
         public void MyEffectPresetIsSavedListedUnderItsEffectAndLoadedBack()
         {
             Guid effect = Guid.NewGuid();
