@@ -207,6 +207,20 @@ namespace SelleVan.Editing.Tests
         }
 
         [Fact]
+        public void BeatDetectionThatFoundNoBeatsIsUndone()
+        {
+            var history = new History(Guid.NewGuid().ToString());
+            var beats = new MarkerManager { UndoHistory = history };
+            beats.AddRangeEx(new List<Marker> { new Marker(10) });
+            history.Start("Detect beats");
+            beats.AddRange(new List<Marker>());
+            history.Commit();
+
+            history.Undo();
+            Assert.Equal(new long[] { 10 }, beats.ReadOnlyMarkers.Select(m => m.Position).ToArray());
+        }
+
+        [Fact]
         public void FrameRateChangeRescalesItemsMarksAndChapters()
         {
             EditTitle title = NewTitle(MovieMode.AdvancedMode, new MovieSetting(null));
