@@ -169,6 +169,41 @@ namespace SelleVan.Editing.Tests
         }
 
         [Fact]
+        public void ExportOfTheWorkAreaLeavesOutAnEffectThatStartsAtTheMarkOut()
+        {
+            var setting = new MovieSetting(null);
+            setting.FrameRate = VMDFrameRate.FromDouble(FrameRate);
+            EditItem movie = NewMovie(setting);
+            var timeline = (Timeline)movie.Movie;
+            var guid = new Guid("6C1B3E0A-5D7F-4C1E-9A51-3F2B7D9E0C41");
+            movie.History.Start("edit");
+            timeline.EffectTrack.Insert(new EffectItem(null, guid, 0, 100, FrameRate), TrackOperateMode.Overwrite);
+            timeline.EffectTrack.Insert(new EffectItem(null, guid, 100, 100, FrameRate), TrackOperateMode.Overwrite);
+            timeline.IsWorkspaceEnabled = true;
+            timeline.MarkOut = 100;
+            movie.History.Commit();
+
+            NeTimeline engine = timeline.ToTimelineCOM(SyncType.Export);
+
+            var effects = (INeEffectable)engine.GetGroup(0).GetVTrack(0);
+            Assert.Equal(1, effects.EffectsCount);
+        }
+
+        [Fact]
+        public void PresentSurfaceReturnedLetsAWaitingReleaseFinish()
+        {
+            var helper = new PresentHelper(1);
+            SurfaceInfo surface = helper.LockPresent();
+            var release = new Thread(helper.Release) { IsBackground = true };
+            release.Start();
+            Thread.Sleep(200);
+
+            helper.UnLockPresent(surface);
+
+            Assert.True(release.Join(Wait), "Release never saw the surface come back");
+        }
+
+        [Fact]
         public void RangeCompareMatchesItemsThatOverlapInTime()
         {
             Func<long, long, VisualItem> item = (start, duration) => new EffectItem(null, Guid.Empty, start, duration, FrameRate);
