@@ -161,6 +161,34 @@ namespace SelleVan.Editing.Tests
             }
         }
 
+        private sealed class TimeList : IUndoableList<long>
+        {
+            public readonly List<long> Items = new List<long>();
+            public History UndoHistory => null;
+            public void Insert(int index, long item) => Items.Insert(index, item);
+            public void Insert(IList<int> indexes, IList<long> items) { for (int i = 0; i < indexes.Count; i++) Items.Insert(indexes[i], items[i]); }
+            public void RemoveAt(int index) => Items.RemoveAt(index);
+            public void RemoveAt(IList<int> indexes) { foreach (int i in indexes.OrderByDescending(x => x)) Items.RemoveAt(i); }
+            public void Replace(int index, long item) => Items[index] = item;
+            public void Replace(int startIndex, IList<long> items) { for (int i = 0; i < items.Count; i++) Items[startIndex + i] = items[i]; }
+            public void Move(int newIndex, int oldIndex) => throw new NotSupportedException();
+            public void Move(IList<int> newIndexes, IList<int> oldIndexes) => throw new NotSupportedException();
+            public void Clear() => Items.Clear();
+        }
+
+        [Fact]
+        public void BatchInsertIntoAListOfTimesIsUndoneAndRedoneWhole()
+        {
+            var list = new TimeList();
+            list.Items.AddRange(new long[] { 1, 7, 8, 2, 3 });
+            var unit = new ListUndoUnit<long>(UndoListChangeType.Insert, list, new long[] { 7, 8 }, new[] { 1, 2 });
+
+            unit.Undo();
+            Assert.Equal(new long[] { 1, 2, 3 }, list.Items);
+            unit.Redo();
+            Assert.Equal(new long[] { 1, 7, 8, 2, 3 }, list.Items);
+        }
+
         [Fact]
         public void AppDataFoldersResolveUnderTheUserProfile()
         {
