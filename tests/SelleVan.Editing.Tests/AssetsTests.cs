@@ -139,6 +139,24 @@ namespace SelleVan.Editing.Tests
         }
 
         [Fact]
+        public void TransitionPresetSavedWithoutABaseTransitionIsListed()
+        {
+            Guid transition = Guid.NewGuid();
+            string path = CustomEffectHelper.GetEffectPath(AssetType.VideoTransition, transition, "Soft");
+            try
+            {
+                CustomEffectHelper.SaveProperties(path, new Serialization.CustomProperty { EffectProperty = new Serialization.EffectProperty() });
+
+                var listed = CustomEffectHelper.GetCustomEffects(CategoryType.Transition);
+                Assert.Equal(new[] { "Soft" }, listed.Single(pair => pair.Key.ID == transition).Value);
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(path), true);
+            }
+        }
+
+        [Fact]
         public void A16x9SampleVideoOfTheContentIsFiledUnderTheFormatA16x9MovieAsksFor()
         {
             // The creator of sample files is internal: it is fed through its interface, as AcmeAdapter
