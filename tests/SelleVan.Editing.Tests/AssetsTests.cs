@@ -157,6 +157,25 @@ namespace SelleVan.Editing.Tests
         }
 
         [Fact]
+        public void EffectPackWithoutLocalizationFileIsReadWithItsOwnNames()
+        {
+            string pack = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            File.WriteAllText(pack, "<EffectGroup name=\"Pack\">\n  <MetaInfo>\n    <PackID>7</PackID>\n    <Category>Soft</Category>\n  </MetaInfo>\n"
+                + "  <Effect name=\"Blur\" guid=\"" + Guid.NewGuid() + "\" subid=\"1\">\n    <Category index=\"1\"/>\n  </Effect>\n</EffectGroup>\n");
+            try
+            {
+                EffectGroup group = new CustomEffects().ReadEffectsFrom(pack);
+                CustomEffect effect = group.CustomEffects.Single();
+                Assert.Equal("Blur", effect.Name);
+                Assert.Equal("Soft", effect.Category);
+            }
+            finally
+            {
+                File.Delete(pack);
+            }
+        }
+
+        [Fact]
         public void A16x9SampleVideoOfTheContentIsFiledUnderTheFormatA16x9MovieAsksFor()
         {
             // The creator of sample files is internal: it is fed through its interface, as AcmeAdapter
