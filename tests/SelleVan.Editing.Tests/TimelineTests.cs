@@ -230,6 +230,32 @@ namespace SelleVan.Editing.Tests
         }
 
         [Fact]
+        public void MusicTrackStaysWhenRemovedWhileTheMovieHasAnExtraTrack()
+        {
+            EditItem movie = NewMovie(MovieMode.ExpressMode);
+            var timeline = (Timeline)movie.Movie;
+            Edit(movie.History, () => timeline.AddTrack(false, true));
+            AudioTrack music = timeline.MusicTrack;
+
+            Edit(movie.History, () => timeline.RemoveTrack(music));
+            Edit(movie.History, () => timeline.RemoveTrack(4));
+            Assert.Equal(6, timeline.ReadOnlyTracks.Count);
+            Assert.Same(music, timeline.MusicTrack);
+        }
+
+        [Fact]
+        public void IsChangedWithClearForgetsTheEditsAlsoWhenTheMovieWasMarkedModified()
+        {
+            EditItem movie = NewMovie(MovieMode.AdvancedMode);
+            var timeline = (Timeline)movie.Movie;
+            Edit(movie.History, () => timeline.EffectTrack.Insert(NewEffect(0, 100), TrackOperateMode.Overwrite));
+            timeline.IsModified = true;
+
+            Assert.True(timeline.IsChanged(true));
+            Assert.False(timeline.IsChanged(false));
+        }
+
+        [Fact]
         public void EffectKeyframesAreAddedRemovedAndFollowATrimOfTheEffect()
         {
             EditItem movie = NewMovie(MovieMode.AdvancedMode);
