@@ -303,5 +303,23 @@ namespace SelleVan.Editing.Tests
             history.Undo();
             Assert.Equal(2, effect.KeyFrameSet.KeyFrames.Count);
         }
+
+        [Fact]
+        public void NestedItemRemovedFromTheMiddleOfACompositeComesBackInItsPlaceOnUndo()
+        {
+            EditItem movie = NewMovie(MovieMode.AdvancedMode);
+            History history = movie.History;
+            var composite = new CompositeItem(null, FrameRate);
+            composite.UndoHistory = history;
+            EffectItem first = NewEffect(0, 25), middle = NewEffect(25, 25), last = NewEffect(50, 25);
+            composite.InsertNestedItem(0, 0, first);
+            composite.InsertNestedItem(0, 1, middle);
+            composite.InsertNestedItem(0, 2, last);
+
+            Edit(history, () => composite.RemoveNestedItem(middle));
+            Assert.Equal(new VisualItem[] { first, last }, composite.NestedItems);
+            history.Undo();
+            Assert.Equal(new VisualItem[] { first, middle, last }, composite.NestedItems);
+        }
     }
 }
