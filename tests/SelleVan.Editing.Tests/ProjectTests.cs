@@ -344,5 +344,25 @@ namespace SelleVan.Editing.Tests
                 File.Delete(target);
             }
         }
+
+        [Fact]
+        public void TitleIsFoundByItsItemWhileItsOtherMoviesAreNotMade()
+        {
+            EditTitle express = NewTitle(MovieMode.ExpressMode, new MovieSetting(null));
+            EditTitle advanced = NewTitle(MovieMode.AdvancedMode, new MovieSetting(null));
+            try
+            {
+                // A manager of its own: the shared one also holds the titles of other tests.
+                var manager = new EditingManager();
+                manager.SetCurrentTitle(express);
+                manager.SetCurrentTitle(advanced);
+                Assert.Same(express, manager.GetEditTitle(express.EasyMovie));
+            }
+            finally
+            {
+                EditingSolution.Manager.RemoveEditTitle(express.TitleId);
+                EditingSolution.Manager.RemoveEditTitle(advanced.TitleId);
+            }
+        }
     }
 }
