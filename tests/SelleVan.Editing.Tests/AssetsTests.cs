@@ -62,6 +62,34 @@ namespace SelleVan.Editing.Tests
         }
 
         [Fact]
+        public void AFavouriteReplacedOrClearedThroughItsIndexLeavesOnlyWhatWasSet()
+        {
+            string file = NewMediaPath();
+            var whole = new FavoriteData { Type = FavoriteType.Video, ID = file, MarkIn = 0, MarkOut = 50000000, IsSubClip = false };
+            var trimmed = new FavoriteData { Type = FavoriteType.Video, ID = file, MarkIn = 0, MarkOut = 30000000, IsSubClip = false };
+            var favorites = SelleVan.AssetsManager.Serialization.FavoriteAssets.Instance;
+            Func<int> indexOfFile = () => Enumerable.Range(0, favorites.Count).Single(i => favorites[i].FilePath == file);
+
+            try
+            {
+                FavoriteHelper.AddData(whole, false);
+                favorites[indexOfFile()] = new SelleVan.AssetsManager.Serialization.FavoriteItem { CategoryType = FavoriteType.Video, FilePath = file, MarkOut = 30000000 };
+                Assert.False(FavoriteHelper.IsExistInDatabase(whole));
+                Assert.True(FavoriteHelper.IsExistInDatabase(trimmed));
+
+                int count = favorites.Count;
+                favorites[indexOfFile()] = null;
+                Assert.Equal(count - 1, favorites.Count);
+                Assert.False(FavoriteHelper.IsExistInDatabase(trimmed));
+            }
+            finally
+            {
+                FavoriteHelper.RemoveData(whole);
+                FavoriteHelper.RemoveData(trimmed);
+            }
+        }
+
+        [Fact]
         public void MyEffectPresetIsSavedListedUnderItsEffectAndLoadedBack()
         {
             Guid effect = Guid.NewGuid();
@@ -107,6 +135,43 @@ namespace SelleVan.Editing.Tests
             {
                 Directory.Delete(Path.GetDirectoryName(fromFade), true);
                 Directory.Delete(Path.GetDirectoryName(fromWipe), true);
+            }
+        }
+
+        [Fact]
+        public void TransitionPresetSavedWithoutABaseTransitionIsListed()
+        {
+            Guid transition = Guid.NewGuid();
+            string path = CustomEffectHelper.GetEffectPath(AssetType.VideoTransition, transition, "Soft");
+            try
+            {
+                CustomEffectHelper.SaveProperties(path, new Serialization.CustomProperty { EffectProperty = new Serialization.EffectProperty() });
+
+                var listed = CustomEffectHelper.GetCustomEffects(CategoryType.Transition);
+                Assert.Equal(new[] { "Soft" }, listed.Single(pair => pair.Key.ID == transition).Value);
+            }
+            finally
+            {
+                Directory.Delete(Path.GetDirectoryName(path), true);
+            }
+        }
+
+        [Fact]
+        public void EffectPackWithoutLocalizationFileIsReadWithItsOwnNames()
+        {
+            string pack = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            File.WriteAllText(pack, "<EffectGroup name=\"Pack\">\n  <MetaInfo>\n    <PackID>7</PackID>\n    <Category>Soft</Category>\n  </MetaInfo>\n"
+                + "  <Effect name=\"Blur\" guid=\"" + Guid.NewGuid() + "\" subid=\"1\">\n    <Category index=\"1\"/>\n  </Effect>\n</EffectGroup>\n");
+            try
+            {
+                EffectGroup group = new CustomEffects().ReadEffectsFrom(pack);
+                CustomEffect effect = group.CustomEffects.Single();
+                Assert.Equal("Blur", effect.Name);
+                Assert.Equal("Soft", effect.Category);
+            }
+            finally
+            {
+                File.Delete(pack);
             }
         }
 

@@ -207,6 +207,20 @@ namespace SelleVan.Editing.Tests
         }
 
         [Fact]
+        public void BeatDetectionThatFoundNoBeatsIsUndone()
+        {
+            var history = new History(Guid.NewGuid().ToString());
+            var beats = new MarkerManager { UndoHistory = history };
+            beats.AddRangeEx(new List<Marker> { new Marker(10) });
+            history.Start("Detect beats");
+            beats.AddRange(new List<Marker>());
+            history.Commit();
+
+            history.Undo();
+            Assert.Equal(new long[] { 10 }, beats.ReadOnlyMarkers.Select(m => m.Position).ToArray());
+        }
+
+        [Fact]
         public void FrameRateChangeRescalesItemsMarksAndChapters()
         {
             EditTitle title = NewTitle(MovieMode.AdvancedMode, new MovieSetting(null));
@@ -328,6 +342,26 @@ namespace SelleVan.Editing.Tests
             {
                 File.Delete(source);
                 File.Delete(target);
+            }
+        }
+
+        [Fact]
+        public void TitleIsFoundByItsItemWhileItsOtherMoviesAreNotMade()
+        {
+            EditTitle express = NewTitle(MovieMode.ExpressMode, new MovieSetting(null));
+            EditTitle advanced = NewTitle(MovieMode.AdvancedMode, new MovieSetting(null));
+            try
+            {
+                // A manager of its own: the shared one also holds the titles of other tests.
+                var manager = new EditingManager();
+                manager.SetCurrentTitle(express);
+                manager.SetCurrentTitle(advanced);
+                Assert.Same(express, manager.GetEditTitle(express.EasyMovie));
+            }
+            finally
+            {
+                EditingSolution.Manager.RemoveEditTitle(express.TitleId);
+                EditingSolution.Manager.RemoveEditTitle(advanced.TitleId);
             }
         }
     }

@@ -230,6 +230,32 @@ namespace SelleVan.Editing.Tests
         }
 
         [Fact]
+        public void MusicTrackStaysWhenRemovedWhileTheMovieHasAnExtraTrack()
+        {
+            EditItem movie = NewMovie(MovieMode.ExpressMode);
+            var timeline = (Timeline)movie.Movie;
+            Edit(movie.History, () => timeline.AddTrack(false, true));
+            AudioTrack music = timeline.MusicTrack;
+
+            Edit(movie.History, () => timeline.RemoveTrack(music));
+            Edit(movie.History, () => timeline.RemoveTrack(4));
+            Assert.Equal(6, timeline.ReadOnlyTracks.Count);
+            Assert.Same(music, timeline.MusicTrack);
+        }
+
+        [Fact]
+        public void IsChangedWithClearForgetsTheEditsAlsoWhenTheMovieWasMarkedModified()
+        {
+            EditItem movie = NewMovie(MovieMode.AdvancedMode);
+            var timeline = (Timeline)movie.Movie;
+            Edit(movie.History, () => timeline.EffectTrack.Insert(NewEffect(0, 100), TrackOperateMode.Overwrite));
+            timeline.IsModified = true;
+
+            Assert.True(timeline.IsChanged(true));
+            Assert.False(timeline.IsChanged(false));
+        }
+
+        [Fact]
         public void EffectKeyframesAreAddedRemovedAndFollowATrimOfTheEffect()
         {
             EditItem movie = NewMovie(MovieMode.AdvancedMode);
@@ -276,6 +302,24 @@ namespace SelleVan.Editing.Tests
             Assert.Same(begin, Assert.Single(effect.KeyFrameSet.KeyFrames));
             history.Undo();
             Assert.Equal(2, effect.KeyFrameSet.KeyFrames.Count);
+        }
+
+        [Fact]
+        public void NestedItemRemovedFromTheMiddleOfACompositeComesBackInItsPlaceOnUndo()
+        {
+            EditItem movie = NewMovie(MovieMode.AdvancedMode);
+            History history = movie.History;
+            var composite = new CompositeItem(null, FrameRate);
+            composite.UndoHistory = history;
+            EffectItem first = NewEffect(0, 25), middle = NewEffect(25, 25), last = NewEffect(50, 25);
+            composite.InsertNestedItem(0, 0, first);
+            composite.InsertNestedItem(0, 1, middle);
+            composite.InsertNestedItem(0, 2, last);
+
+            Edit(history, () => composite.RemoveNestedItem(middle));
+            Assert.Equal(new VisualItem[] { first, last }, composite.NestedItems);
+            history.Undo();
+            Assert.Equal(new VisualItem[] { first, middle, last }, composite.NestedItems);
         }
     }
 }
