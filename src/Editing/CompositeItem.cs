@@ -161,7 +161,7 @@ namespace SelleVan.Editing
         }
 
         /// <summary>
-        /// Replace mw aduio item. add menu use this method to fix bug #131482
+        /// Replace mw aduio item. add menu use this method
         /// </summary>
         /// <param name="aItem"></param>
         public void ReplaceAudioItem(AudioItem aItem)
@@ -183,7 +183,7 @@ namespace SelleVan.Editing
         }
 
         /// <summary>
-        /// Insert mw audio item. add menu use this method to fix bug #131482
+        /// Insert mw audio item. add menu use this method
         /// </summary>
         /// <param name="aItem"></param>
         public void InsertAudioItem(AudioItem aItem)

@@ -145,7 +145,7 @@ namespace SelleVan.Editing.Extensions
 		}
 
 		/// <summary>
-		/// Remove the one-click pillar-box filler effect (used for the "remove black bar" case; SmartMovie#3071).
+		/// Remove the one-click pillar-box filler effect (used for the "remove black bar" case).
 		/// After removing the effect, the scale-and-fit value becomes valid again for this clip.
 		/// </summary>
 		/// <param name="sItem">The clip item.</param>

@@ -41,7 +41,7 @@ namespace SelleVan.Editing.Extensions
 
 		/// <summary>
 		/// Shifts items following <paramref name="shiftStartTime"/> by <paramref name="shiftOffset"/>
-		/// while keeping PiP overlap groups intact on video tracks (SmartMovie#3204).
+		/// while keeping PiP overlap groups intact on video tracks.
 		/// Other tracks use a plain Track.Shift.
 		/// </summary>
 		/// <param name="track">The input track.</param>
