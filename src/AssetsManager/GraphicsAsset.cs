@@ -86,7 +86,7 @@ namespace SelleVan.AssetsManager
             {
                 if (_duration <= 0)
                 {
-                    return AssetConfiguration.PictureDuration * 10000000L;
+                    return AssetConfiguration.PictureDuration * RefTime.Units;
                 }
                 return _duration;
             }

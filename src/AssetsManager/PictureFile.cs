@@ -171,7 +171,7 @@ namespace SelleVan.AssetsManager
 
         private static long ReadDefaultDurationFromConfig()
         {
-            return AssetConfiguration.PictureDuration * 10000000L;
+            return AssetConfiguration.PictureDuration * RefTime.Units;
         }
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace SelleVan.AssetsManager
             else if (IdentifyMatch(identify, "Duration"))
             {
                 long duration = Convert.ToInt64(value);
-                _entry.PredefinedDuration = duration*10000000;
+                _entry.PredefinedDuration = duration*RefTime.Units;
             }
         }
 

@@ -181,7 +181,7 @@ namespace SelleVan.Editing
         {
             UInt32 frameRateNumerator = 0, frameRateDenominator = 0;
             GetFrameRateNumeratorAndDenominator(frameRate, ref frameRateNumerator, ref frameRateDenominator);
-            return (long)Math.Round(((double)framecount * frameRateDenominator / (double)frameRateNumerator) * 10000000);
+            return (long)Math.Round(((double)framecount * frameRateDenominator / (double)frameRateNumerator) * RefTime.Units);
         }
     }
 

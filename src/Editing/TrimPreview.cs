@@ -677,7 +677,7 @@ namespace SelleVan.Editing
             fmt.Width = videoFormat.Width;
             fmt.Height = videoFormat.Height;
             // Frame length in 100-nanosecond units: 25 fps gives 10000000 / 25 = 400000.
-            fmt.FrameDuration = (long)(10000000 / videoFormat.RealFrameRate);
+            fmt.FrameDuration = (long)(RefTime.Units / videoFormat.RealFrameRate);
             _frameDuration = fmt.FrameDuration;
 
             outputFormat.Type = TLGroupType.GROUP_TYPE_VIDEO_ONLY;

@@ -40,7 +40,7 @@ namespace SelleVan.Utilities
         {
             // Multiplies the seconds by 10,000,000, and the cast truncates toward zero. 1.5 s
             // gives 15,000,000 and 0.00000005 s gives 0.
-            return new VMDDuration { value = (long)(duration * 10000000.0) };
+            return new VMDDuration { value = (long)(duration * RefTime.Units) };
         }
 
         /// <summary>
