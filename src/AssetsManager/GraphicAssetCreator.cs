@@ -64,11 +64,11 @@ namespace SelleVan.AssetsManager
       }
       else if (AcmeMetadataSinkBase.IdentifyMatch(identify, "AbsolutePath"))
       {
-        string path = (string)Convert.ToString(value, CultureInfo.InvariantCulture);
+        string path = Convert.ToString(value, CultureInfo.InvariantCulture);
         PictureFile pf = MediaAssetManager.Instant.TryGetMediaAsset(path, false) as PictureFile;
         if (pf != null)
         {
-          _currentAsset = (GraphicsAsset)CreateAssetByPNGPictureFile(pf);
+          _currentAsset = CreateAssetByPNGPictureFile(pf);
           if (_currentAsset != null)
           {
             _currentAsset.AspectRatio = _currentAspect;
@@ -82,17 +82,17 @@ namespace SelleVan.AssetsManager
       }
       else if (AcmeMetadataSinkBase.IdentifyMatch(identify, "GraphicObjectType"))
       {
-        string gotype = (string)Convert.ToString(value, CultureInfo.InvariantCulture);
+        string gotype = Convert.ToString(value, CultureInfo.InvariantCulture);
         _currentAsset.GraphicTypeName = gotype;
       }
       else if (IdentifyMatch(identify, "Name"))
       {
-        string name = (string)Convert.ToString(value, CultureInfo.InvariantCulture);
+        string name = Convert.ToString(value, CultureInfo.InvariantCulture);
         _currentAsset.Name = name;
       }
       else if (IdentifyMatch(identify, "Category"))
       {
-        string category = (string)Convert.ToString(value, CultureInfo.InvariantCulture);
+        string category = Convert.ToString(value, CultureInfo.InvariantCulture);
         _currentAsset.GroupName = category;
       }
       else if (IdentifyMatch(identify, "PackageAffiliation"))
