@@ -592,8 +592,7 @@ namespace SelleVan.AssetsManager
             byte[] data = new byte[stg.cbSize];
             imageStream.Read(data, (int)stg.cbSize, IntPtr.Zero);
 
-            BitmapFrame bitmapFrame = BitmapFrame.Create(new MemoryStream(data));
-            return bitmapFrame;
+            return BitmapFrame.Create(new MemoryStream(data));
         }
 
         #region Private constants

@@ -269,9 +269,7 @@ namespace SelleVan.Editing
         /// </summary>
         private IntPtr GetAdapterMonitor(uint AdapterOrdinal)
         {
-            var hMonitor = IsVistaOrBetter ? _d3dEx.GetAdapterMonitor(AdapterOrdinal) : _d3d.GetAdapterMonitor(AdapterOrdinal);
-
-            return hMonitor;
+            return IsVistaOrBetter ? _d3dEx.GetAdapterMonitor(AdapterOrdinal) : _d3d.GetAdapterMonitor(AdapterOrdinal);
         }
 
         /// <summary>

@@ -506,8 +506,7 @@ namespace SelleVan.Editing
 
         public BitmapFrame GrabThumbnailDirectly(int width, int height)
         {
-            var frameSource = (new VideoFrameProvider(this)).GetThumbnailDirectly(width, height);
-            return frameSource;
+            return new VideoFrameProvider(this).GetThumbnailDirectly(width, height);
         }
 
         private void OnFrameRetrieved(object sender, FrameRetrievedEventArgs e)

@@ -161,8 +161,7 @@ namespace SelleVan.Utilities
                 return null;
             }
 
-            IList<DataRecord> dataLst = QueryAllDatasFromTable(tableName);
-            return dataLst;
+            return QueryAllDatasFromTable(tableName);
         }
 
         private IList<string> GetTableColums(string tableName)

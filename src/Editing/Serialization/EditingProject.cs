@@ -80,8 +80,7 @@ namespace SelleVan.Editing.Serialization
                 using (var reader = XmlReader.Create(gZipStream, settings))
                 {
                     var xmlSerializer = new XmlSerializer(typeof(EditingProject));
-                    EditingProject deserializedProject = xmlSerializer.Deserialize(reader) as EditingProject;
-                    return deserializedProject;
+                    return xmlSerializer.Deserialize(reader) as EditingProject;
                 }
             }
         }
@@ -110,8 +109,7 @@ namespace SelleVan.Editing.Serialization
 
             input = RemoveInvalidCharacterReferences(input);
 
-            string xmlStream = Compression.CompressBytes(input);
-            return xmlStream;
+            return Compression.CompressBytes(input);
         }
 
         /// <summary>
