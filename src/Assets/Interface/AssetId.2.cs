@@ -1,3 +1,0 @@
-namespace SelleVan.Assets.Interface
-{
-}
