@@ -88,11 +88,7 @@ namespace SelleVan.AssetsManager
                     uint streamsCount = mediaInfo.StreamsCount;
                     for (uint i = 0; i < streamsCount; ++i)
                     {
-                        if (streamInfo != null)
-                        {
-                            if (Marshal.IsComObject(streamInfo)) Marshal.ReleaseComObject(streamInfo);
-                            streamInfo = null;
-                        }
+                        if (streamInfo != null && Marshal.IsComObject(streamInfo)) Marshal.ReleaseComObject(streamInfo);
                         streamInfo = mediaInfo.GetStreamInfo(i);
                         if (streamInfo.Type == NMDStreamType.NMDS_VIDEO && vindex == -1)
                         {
@@ -474,11 +470,7 @@ namespace SelleVan.AssetsManager
                 uint streamsCount = mediaInfo.StreamsCount;
                 for (uint i = 0; i < streamsCount; ++i)
                 {
-                    if (streamInfo != null)
-                    {
-                        if (Marshal.IsComObject(streamInfo)) Marshal.ReleaseComObject(streamInfo);
-                        streamInfo = null;
-                    }
+                    if (streamInfo != null && Marshal.IsComObject(streamInfo)) Marshal.ReleaseComObject(streamInfo);
                     streamInfo = mediaInfo.GetStreamInfo(i);
 
                     if (streamInfo.Type == NMDStreamType.NMDS_VIDEO && vindex == -1)

@@ -416,7 +416,7 @@ namespace SelleVan.AssetsManager
                 frame.RetrieveFailed -= OnRetrieveFailed;
             }
 
-            if (ModelDispatcher.CheckAccess())
+            Action setThumbnail = delegate()
             {
                 if (MediaType == MediaTypes.Video && frame.FrameSource != null)
                 {
@@ -436,32 +436,15 @@ namespace SelleVan.AssetsManager
                 }
 
                 this.ThumbnailSource = frame.FrameSource;
+            };
+
+            if (ModelDispatcher.CheckAccess())
+            {
+                setThumbnail();
             }
             else
             {
-                ModelDispatcher.BeginInvoke(new Action(
-                    delegate()
-                    {
-                        if (MediaType == MediaTypes.Video && frame.FrameSource != null)
-                        {
-                            double rotation = this.AssetID.MediaAsset.Rotation;
-                            if (DoubleUtilities.AreClose(rotation, 90))
-                            {
-                                frame.FrameSource.ImageRotation = Rotation.Rotate90;
-                            }
-                            else if (DoubleUtilities.AreClose(rotation, 180))
-                            {
-                                frame.FrameSource.ImageRotation = Rotation.Rotate180;
-                            }
-                            else if (DoubleUtilities.AreClose(rotation, 270))
-                            {
-                                frame.FrameSource.ImageRotation = Rotation.Rotate270;
-                            }
-                        }
-
-                        this.ThumbnailSource = frame.FrameSource;
-                    }
-                ));
+                ModelDispatcher.BeginInvoke(setThumbnail);
             }
         }
 

@@ -529,10 +529,7 @@ namespace SelleVan.Editing
                             DsError.ThrowExceptionForHR(hr);
 
                             IPin audioRenderPin = DsFindPin.ByDirection(filter, PinDirection.Input, 0);
-                            if (this._audioRenderPin != null)
-                            {
-                                if (Marshal.IsComObject(this._audioRenderPin)) Marshal.ReleaseComObject(this._audioRenderPin);
-                            }
+                            if (this._audioRenderPin != null && Marshal.IsComObject(this._audioRenderPin)) Marshal.ReleaseComObject(this._audioRenderPin);
 
                             this._audioRenderPin = audioRenderPin;
                             if (audioRenderPin != null)

@@ -202,6 +202,7 @@ namespace SelleVan.Utilities
             foreach (var fieldInfo in fields)
             {
                 bool isExist = false;
+                var columnName = FieldToPropertyConvert.GetPropertyName(fieldInfo.FieldType, fieldInfo.Name);
 
                 for (int i = 0; i < columnNames.Count; ++i)
                 {
@@ -220,7 +221,7 @@ namespace SelleVan.Utilities
                         continue;
                     }
 
-                    if (String.Compare(column, FieldToPropertyConvert.GetPropertyName(fieldInfo.FieldType, fieldInfo.Name), StringComparison.OrdinalIgnoreCase) == 0)
+                    if (String.Compare(column, columnName, StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         added.Add(i);
                         isExist = true;
@@ -234,7 +235,7 @@ namespace SelleVan.Utilities
                 {
                     var addstr = new StringBuilder();
                     addstr.AppendFormat("ALTER TABLE [{0}]\n", name);
-                    addstr.AppendFormat("ADD [{0}] {1}", FieldToPropertyConvert.GetPropertyName(fieldInfo.FieldType, fieldInfo.Name), ConvertFieldTypeToDataType(fieldInfo.FieldType));
+                    addstr.AppendFormat("ADD [{0}] {1}", columnName, ConvertFieldTypeToDataType(fieldInfo.FieldType));
                     using (var cmd = new SQLiteCommand(addstr.ToString(), _conn))
                     {
                         cmd.ExecuteNonQuery();
