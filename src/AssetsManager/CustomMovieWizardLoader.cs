@@ -148,12 +148,13 @@ namespace SelleVan.AssetsManager
 							}
 							while (reader.ReadToNextSibling("MetaInfo") == true);
 						}
-						catch (FileNotFoundException) { return; }
-						catch (DirectoryNotFoundException) { return; }
-						catch (ArgumentException) { return; }
-						catch (FormatException) { return; }
-						catch (InvalidOperationException) { return; }
-						catch (NotSupportedException) { return; }
+						catch (FileNotFoundException) { continue; }
+						catch (DirectoryNotFoundException) { continue; }
+						catch (ArgumentException) { continue; }
+						catch (FormatException) { continue; }
+						catch (InvalidOperationException) { continue; }
+						catch (NotSupportedException) { continue; }
+						catch (XmlException) { continue; }
 						finally
 						{
 							if (reader != null) reader.Close();

@@ -578,7 +578,8 @@ namespace SelleVan.Editing
         }
 
         /// <summary>
-        /// With async the open runs on a BackgroundWorker. Calls made while the worker is busy only
+        /// With async a BackgroundWorker hands each open to this object's dispatcher, where player
+        /// events update the same state. Calls made while the worker is busy only
         /// replace _fileToOpen, and the worker's loop picks up the latest path, so intermediate
         /// requests are skipped.
         /// </summary>
@@ -615,7 +616,7 @@ namespace SelleVan.Editing
             {
                 string file = _fileToOpen;
                 _fileToOpen = string.Empty;
-                OpenMovie(file);
+                Dispatcher.Invoke(new System.Action(() => { OpenMovie(file); }));
             }
         }
 
@@ -860,6 +861,7 @@ namespace SelleVan.Editing
         /// <summary>
         /// Pairs a video or image asset with a separate audio asset. Both groups span zero to the
         /// video's full Duration, ignoring mark points, so the audio is cut to the same length.
+        /// Without a video asset the audio group spans the audio's full Duration.
         /// </summary>
         public bool Open(AssetId videoAssetID, AssetId audioAssetID)
         {
@@ -884,6 +886,12 @@ namespace SelleVan.Editing
             {
                 audioSrc = audioAssetID.MediaAsset;
                 audioFile = audioSrc.FullName;
+
+                if (videoSrc == null)
+                {
+                    timeRange.StartTime = 0;
+                    timeRange.StopTime = audioSrc.Duration;
+                }
             }
 
             try

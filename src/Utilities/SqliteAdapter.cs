@@ -252,7 +252,7 @@ namespace SelleVan.Utilities
         private string CreateTable(string tableName, IList<DataRecordUnit> dataPool)
         {
             // Does nothing and returns the name if the cached list already has the table.
-            // Otherwise the table gets the key column plus one NOT NULL column for each unit whose
+            // Otherwise the table gets the key column plus one column for each unit whose
             // TargetType maps to a SQL type, using the FriendlyName through
             // FieldToPropertyConvert.
             var tableList = GetAllTables();
@@ -277,7 +277,7 @@ namespace SelleVan.Utilities
                 if (!String.IsNullOrEmpty(dataBaseType))
                 {
                     tableContent.AppendFormat(
-                        "\t[{0}] {1} NOT NULL,\n",
+                        "\t[{0}] {1},\n",
                         FieldToPropertyConvert.GetPropertyName(fieldType, fieldInfo.FriendlyName),
                         dataBaseType);
                 }
@@ -339,7 +339,7 @@ namespace SelleVan.Utilities
                 if (!String.IsNullOrEmpty(dataBaseType))
                 {
                     tableContent.AppendFormat(
-                        "\t[{0}] {1} NOT NULL,\n",
+                        "\t[{0}] {1},\n",
                         FieldToPropertyConvert.GetPropertyName(fieldType, fieldInfo.Name),
                         dataBaseType);
                 }
